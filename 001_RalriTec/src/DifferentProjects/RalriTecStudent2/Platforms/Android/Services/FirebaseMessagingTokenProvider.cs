@@ -1,0 +1,13 @@
+using Firebase.Messaging;
+using Android.Gms.Extensions;
+using RalriTec.Data.Login.PlatformService;
+
+namespace RalriTec.Platforms.Android.Services;
+public class FirebaseMessagingTokenProvider : IFirebaseMessagingTokenProvider
+{
+    public async Task<string> GetTokenAsync()
+    {
+        var task = FirebaseMessaging.Instance.GetToken().AsAsync<Java.Lang.String>();
+        return (await task).ToString();
+    }
+}

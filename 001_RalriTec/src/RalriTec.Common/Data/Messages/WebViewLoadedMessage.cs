@@ -1,0 +1,11 @@
+using CommunityToolkit.Mvvm.Messaging.Messages;
+
+namespace RalriTec.Common.Data.Messages
+{
+    public class WebViewLoadedMessage : ValueChangedMessage<bool>
+    {
+        public WebViewLoadedMessage(bool show) : base(show)
+        {
+        }
+    }
+}

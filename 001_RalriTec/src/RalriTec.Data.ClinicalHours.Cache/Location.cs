@@ -1,0 +1,11 @@
+using Realms;
+
+namespace RalriTec.Data.ClinicalHours.Cache;
+
+public class Location : RealmObject
+{
+    [PrimaryKey]
+    public int LocationId { get; set; }
+
+    public string? LocationName { get; set; }
+}

@@ -1,0 +1,11 @@
+using Realms;
+
+namespace RalriTec.Data.ClinicalHours.Cache;
+
+public class PredefinedExplanation : RealmObject
+{
+    [PrimaryKey]
+    public int DepartmentExplanationId { get; set; }
+
+    public string? Explanation { get; set; }
+}

@@ -1,0 +1,13 @@
+using System;
+using RalriTec.Common.UI.Abstract;
+using RalriTec.UI.Geofencing.EditRecord;
+
+namespace RalriTec.UI.Geofencing.ActivityInProgress;
+
+public partial class ActivityInProgressPage : BasePageWithResult<ActivityInProgressPageViewModel, EditRecordNavigationArgs, bool>
+{
+    void CollectionViewOnAppearing(object sender, EventArgs e)
+    {
+        CollectionView.SelectedItem = ViewModel.Record.SelectedActivity;
+    }
+}

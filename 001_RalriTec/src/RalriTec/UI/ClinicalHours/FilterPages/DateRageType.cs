@@ -1,0 +1,11 @@
+namespace RalriTec.UI.ClinicalHours.FilterPages;
+
+public enum DateRageType
+{
+    LastSevenDays = 0,
+    LastFourWeeks = 1,
+    LastTwelveWeeks = 2,
+    CurrentMonth = 3,
+    PreviousMonth = 4,
+    Custom = 5
+}

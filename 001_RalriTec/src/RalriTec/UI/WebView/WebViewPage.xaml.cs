@@ -1,0 +1,45 @@
+using RalriTec.Common.Services.Login;
+using RalriTec.Common.UI.Abstract;
+using Plugin.LocalNotification;
+
+namespace RalriTec.UI.WebView;
+
+public partial class WebViewPage : BasePage<WebViewPageViewModel>
+{
+	readonly SemaphoreSlim _semaphoreSlim = new SemaphoreSlim(1, 1);
+	bool _webViewInitialized;
+
+	private void WebView_Navigated(object sender, WebNavigatedEventArgs e)
+	{
+		WebViewInitialized();
+	}
+
+	protected override bool OnBackButtonPressed()
+	{
+		WebView.Eval("NativeGoBack();");
+		return true;
+	}
+
+	private async Task WebViewInitialized()
+	{
+		await _semaphoreSlim.WaitAsync();
+		
+		try
+		{
+			if (_webViewInitialized) return;
+
+			await Task.Delay(1000);
+			ProgressLabel.Opacity = 0;
+			WebView.Opacity = 1;
+			await Task.Delay(250);
+			LoadingView.IsVisible = false;
+
+			ViewModel.WebViewInitialized();
+			_webViewInitialized = true;
+		}
+		finally
+		{
+			_semaphoreSlim.Release();
+		}
+	}
+}

@@ -1,0 +1,7 @@
+namespace RalriTec.Data.ClinicalHours.Api.Dto;
+
+public enum CalculationRule
+{
+    RotationStartEndDates = 1,
+    RotationBlockDates = 2
+}

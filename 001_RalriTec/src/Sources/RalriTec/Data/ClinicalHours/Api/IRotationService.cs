@@ -1,0 +1,8 @@
+using RalriTec.Data.ClinicalHours.Api.Dto;
+
+namespace RalriTec.Data.ClinicalHours.Api;
+
+public interface IRotationService
+{
+    Task<IList<RotationDto>> GetRotationsAsync(string username);
+}

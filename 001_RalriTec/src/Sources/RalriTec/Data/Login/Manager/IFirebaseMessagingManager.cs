@@ -1,0 +1,6 @@
+namespace RalriTec.Data.Login.Manager;
+
+public interface IFirebaseMessagingManager
+{
+    Task RegisterAsync(string username, string password);
+}

@@ -1,0 +1,6 @@
+namespace RalriTec.Data.Login.PlatformService;
+
+public interface IBiometricAuthenticationService
+{
+    Task<bool> AuthenticateAsync();
+}

@@ -1,0 +1,7 @@
+namespace RalriTec.Data.Login.PlatformService
+{
+    public interface IIpAddressProvider
+    {
+        string IpAddress { get; }
+    }
+}

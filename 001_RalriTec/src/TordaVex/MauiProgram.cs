@@ -1,0 +1,70 @@
+using Microsoft.Extensions.Logging;
+using Plugin.LocalNotification;
+#if WINDOWS
+using Microsoft.Maui.Controls.Handlers.Items;
+#elif ANDROID
+using Android.Graphics;
+using Android.Graphics.Drawables;
+using CommunityToolkit.Maui;
+using Microsoft.Maui.Controls.Compatibility.Hosting;
+using Microsoft.Maui.Handlers;
+using RalriTec.Common.UI.Controls;
+using RalriTec.Platforms.Android.Renderers;
+using RalriTec.ViewModels;
+using UI.Components.Buttons;
+using UI.Components.Inputs;
+#else
+using Microsoft.Maui.Controls.Handlers.Items;
+#endif
+
+namespace RalriTec;
+
+public static class MauiProgram
+{
+    private static MauiAppBuilder ConfigureLocalNotification(this MauiAppBuilder builder)
+    {
+        return builder.UseLocalNotification();
+    }
+
+    private static void ConfigureMauiHandlers(IMauiHandlersCollection handlers)
+    {
+        #if ANDROID
+        handlers.AddCompatibilityRenderer(
+            typeof(TordaVexWebView),
+            typeof(TordaVexWebViewRenderer));
+        
+        handlers.AddHandler<TordaVexMap, TordaVexMapHandler>();
+        #endif
+    }
+
+    private static void RegisterDatePickerHandler()
+    {
+#if ANDROID
+        DatePickerHandler.Mapper.AppendToMapping("Borderless", (handler, view) =>
+        {
+            handler.PlatformView.SetPadding(0, 0, 0, 0); // Android 10 fails transparency for TextView color.
+            handler.PlatformView.Background = null; // Android 10 fails transparency for underline of EditText.
+            handler.PlatformView.SetBackgroundColor(Android.Graphics.Color.Transparent);
+        });
+        TimePickerHandler.Mapper.AppendToMapping("TextCenter", (handler, view) =>
+        {
+        });
+
+        EntryHandler.Mapper.AppendToMapping("Custom", (handler, view) =>
+        {
+            handler.PlatformView.BackgroundTintList = Android.Content.Res.ColorStateList.ValueOf(Android.Graphics.Color.Transparent);
+        });
+#endif
+    }
+
+    private static void AddFonts(IFontCollection fonts)
+    {
+        fonts.AddFont("HubotSans-ExtraLight.ttf", "HubotSansExtraLight");
+        fonts.AddFont("HubotSans-Light.ttf", "HubotSansLight");
+        fonts.AddFont("HubotSans-Regular.ttf", "HubotSansRegular");
+        fonts.AddFont("HubotSans-Medium.ttf", "HubotSansMedium");
+        fonts.AddFont("HubotSans-SemiBold.ttf", "HubotSansSemiBold");
+        fonts.AddFont("HubotSans-Bold.ttf", "HubotSansBold");
+        fonts.AddFont("HubotSans-ExtraBold.ttf", "HubotSansExtraBold");
+    }
+}

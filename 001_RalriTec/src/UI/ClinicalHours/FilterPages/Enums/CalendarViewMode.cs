@@ -1,0 +1,7 @@
+namespace RalriTec.UI.ClinicalHours.FilterPages.Enums;
+
+public enum CalendarViewMode
+{
+    DayView = 0,
+    WeekView = 1
+}

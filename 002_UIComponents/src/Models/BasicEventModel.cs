@@ -1,0 +1,7 @@
+namespace UI.Components.Models
+{
+    public class BasicEventModel : BaseDragNDropModel
+    {
+
+    }
+}

@@ -1,0 +1,6 @@
+namespace UI.Components.Models
+{
+    public class CriticalEventModel : BaseDragNDropModel
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace UI.Components
+{
+    public class Resource : _Microsoft.Android.Resource.Designer.Resource
+    {
+    }
+}
