@@ -1,0 +1,59 @@
+// Stand-in for Microsoft.Maui.Controls' element hierarchy (BindableObject → Element → VisualElement → View / Page / Layout).
+// Every class is partial: behaviours and further members live in the other files of this folder.
+using System.ComponentModel;
+using System.Runtime.CompilerServices;
+using Microsoft.Maui.Graphics;
+
+namespace Microsoft.Maui
+{
+    public partial interface IView { }
+    public partial interface IElement { }
+}
+
+namespace Microsoft.Maui.Controls
+{
+    public delegate void BindingPropertyChangedDelegate(BindableObject bindable, object oldValue, object newValue);
+
+    public partial class BindableObject : INotifyPropertyChanged
+    {
+        public event PropertyChangedEventHandler PropertyChanged;
+        public event PropertyChangingEventHandler PropertyChanging;
+        public event EventHandler BindingContextChanged;
+
+        protected virtual void OnPropertyChanged([CallerMemberName] string propertyName = null) =>
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+
+        protected virtual void OnPropertyChanging([CallerMemberName] string propertyName = null) =>
+            PropertyChanging?.Invoke(this, new PropertyChangingEventArgs(propertyName));
+
+        protected virtual void OnBindingContextChanged() => BindingContextChanged?.Invoke(this, EventArgs.Empty);
+    }
+
+    public partial class Element : BindableObject, IElement
+    {
+        public Element Parent { get; set; }
+        public string AutomationId { get; set; }
+        public string ClassId { get; set; }
+        public string StyleId { get; set; }
+    }
+
+    public partial class NavigableElement : Element { }
+
+    public partial class VisualElement : NavigableElement, IView { }
+
+    public partial class View : VisualElement { }
+
+    public partial class TemplatedView : View { }
+
+    public partial class ContentView : TemplatedView { }
+
+    public abstract partial class Layout : View { }
+
+    public partial class Page : VisualElement { }
+
+    public partial class TemplatedPage : Page { }
+
+    public partial class ContentPage : TemplatedPage { }
+
+    public partial class Application : Element { }
+}
