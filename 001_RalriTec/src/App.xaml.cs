@@ -27,7 +27,7 @@ public partial class App : Application
     public App()
     {
         InitializeComponent();
-        UI.Components.ResourcesProvider.SetResources(Current.Resources);
+        global::UI.Components.ResourcesProvider.SetResources(Current.Resources);
         //override the shake action to prompt log sending
         Accelerometer.ShakeDetected += (_, _) => { ShareLogsHelper.AskShareLogsAsync(); };
         LocalNotificationCenter.Current.NotificationActionTapped += OnNotificationActionTapped;

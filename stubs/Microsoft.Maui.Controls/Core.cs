@@ -31,7 +31,28 @@ namespace Microsoft.Maui.Controls
 
     public partial class Element : BindableObject, IElement
     {
-        public Element Parent { get; set; }
+        private Element _parent;
+        internal readonly List<Element> LogicalChildren = new();
+
+        // Setting the parent hands the parent's BindingContext down and raises Loaded (attached) on visual elements.
+        public Element Parent
+        {
+            get => _parent;
+            set
+            {
+                if (_parent == value) return;
+                _parent?.LogicalChildren.Remove(this);
+                _parent = value;
+                if (value != null)
+                {
+                    value.LogicalChildren.Add(this);
+                    SetInheritedBindingContext(this, value.BindingContext);
+                }
+                OnPropertyChanged(nameof(Parent));
+                (this as VisualElement)?.SetAttached(value != null);
+            }
+        }
+
         public string AutomationId { get; set; }
         public string ClassId { get; set; }
         public string StyleId { get; set; }

@@ -67,6 +67,20 @@ public class UserTimesheetManager : BaseManager<UserTimesheet>, IUserTimesheetMa
             }, UserTimesheetMapper.Map, nameof(UpdateUserTimesheetsAsync), false);
     }
 
+    public async Task<bool> DeleteUserTimesheetsAsync(params int[] userTimesheetIds)
+    {
+        var deleted = await _userTimesheetService.DeleteUserTimesheetsAsync(userTimesheetIds);
+        if (deleted)
+        {
+            foreach (var userTimesheetId in userTimesheetIds)
+            {
+                await CacheService.RemoveAsync(userTimesheetId);
+            }
+        }
+
+        return deleted;
+    }
+
     private async Task<IList<UserTimesheetDto>> GetUserTimesheetsDtos(string username, DateTime fromDate, DateTime toDate)
     {
         return await _userTimesheetService.GetUserTimesheetsAsync(username, fromDate, toDate);

@@ -1,10 +1,5 @@
 using CommunityToolkit.Mvvm.ComponentModel;
-using RalriTec.Domain.Models.ClinicalHours;
-using RalriTec.Domain.Models.Geofences;
-using RalriTec.UI.Base;
-using RalriTec.UI.Geofencing.Map;
 using RalriTec.UI.Menu;
-using RalriTec.UI.MyQuickPass;
 using RalriTec.UI.WebView;
 
 namespace RalriTec

@@ -17,10 +17,30 @@ using UI.Components.Inputs;
 using Microsoft.Maui.Controls.Handlers.Items;
 #endif
 
+using RalriTec.Common.Data.Helpers;
+
 namespace RalriTec;
 
 public static class MauiProgram
 {
+    public static MauiApp CreateMauiApp(IoCContainerFactory.IPlatformInitializer platformInitializer)
+    {
+        RegisterDatePickerHandler();
+
+        var builder = MauiApp.CreateBuilder();
+        builder
+            .UseMauiApp<App>()
+            .ConfigureLocalNotification()
+            .ConfigureFonts(AddFonts)
+            .ConfigureMauiHandlers(ConfigureMauiHandlers);
+
+        IoCContainerFactory.RegisterDependencies(builder.Services, platformInitializer);
+
+        var app = builder.Build();
+        ServiceHelper.Initialize(app.Services);
+        return app;
+    }
+
     private static MauiAppBuilder ConfigureLocalNotification(this MauiAppBuilder builder)
     {
         return builder.UseLocalNotification();

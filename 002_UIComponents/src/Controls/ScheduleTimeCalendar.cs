@@ -5,7 +5,6 @@ using UI.Components.Models;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Controls.Shapes;
 using Microsoft.Maui.Layouts;
-using global::Controls.CustomViews;
 
 public class ScheduleTimeCalendar : AbsoluteLayout
 {

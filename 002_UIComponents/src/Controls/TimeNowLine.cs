@@ -1,4 +1,3 @@
-using Controls.CustomViews.Helpers;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Controls.Shapes;
 using Microsoft.Maui.Layouts;

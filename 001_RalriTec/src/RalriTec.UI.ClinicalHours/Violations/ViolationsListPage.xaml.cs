@@ -34,7 +34,7 @@ public partial class ViolationsListPage : BasePageWithResult<ViolationsListPageV
 			};
 			Grid.SetColumn(roundedButton, 0);
 
-			roundedButton.SetBinding(ImageButton.IsVisibleProperty, new Binding("Violations", converter: (IValueConverter)Application.Current.Resources["IsListNotNullOrEmptyConverter"]));
+			roundedButton.SetBinding(ImageButton.IsVisibleProperty, new Binding("Violations", converter: (IValueConverter)FindResource("IsListNotNullOrEmptyConverter")));
 			
 			var trigger = new DataTrigger(typeof(ImageButton))
 			{

@@ -5,7 +5,7 @@ namespace RalriTec.UI.LocationPermissions;
 
 public partial class LocationPermissionsPage : BasePageWithResult<LocationPermissionsPageViewModel, PermissionStatus, bool>
 {
-    readonly Timer _timer = new(2500);
+    readonly System.Timers.Timer _timer = new(2500);
 
     public LocationPermissionsPage(PermissionStatus permissionStatus) : base(permissionStatus)
     {

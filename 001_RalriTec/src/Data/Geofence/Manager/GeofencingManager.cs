@@ -154,7 +154,7 @@ public class GeofencingManager : IGeofencingManager
 		if (!response.IsSuccessStatusCode || response.Content?.Locations == null)
 		{
 			_logService.LogError($"{nameof(GeofencingManager)} {nameof(GetGeofencingRegionsAsync)} {nameof(response.StatusCode)} {response.StatusCode}");
-			_logService.LogError($"{nameof(GeofencingManager)} {nameof(GetGeofencingRegionsAsync)} {nameof(response.Error)} {response.Error?.Content}");
+			_logService.LogError($"{nameof(GeofencingManager)} {nameof(GetGeofencingRegionsAsync)} {nameof(response.Error)} {(response.Error as ApiException)?.Content}");
 			return null;
 		}
 
@@ -647,7 +647,7 @@ public class GeofencingManager : IGeofencingManager
 	private async Task<bool> IsAlreadyRecorded(GeofenceEventEntity eventEntity)
 	{
 		GeofenceRecordEntity? record = (await _geofenceRecordsRepository.GetAsync(e => e.Username == _authenticatorManager.Username && e.LocationId == eventEntity.LocationId)).LastOrDefault();
-		return record is { OriginExitTime: null } && record.OriginEnterTime - DateTime.Now < TimeSpan.FromSeconds(15);
+		return record is { OriginExitTime: null } && DateTime.Now - record.OriginEnterTime < TimeSpan.FromSeconds(15);
 	}
 
 	private Task<GeofenceRegionEntity?> GetRegionByIdAsync(int locationId)

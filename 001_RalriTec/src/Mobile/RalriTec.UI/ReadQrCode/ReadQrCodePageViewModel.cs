@@ -90,7 +90,7 @@ public class ReadQrCodePageViewModel : BaseViewModelWithResult<QrCodeResponse>
         }
         catch (Exception ex)
         {
-            LogService.LogError(ex);
+            LogService.Log(ex);
         }
     }
 

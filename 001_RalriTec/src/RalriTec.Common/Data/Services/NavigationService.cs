@@ -101,7 +101,7 @@ public class NavigationService : INavigationService
     #region Geofencing
     public Task NavigateToGeofencingLocationRecordsAsync(GeofenceRegionEntity location)
     {
-        var parameters = new Dictionary<string, object> { { nameof(LocationRecordsPageViewModel.Location), location } };
+        var parameters = new Dictionary<string, object> { { nameof(GeofencingLocationRecordsViewModel.Location), location } };
         return Shell.Current.GoToAsync(nameof(GeofencingLocationRecords), parameters); // relative route
     }
 
@@ -242,7 +242,7 @@ public class NavigationService : INavigationService
             navPage = WrapInNavigationPage(page);
        
         await PushModalAsync(navPage);
-        var result = await page.ViewModel.WaitForResult();
+        var result = await page.ViewModel.ResultTask;
         return result;
     }
 

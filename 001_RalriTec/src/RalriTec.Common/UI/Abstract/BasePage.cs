@@ -8,6 +8,12 @@ public abstract partial class BasePage<TViewModel> : ContentPage where TViewMode
     {
     }
 
+    protected BasePage(TViewModel viewModel)
+    {
+        ViewModel = viewModel;
+        BindingContext = viewModel;
+    }
+
     public TViewModel ViewModel { get; }
 }
 

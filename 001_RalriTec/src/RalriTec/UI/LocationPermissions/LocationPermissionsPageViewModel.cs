@@ -9,7 +9,6 @@ using Microsoft.Maui.Storage;
 
 using RalriTec.Common.UI.Abstract;
 using RalriTec.Data.Login.Manager;
-using RalriTec.Data.Login.Requests;
 
 #if IOS || MACCATALYST
 using CoreLocation;
@@ -66,6 +65,16 @@ public class LocationPermissionsPageViewModel : BaseViewModelWithResult<Permissi
     public IAsyncRelayCommand Step3Command { get; }
     public Command CloseCommand { get; }
     public IRelayCommand SettingsCommand { get; }
+
+    public LocationPermissionsPageViewModel(IAuthenticatorManager authenticatorManager)
+    {
+        _authenticatorManager = authenticatorManager;
+        ActionCommand = new AsyncRelayCommand(ActionAsync);
+        Step2Command = new AsyncRelayCommand(Step2);
+        Step3Command = new AsyncRelayCommand(Step3);
+        CloseCommand = new Command(Close);
+        SettingsCommand = new RelayCommand(AppInfo.ShowSettingsUI);
+    }
 
     public override void Prepare(PermissionStatus parameter)
     {

@@ -1,4 +1,3 @@
-using RalriTec.Common.Services.Login;
 using RalriTec.Common.UI.Abstract;
 using Plugin.LocalNotification;
 
@@ -8,6 +7,11 @@ public partial class WebViewPage : BasePage<WebViewPageViewModel>
 {
 	readonly SemaphoreSlim _semaphoreSlim = new SemaphoreSlim(1, 1);
 	bool _webViewInitialized;
+
+	public WebViewPage(WebViewPageViewModel viewModel) : base(viewModel)
+	{
+		InitializeComponent();
+	}
 
 	private void WebView_Navigated(object sender, WebNavigatedEventArgs e)
 	{

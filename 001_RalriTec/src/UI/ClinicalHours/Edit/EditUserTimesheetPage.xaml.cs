@@ -8,7 +8,7 @@ namespace RalriTec.UI.ClinicalHours.Edit;
 
 public partial class EditUserTimesheetPage : BasePageWithResult<EditUserTimesheetPageViewModel, UserTimesheetEntity, bool>
 {
-    public EditUserTimesheetPage()
+    public EditUserTimesheetPage(UserTimesheetEntity userTimesheet) : base(userTimesheet)
     {
         InitializeComponent();
     }

@@ -2,7 +2,6 @@ using System.Collections.ObjectModel;
 using System.Windows.Input;
 using CommunityToolkit.Mvvm.Input;
 using RalriTec.Common.Data.Extensions;
-using RalriTec.Common.Data.Providers;
 using RalriTec.Common.Data.Services;
 using RalriTec.Common.UI.Abstract;
 using RalriTec.Common.UI.Popup.Undo;
@@ -15,6 +14,8 @@ using RalriTec.UI.ClinicalHours.Violations;
 using Syncfusion.Maui.ListView;
 using UI.Components.Models;
 using Mopups.PreBaked.Interfaces;
+using PopUp = RalriTec.UI.ClinicalHours.Delete.DeleteUserTimesheetsPopup;
+using PopUpViewModel = RalriTec.UI.ClinicalHours.Delete.DeleteUserTimesheetsPopupViewModel;
 
 
 namespace RalriTec.UI.ClinicalHours.Submit;

@@ -7,12 +7,6 @@ namespace RalriTec.UI.ClinicalHours.Violations
 {
     public partial class ViolationsListPage : BasePageWithResult<ViolationsListPageViewModel, ViolationListNavigationArgs, bool>
     {
-        public ViolationsListPage(ViolationsListPageViewModel viewModel)
-         : base(viewModel)
-        {
-            this.InitializeComponent();
-        }
-
         private DataTemplate CreateViolationItemTemplate()
         {
             return new DataTemplate(() =>

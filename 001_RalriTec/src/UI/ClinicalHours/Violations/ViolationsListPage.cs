@@ -14,10 +14,10 @@ public partial class ViolationsListPage : BasePageWithResult<ViolationsListPageV
     {
         Resources = new ResourceDictionary();
         Resources.Add("IsListNotNullOrEmptyConverter", new IsListNotNullOrEmptyConverter());
-        Resources.Add("ViolationsTemplate", new DataTemplate(CreateViolationsTemplate));
-        Resources.Add("ViolationsGroupsTemplate", new DataTemplate(CreateViolationsGroupsTemplate));
-        Resources.Add("RotationViolationsItemsTemplate", new DataTemplate(CreateRotationViolationsItemsTemplate));
-        Resources.Add("RotationBlockViolationsTemplate", new DataTemplate(CreateRotationBlockViolationsTemplate));
+        Resources.Add("ViolationsTemplate", CreateViolationItemTemplate());
+        Resources.Add("ViolationsGroupsTemplate", CreateViolationsGroupTemplate());
+        Resources.Add("RotationViolationsItemsTemplate", CreateRotationViolationsItemsTemplate());
+        Resources.Add("RotationBlockViolationsTemplate", CreateRotationBlockViolationsItemTemplate());
 
         Title = "ViolationsListPage";
         BackgroundColor = (Color)FindResource("Secondary60");
@@ -137,6 +137,8 @@ public partial class ViolationsListPage : BasePageWithResult<ViolationsListPageV
 
         Content = mainContent;
     }
+
+    private DataTemplate CreateRotationViolationsItemsTemplate() => new DataTemplate(() => new RotationViolationsItemView());
 
     private object FindResource(string key)
     {

@@ -1,21 +1,10 @@
-using RalriTec.Common.NavigationService;
 using RalriTec.Common.UI.Abstract;
 using RalriTec.Common.UI.Extensions;
 using RalriTec.Data.ClinicalHours.Api.Dto;
-using RalriTec.Data.Extensions;
-using RalriTec.Data.Models;
 using System.Windows.Input;
 using ZXing;
 
 namespace RalriTec.UI.ClinicalHours.Violations;
-
-public partial class ViolationsListPage : BasePageWithResult<ViolationsListPageViewModel, ViolationListNavigationArgs, bool>
-{
-    public ViolationsListPage(ViolationsListPageViewModel viewModel) : base(viewModel)
-    {
-        InitializeComponent();
-    }
-}
 
 public class ViolationsListPageViewModel : BaseViewModelWithResult<ViolationListNavigationArgs, bool>
 {

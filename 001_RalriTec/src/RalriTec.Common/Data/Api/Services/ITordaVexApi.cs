@@ -71,4 +71,10 @@ public interface ITordaVexApi
     [Get("/MyDhTimeSheet/PredefinedExplanations")]
     Task<ApiResponse<PredefinedExplanationDto[]>> GetPredefinedExplanationsAsync([Header("UserName")] string username);
 
+    [Post("/ClinicalHours/UpdateUserTimesheet")]
+    Task<ApiResponse<bool>> UpdateUserTimesheetAsync([Query] string username, [Body] UserTimesheetDto userTimesheet);
+
+    [Post("/ClinicalHours/DeleteUserTimesheets")]
+    Task<ApiResponse<bool>> DeleteUserTimesheetsAsync([Query] string username, [Body] int[] userTimesheetIds);
+
 }

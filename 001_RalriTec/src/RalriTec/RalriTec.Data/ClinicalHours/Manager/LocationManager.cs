@@ -9,7 +9,7 @@ using RalriTec.Data.Login.Manager;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using static RalriTec.Common.Constants.EnumConstants;
+using Location = RalriTec.Data.ClinicalHours.Cache.Location;
 
 namespace RalriTec.Data.ClinicalHours.Manager
 {

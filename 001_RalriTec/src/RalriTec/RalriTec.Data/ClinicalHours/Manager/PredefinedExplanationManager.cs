@@ -9,7 +9,6 @@ using RalriTec.Data.Login.Manager;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using static RalriTec.Common.Constants.EnumConstants;
 
 namespace RalriTec.Data.ClinicalHours.Manager
 {

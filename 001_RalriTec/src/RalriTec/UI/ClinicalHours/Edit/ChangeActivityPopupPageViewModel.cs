@@ -10,7 +10,6 @@ using RalriTec.Common.UI.Popup;
 using RalriTec.Data.ClinicalHours.Manager;
 using RalriTec.Data.ClinicalHours.Manager.Entity;
 using Mopups.PreBaked.Interfaces;
-using RalriTec.Common.UI.Base;
 
 namespace RalriTec.UI.ClinicalHours.Edit;
 

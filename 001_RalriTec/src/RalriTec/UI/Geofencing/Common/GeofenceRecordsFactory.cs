@@ -9,7 +9,7 @@ namespace RalriTec.UI.Geofencing.Common
 {
     public static class GeofenceRecordsFactory
     {
-        public static IEnumerable<GeofenceRecord> Produce(List<GeofenceRecordEntity> records,
+        public static IEnumerable<GeofenceRecord> Produce(this List<GeofenceRecordEntity> records,
             List<GeofenceRegionEntity> regions, Func<GeofenceRecord, Task<bool>> editRecordFunc, Action<GeofenceRecord> deleteRecordAction)
         {
             foreach (GeofenceRecordEntity record in records)

@@ -1,8 +1,4 @@
-using RalriTec.Abstract;
-using RalriTec.Common.Settings;
 using RalriTec.Common.UI.Abstract;
-using RalriTec.Resources.Localization.NonDependencyResources;
-using RalriTec.UI.Geofencing.GeofenceHistory;
 
 
 

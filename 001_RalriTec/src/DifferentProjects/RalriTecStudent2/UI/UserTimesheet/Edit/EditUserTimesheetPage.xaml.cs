@@ -15,14 +15,6 @@ public static class DateTimeEx
         return new DateTime(dateTime.Year, dateTime.Month, dateTime.Day, timeSpan.Hours, timeSpan.Minutes, timeSpan.Seconds, timeSpan.Milliseconds);
     }
 }
-public partial class EditUserTimesheetPage : BasePageWithResult<EditUserTimesheetPageViewModel, UserTimesheetEntity, bool>
-{
-	public EditUserTimesheetPage(EditUserTimesheetPageViewModel viewModel) : base(viewModel)
-	{
-		InitializeComponent();
-	}
-}
-
 public partial class EditUserTimesheetPageViewModel : BaseViewModelWithResult<UserTimesheetEntity, bool>
 {
     private readonly IPreBakedMopupService _mopupService;

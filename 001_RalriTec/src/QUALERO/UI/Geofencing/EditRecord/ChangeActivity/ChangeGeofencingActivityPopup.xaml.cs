@@ -2,8 +2,6 @@ using CommunityToolkit.Mvvm.Input;
 using Mopups.Pages;
 using Mopups.PreBaked.Interfaces;
 using RalriTec.Common.Data.Helpers;
-using RalriTec.Common.UI.View;
-using RalriTec.Common.UI.ViewModel;
 using RalriTec.Data.Geofence.Manager.Entity;
 
 namespace RalriTec.UI.Geofencing.EditRecord.ChangeActivity;

@@ -6,13 +6,10 @@ using RalriTec.Common.Data.Cache.SqLite;
 using RalriTec.Common.Data.Services;
 using RalriTec.Common.UI;
 using RalriTec.Common.UI.Abstract;
-using RalriTec.Common.UI.Popup.Loader;
 using RalriTec.Common.UI.Popup.Undo;
-using RalriTec.Common.UI.Services;
 using RalriTec.Data.Geofence.Manager;
 using RalriTec.Data.Geofence.Manager.Entity;
 using RalriTec.Data.Login.Manager;
-using RalriTec.UI.Geofencing.Details;
 using RalriTec.UI.Geofencing.EditRecord;
 using RalriTec.UI.Geofencing.Common;
 using CommunityToolkit.Mvvm.Input;
@@ -44,6 +41,24 @@ public class GeofencingTabsPageViewModel : BaseViewModel
     public List<GeofenceRegionEntity> Regions { get; set; }
     public ObservableCollection<GeofenceRecord> Records { get { return _records; } set { SetProperty(ref _records, value); } }
     public GeofenceRecord SelectedRecord { get { return _selectedRecord; } set { SetProperty(ref _selectedRecord, value); } }
+
+    public GeofencingTabsPageViewModel(IRepository<GeofenceRegionEntity> geofenceRegionRepository,
+        IRepository<GeofenceRecordEntity> geofenceRecordRepository,
+        IAuthenticatorManager authenticatorManager,
+        IGeofencingManager geofencingManager,
+        ILocalNotificationsService localNotificationsService)
+    {
+        _geofenceRegionRepository = geofenceRegionRepository;
+        _geofenceRecordRepository = geofenceRecordRepository;
+        _authenticatorManager = authenticatorManager;
+        _geofencingManager = geofencingManager;
+        _localNotificationsService = localNotificationsService;
+        SelectLocationsTabCommand = new RelayCommand(SelectLocationsTab);
+        SelectEventsTabCommand = new RelayCommand(SelectEventsTab);
+        RefreshEventsCommand = new AsyncRelayCommand(RefreshEventsAsync);
+        SelectRecordCommand = new AsyncRelayCommand<GeofenceRecord>(SelectRecord);
+        CloseCommand = new AsyncRelayCommand(() => Application.Current!.MainPage!.Navigation.PopModalAsync());
+    }
 
     public override async Task InitializeAsync()
     {

@@ -6,4 +6,5 @@ public interface IUserTimesheetService
 {
     Task<IList<UserTimesheetDto>> GetUserTimesheetsAsync(string username, DateTime fromDate, DateTime toDate);
     Task<UserTimesheetDto> UpdateUserTimesheetAsync(UserTimesheetDto userTimesheetDto);
+    Task<bool> DeleteUserTimesheetsAsync(int[] userTimesheetIds);
 }

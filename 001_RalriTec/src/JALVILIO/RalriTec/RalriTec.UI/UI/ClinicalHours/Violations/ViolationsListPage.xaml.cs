@@ -2,19 +2,11 @@ using RalriTec.Common.UI.Abstract;
 using System;
 using Microsoft.Extensions.DependencyInjection;
 using RalriTec.Common.UI.Controls;
-using RalriTec.Database.Data.Enums;
-using RalriTec.DataObjects.Models;
 
 namespace RalriTec.UI.ClinicalHours.Violations;
 
-[XamlCompilation(XamlCompilationOptions.Compile)]
 public partial class ViolationsListPage : BasePageWithResult<ViolationsListPageViewModel, ViolationListNavigationArgs, bool>
 {
-    public ViolationsListPage(ViolationsListPageViewModel viewModel) : base(viewModel)
-    {
-        InitializeComponent();
-    }
-
     private DataTemplate CreateRotationBlockViolationsItemTemplate()
     {
         return new DataTemplate(() =>

@@ -1,0 +1,7 @@
+using Mopups.Pages;
+
+namespace RalriTec.Common.UI.Popup;
+
+public class BasePopupPage : PopupPage
+{
+}

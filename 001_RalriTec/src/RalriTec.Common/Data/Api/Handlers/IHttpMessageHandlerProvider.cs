@@ -1,0 +1,6 @@
+namespace RalriTec.Common.Data.Api.Handlers;
+
+public interface IHttpMessageHandlerProvider
+{
+    HttpMessageHandler CreateHttpMessageHandler();
+}

@@ -1,0 +1,5 @@
+namespace RalriTec.Common.Data.Cache.SqLite;
+
+public interface IEntity
+{
+}

@@ -1,0 +1,8 @@
+namespace UI.Components.Controls
+{
+    public enum ScrollTypeEnum
+    {
+        User,
+        Programmatically
+    }
+}

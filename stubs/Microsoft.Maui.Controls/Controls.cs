@@ -1,0 +1,172 @@
+// Stand-in for the leaf controls of Microsoft.Maui.Controls the project names (entry, buttons, pickers, item views, web view, map):
+// values and bindable properties only, nothing is drawn.
+using System.Collections;
+using System.Net;
+using System.Windows.Input;
+
+namespace Microsoft.Maui.Controls
+{
+    public class Entry : View
+    {
+        public static readonly BindableProperty TextProperty = BindableProperty.Create(nameof(Text), typeof(string), typeof(Entry), null, BindingMode.TwoWay);
+
+        public string Text { get => (string)GetValue(TextProperty); set => SetValue(TextProperty, value); }
+        public bool IsPassword { get; set; }
+    }
+
+    public class Button : View
+    {
+        public static readonly BindableProperty CommandProperty = BindableProperty.Create(nameof(Command), typeof(ICommand), typeof(Button));
+
+        public ICommand Command { get => (ICommand)GetValue(CommandProperty); set => SetValue(CommandProperty, value); }
+        public string Text { get; set; }
+        public double FontSize { get; set; }
+    }
+
+    public class ImageButton : View
+    {
+        public static readonly BindableProperty CommandProperty = BindableProperty.Create(nameof(Command), typeof(ICommand), typeof(ImageButton));
+        public static readonly BindableProperty SourceProperty = BindableProperty.Create(nameof(Source), typeof(ImageSource), typeof(ImageButton));
+
+        public ICommand Command { get => (ICommand)GetValue(CommandProperty); set => SetValue(CommandProperty, value); }
+        public ImageSource Source { get => (ImageSource)GetValue(SourceProperty); set => SetValue(SourceProperty, value); }
+        public Thickness Padding { get; set; }
+        public int CornerRadius { get; set; }
+    }
+
+    public class CheckBox : View
+    {
+        public static readonly BindableProperty IsCheckedProperty = BindableProperty.Create(nameof(IsChecked), typeof(bool), typeof(CheckBox), false, BindingMode.TwoWay);
+
+        public bool IsChecked { get => (bool)GetValue(IsCheckedProperty); set => SetValue(IsCheckedProperty, value); }
+    }
+
+    public class DatePicker : View
+    {
+        public static readonly BindableProperty DateProperty = BindableProperty.Create(nameof(Date), typeof(DateTime), typeof(DatePicker), null, BindingMode.TwoWay,
+            defaultValueCreator: _ => DateTime.Today);
+
+        public DateTime Date { get => (DateTime)GetValue(DateProperty); set => SetValue(DateProperty, value); }
+    }
+
+    public class TimePicker : View
+    {
+        public static readonly BindableProperty TimeProperty = BindableProperty.Create(nameof(Time), typeof(TimeSpan), typeof(TimePicker), null, BindingMode.TwoWay);
+
+        public TimeSpan Time { get => (TimeSpan)GetValue(TimeProperty); set => SetValue(TimeProperty, value); }
+    }
+
+    public class Border : View { }
+
+    public class RadioButton : View { }
+
+    public class ItemsView : View
+    {
+        public IEnumerable ItemsSource { get; set; }
+    }
+
+    public class ItemsViewScrolledEventArgs : EventArgs
+    {
+        public double VerticalOffset { get; set; }
+        public int LastVisibleItemIndex { get; set; }
+    }
+
+    public class SelectableItemsView : ItemsView
+    {
+        public object SelectedItem { get; set; }
+    }
+
+    public class CollectionView : SelectableItemsView { }
+
+    public class CarouselView : ItemsView
+    {
+        public int Position { get; set; }
+        public IndicatorView IndicatorView { get; set; }
+    }
+
+    public class PositionChangedEventArgs : EventArgs { }
+
+    public class IndicatorView : View { }
+
+    public abstract class WebViewSource { }
+
+    public class UrlWebViewSource : WebViewSource
+    {
+        public string Url { get; set; }
+    }
+
+    public class HtmlWebViewSource : WebViewSource
+    {
+        public string Html { get; set; }
+        public string BaseUrl { get; set; }
+    }
+
+    public enum WebNavigationEvent { Back, Forward, NewPage, Refresh }
+
+    public enum WebNavigationResult { Success, Cancel, Timeout, Failure }
+
+    public class WebNavigationEventArgs(WebNavigationEvent navigationEvent, WebViewSource source, string url) : EventArgs
+    {
+        public WebNavigationEvent NavigationEvent { get; } = navigationEvent;
+        public WebViewSource Source { get; } = source;
+        public string Url { get; } = url;
+    }
+
+    public class WebNavigatingEventArgs(WebNavigationEvent navigationEvent, WebViewSource source, string url)
+        : WebNavigationEventArgs(navigationEvent, source, url)
+    {
+        public bool Cancel { get; set; }
+    }
+
+    public class WebNavigatedEventArgs(WebNavigationEvent navigationEvent, WebViewSource source, string url, WebNavigationResult result)
+        : WebNavigationEventArgs(navigationEvent, source, url)
+    {
+        public WebNavigationResult Result { get; } = result;
+    }
+
+    // Keeps its source and the history of sources shown; fetching and showing pages (and raising Navigating / Navigated) is not done yet.
+    public class WebView : View
+    {
+        public static readonly BindableProperty SourceProperty = BindableProperty.Create(nameof(Source), typeof(WebViewSource), typeof(WebView),
+            propertyChanged: (b, _, n) => ((WebView)b).Load((WebViewSource)n, WebNavigationEvent.NewPage));
+
+        private readonly List<WebViewSource> _history = new();
+
+        public WebViewSource Source { get => (WebViewSource)GetValue(SourceProperty); set => SetValue(SourceProperty, value); }
+        public CookieContainer Cookies { get; set; }
+        public bool CanGoBack => _history.Count > 1;
+
+        public event EventHandler<WebNavigatingEventArgs> Navigating;
+        public event EventHandler<WebNavigatedEventArgs> Navigated;
+
+        public void Reload() => Load(Source, WebNavigationEvent.Refresh);
+
+        public void GoBack()
+        {
+            if (!CanGoBack) return;
+            _history.RemoveAt(_history.Count - 1);
+            Load(_history[^1], WebNavigationEvent.Back);
+        }
+
+        public void Eval(string script) => EvaluateJavaScriptAsync(script);
+
+        public Task<string> EvaluateJavaScriptAsync(string script) => Task.FromResult<string>(null);
+
+        // Where the page at the source will be fetched and Navigating / Navigated raised.
+        private void Load(WebViewSource source, WebNavigationEvent navigationEvent)
+        {
+            if (source != null && navigationEvent == WebNavigationEvent.NewPage) _history.Add(source);
+        }
+    }
+
+    public static class VisualStateManager
+    {
+        // No visual state groups are realised from the XAML, so no state can be entered.
+        public static bool GoToState(VisualElement visualElement, string name) => false;
+    }
+}
+
+namespace Microsoft.Maui.Controls.Maps
+{
+    public class Map : View { }
+}

@@ -1,0 +1,89 @@
+// Stand-in for Microsoft.Maui.Dispatching: work is dispatched on the calling thread; timers tick on a System.Threading.Timer.
+namespace Microsoft.Maui.Dispatching
+{
+    public interface IDispatcher
+    {
+        bool IsDispatchRequired { get; }
+        bool Dispatch(Action action);
+        bool DispatchDelayed(TimeSpan delay, Action action);
+        IDispatcherTimer CreateTimer();
+    }
+
+    public interface IDispatcherTimer
+    {
+        TimeSpan Interval { get; set; }
+        bool IsRepeating { get; set; }
+        bool IsRunning { get; }
+        event EventHandler Tick;
+        void Start();
+        void Stop();
+    }
+
+    public sealed class Dispatcher : IDispatcher
+    {
+        private static readonly Dispatcher Shared = new();
+
+        public static IDispatcher GetForCurrentThread() => Shared;
+
+        public bool IsDispatchRequired => false;
+
+        public bool Dispatch(Action action)
+        {
+            action();
+            return true;
+        }
+
+        public bool DispatchDelayed(TimeSpan delay, Action action)
+        {
+            Task.Delay(delay).ContinueWith(_ => action(), TaskScheduler.Default);
+            return true;
+        }
+
+        public IDispatcherTimer CreateTimer() => new Timer();
+
+        // Ticks one at a time: the next interval starts when a tick's handlers have returned.
+        private sealed class Timer : IDispatcherTimer
+        {
+            private System.Threading.Timer _timer;
+
+            public TimeSpan Interval { get; set; }
+            public bool IsRepeating { get; set; } = true;
+            public bool IsRunning { get; private set; }
+            public event EventHandler Tick;
+
+            public void Start()
+            {
+                if (IsRunning) return;
+                IsRunning = true;
+                _timer = new System.Threading.Timer(_ => Fire(), null, Interval, Timeout.InfiniteTimeSpan);
+            }
+
+            public void Stop()
+            {
+                IsRunning = false;
+                _timer?.Dispose();
+                _timer = null;
+            }
+
+            private void Fire()
+            {
+                if (!IsRunning) return;
+                Tick?.Invoke(this, EventArgs.Empty);
+                if (IsRunning && IsRepeating) _timer?.Change(Interval, Timeout.InfiniteTimeSpan);
+                else Stop();
+            }
+        }
+    }
+
+    public static class DispatcherExtensions
+    {
+        // Calls back every interval until the callback returns false.
+        public static void StartTimer(this IDispatcher dispatcher, TimeSpan interval, Func<bool> callback)
+        {
+            var timer = dispatcher.CreateTimer();
+            timer.Interval = interval;
+            timer.Tick += (_, _) => { if (!callback()) timer.Stop(); };
+            timer.Start();
+        }
+    }
+}

@@ -1,0 +1,18 @@
+// Stand-in for Microsoft.Maui.Controls.Xaml's attributes that code-behind files carry (no XAML is compiled at run time).
+namespace Microsoft.Maui.Controls.Xaml
+{
+    [Flags]
+    public enum XamlCompilationOptions { Skip = 1, Compile = 2 }
+
+    [AttributeUsage(AttributeTargets.Assembly | AttributeTargets.Module | AttributeTargets.Class)]
+    public sealed class XamlCompilationAttribute(XamlCompilationOptions xamlCompilationOptions) : Attribute
+    {
+        public XamlCompilationOptions XamlCompilationOptions { get; } = xamlCompilationOptions;
+    }
+
+    [AttributeUsage(AttributeTargets.Class)]
+    public sealed class XamlFilePathAttribute(string filePath = "") : Attribute
+    {
+        public string FilePath { get; } = filePath;
+    }
+}
