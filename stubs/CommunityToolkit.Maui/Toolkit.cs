@@ -44,4 +44,3 @@ namespace CommunityToolkit.Maui.Views { internal static class NamespaceMarker { 
 namespace CommunityToolkit.Maui.ApplicationModel { internal static class NamespaceMarker { } }
 namespace CommunityToolkit.Maui.Behaviors { internal static class NamespaceMarker { } }
 namespace CommunityToolkit.Maui.Extensions { internal static class NamespaceMarker { } }
-namespace CommunityToolkit.Maui.Markup { internal static class NamespaceMarker { } }

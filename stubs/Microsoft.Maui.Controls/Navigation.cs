@@ -22,25 +22,30 @@ namespace Microsoft.Maui.Controls
             get => _mainPage;
             set
             {
-                if (_mainPage == value) return;
-                foreach (var page in _modalStack.Append(_mainPage).OfType<Page>()) page.Parent = null;
-                _modalStack.Clear();
-                _mainPage = value;
-                if (value != null) value.Parent = this;
+                lock (_modalStack)
+                {
+                    if (_mainPage == value) return;
+                    foreach (var page in _modalStack.Append(_mainPage).OfType<Page>()) page.Parent = null;
+                    _modalStack.Clear();
+                    _mainPage = value;
+                    if (value != null) value.Parent = this;
+                }
                 UpdateShownPages();
             }
         }
 
-        internal IReadOnlyList<Page> ModalStack => _modalStack;
-
-        // Host: the app's window is created, so its pages start being shown.
-        public void OpenWindow()
+        internal IReadOnlyList<Page> ModalStack
         {
+            get { lock (_modalStack) return _modalStack.ToList(); }
+        }
+
+        // Host: the app's window is created; OnStart runs, then the pages start being shown.
+        public void SendStart()
+        {
+            OnStart();
             _windowOpen = true;
             UpdateShownPages();
         }
-
-        public void SendStart() => OnStart();
 
         public void SendSleep() => OnSleep();
 
@@ -49,8 +54,8 @@ namespace Microsoft.Maui.Controls
         // Host: the person presses the phone's back button.
         public bool SendBackButtonPressed()
         {
-            if (_modalStack.Count == 0) return _mainPage?.SendBackButtonPressed() ?? false;
-            if (!_modalStack[^1].SendBackButtonPressed()) PopModal();
+            if (ModalStack.LastOrDefault() is not { } modal) return _mainPage?.SendBackButtonPressed() ?? false;
+            if (!modal.SendBackButtonPressed()) PopModal();
             return true;
         }
 
@@ -62,30 +67,39 @@ namespace Microsoft.Maui.Controls
 
         internal void PushModal(Page page)
         {
-            _modalStack.Add(page);
+            lock (_modalStack) _modalStack.Add(page);
             page.Parent = this;
             UpdateShownPages();
         }
 
         internal Page PopModal()
         {
-            if (_modalStack.Count == 0) return null;
-            var page = _modalStack[^1];
-            _modalStack.RemoveAt(_modalStack.Count - 1);
+            Page page;
+            lock (_modalStack)
+            {
+                if (_modalStack.Count == 0) return null;
+                page = _modalStack[^1];
+                _modalStack.RemoveAt(_modalStack.Count - 1);
+            }
             page.Parent = null;
             UpdateShownPages();
             return page;
         }
 
-        // The pages shown run from the top modal page (or the main page) down through NavigationPage / Shell to the current page.
+        // The pages shown run from the top modal page (or the main page) down through NavigationPage / Shell to the current page;
+        // the pages that leave it disappear, the page now on top is printed, and the pages that join it appear.
         internal void UpdateShownPages()
         {
             var chain = new List<Page>();
-            if (_windowOpen)
-                for (var page = _modalStack.Count > 0 ? _modalStack[^1] : _mainPage; page != null && !chain.Contains(page); page = page.ShownChild)
-                    chain.Add(page);
-            var old = _shown;
-            _shown = chain;
+            List<Page> old;
+            lock (_modalStack)
+            {
+                if (_windowOpen)
+                    for (var page = _modalStack.Count > 0 ? _modalStack[^1] : _mainPage; page != null && !chain.Contains(page); page = page.ShownChild)
+                        chain.Add(page);
+                old = _shown;
+                _shown = chain;
+            }
             if (old.LastOrDefault() is { } previous && previous != chain.LastOrDefault()) previous.SendNavigatingFrom();
             for (var i = old.Count - 1; i >= 0; i--)
                 if (!chain.Contains(old[i])) old[i].SendDisappearing();
@@ -228,7 +242,8 @@ namespace Microsoft.Maui.Controls
 
         public Task PushAsync(Page page)
         {
-            (Stack ?? throw new InvalidOperationException("PushAsync is not supported globally on Android, please use a NavigationPage.")).Push(page);
+            if (Stack is not { } stack) return Task.FromException(new InvalidOperationException("PushAsync is not supported globally on Android, please use a NavigationPage."));
+            stack.Push(page);
             Application.Current?.UpdateShownPages();
             return Task.CompletedTask;
         }

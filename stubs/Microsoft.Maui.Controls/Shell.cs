@@ -54,7 +54,19 @@ namespace Microsoft.Maui.Controls
 
         public Task GoToAsync(ShellNavigationState state, IDictionary<string, object> parameters)
         {
-            var location = state.Text;
+            try
+            {
+                Navigate(state.Text, parameters);
+                return Task.CompletedTask;
+            }
+            catch (Exception e)
+            {
+                return Task.FromException(e);
+            }
+        }
+
+        private void Navigate(string location, IDictionary<string, object> parameters)
+        {
             var queryStart = location.IndexOf('?');
             var query = new Dictionary<string, object>();
             if (queryStart >= 0)
@@ -77,7 +89,6 @@ namespace Microsoft.Maui.Controls
             }
             if (query.Count > 0 && CurrentPage is { } page) Routing.ApplyQuery(page, query);
             Application.Current?.UpdateShownPages();
-            return Task.CompletedTask;
         }
 
         // Makes the item / section / content whose routes best match the first segments current; returns how many segments they used.
@@ -121,15 +132,9 @@ namespace Microsoft.Maui.Controls
 
     public class BaseShellItem : NavigableElement
     {
-        private string _route;
+        public string Route { get; set; }
 
-        public string Route
-        {
-            get => _route ?? $"D_FAULT_{GetType().Name}";
-            set => _route = value;
-        }
-
-        internal bool HasRoute => _route != null;
+        internal bool HasRoute => !string.IsNullOrEmpty(Route);
 
         public string Title { get; set; }
     }
@@ -180,15 +185,13 @@ namespace Microsoft.Maui.Controls
 
         public DataTemplate ContentTemplate { get; set; }
 
-        public object Content { get; set; }
-
         // The page is made once, when first shown: from the DI container when the template names a type, as the app's pages take services.
         internal Page Page
         {
             get
             {
                 if (_page != null) return _page;
-                _page = Content as Page ?? (ContentTemplate?.Type is { } type ? Routing.CreateFromServices(type) : ContentTemplate?.CreateContent()) as Page;
+                _page = (ContentTemplate?.Type is { } type ? Routing.CreateFromServices(type) : ContentTemplate?.CreateContent()) as Page;
                 if (_page != null) _page.Parent = this;
                 return _page;
             }

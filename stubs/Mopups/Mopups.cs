@@ -65,6 +65,7 @@ namespace Mopups.Services
         public Task PushAsync(PopupPage page, bool animate = true)
         {
             lock (_stack) _stack.Add(page);
+            page.Parent = Application.Current;
             var text = page.BindingContext?.GetType().GetProperty("Message")?.GetValue(page.BindingContext) as string;
             StandIn.Phone.Show($"Popup: {page.GetType().Name}{(string.IsNullOrEmpty(text) ? "" : $": {text}")}");
             page.SendAppearing();
@@ -85,6 +86,7 @@ namespace Mopups.Services
             if (!removed) return Task.CompletedTask;
             StandIn.Phone.Show($"Popup closed: {page.GetType().Name}");
             page.SendDisappearing();
+            page.Parent = null;
             (page.BindingContext as IPopupResult)?.CloseWithoutResult();
             return Task.CompletedTask;
         }

@@ -1,25 +1,5 @@
-// Stand-in for the Syncfusion.Maui controls the project names: check box, calendar, expander, list view (no drawing, values only).
+// Stand-in for the Syncfusion.Maui controls the project names: calendar, expander, list view (no drawing, values only).
 using Microsoft.Maui.Controls;
-using Microsoft.Maui.Graphics;
-
-namespace Syncfusion.Maui.Buttons
-{
-    public class SfCheckBox : View
-    {
-        public static readonly BindableProperty IsCheckedProperty =
-            BindableProperty.Create(nameof(IsChecked), typeof(bool?), typeof(SfCheckBox), false, BindingMode.TwoWay);
-
-        public bool? IsChecked
-        {
-            get => (bool?)GetValue(IsCheckedProperty);
-            set => SetValue(IsCheckedProperty, value);
-        }
-
-        public Color CheckedColor { get; set; }
-        public Color UncheckedColor { get; set; }
-        public Color TickColor { get; set; }
-    }
-}
 
 namespace Syncfusion.Maui.Calendar
 {
@@ -65,8 +45,6 @@ namespace Syncfusion.Maui.Expander
 
         public ExpanderIconPosition HeaderIconPosition { get; set; } = ExpanderIconPosition.End;
 
-        public bool IsExpanded { get; set; }
-
         private void SetChild(ref View field, View value)
         {
             if (field != null) field.Parent = null;
@@ -89,9 +67,4 @@ namespace Syncfusion.Maui.ListView
         public System.Collections.IEnumerable ItemsSource { get; set; }
         public DataTemplate ItemTemplate { get; set; }
     }
-}
-
-namespace Syncfusion.Maui.Popup
-{
-    internal static class NamespaceMarker { }
 }

@@ -17,7 +17,24 @@ using UI.Components.Inputs;
 using Microsoft.Maui.Controls.Handlers.Items;
 #endif
 
+using Mopups.PreBaked.Services;
 using RalriTec.Common.Data.Helpers;
+using RalriTec.Common.Data.Services;
+using RalriTec.UI.ClinicalHours.Edit;
+using RalriTec.UI.ClinicalHours.FilterPages;
+using RalriTec.UI.ClinicalHours.Submit;
+using RalriTec.UI.ClinicalHours.Violations;
+using RalriTec.UI.Geofencing.ActivityInProgress;
+using RalriTec.UI.Geofencing.EditRecord;
+using RalriTec.UI.Geofencing.LocationRecords;
+using RalriTec.UI.Geofencing.Tabs;
+using RalriTec.UI.LocationPermissions;
+using RalriTec.UI.Login;
+using RalriTec.UI.Login.ForgotPassword;
+using RalriTec.UI.Menu;
+using RalriTec.UI.ReadQrCode;
+using RalriTec.UI.SelectActivityType;
+using RalriTec.UI.WebView;
 
 namespace RalriTec;
 
@@ -35,10 +52,39 @@ public static class MauiProgram
             .ConfigureMauiHandlers(ConfigureMauiHandlers);
 
         IoCContainerFactory.RegisterDependencies(builder.Services, platformInitializer);
+        RegisterViews(builder.Services);
 
         var app = builder.Build();
         ServiceHelper.Initialize(app.Services);
         return app;
+    }
+
+    private static void RegisterViews(IServiceCollection services)
+    {
+        services.AddSingleton(PreBakedMopupService.GetInstance());
+        services.AddSingleton<INavigationService, NavigationService>();
+
+        services.AddTransient<LoginPage>();
+        services.AddTransient<LoginPageViewModel>();
+        services.AddTransient<ForgotPasswordPage>();
+        services.AddTransient<ForgotPasswordPageViewModel>();
+        services.AddTransient<WebViewPage>();
+        services.AddTransient<WebViewPageViewModel>();
+        services.AddTransient<MainMenuViewModel>();
+        services.AddTransient<GeofencingTabsPage>();
+        services.AddTransient<GeofencingTabsPageViewModel>();
+        services.AddTransient<GeofencingLocationRecords>();
+        services.AddTransient<GeofencingLocationRecordsViewModel>();
+        services.AddTransient<SubmitClinicalHoursPage>();
+        services.AddTransient<SubmitClinicalHoursPageViewModel>();
+        services.AddTransient<EditRecordPageViewModel>();
+        services.AddTransient<ActivityInProgressPageViewModel>();
+        services.AddTransient<SelectActivityTypePageViewModel>();
+        services.AddTransient<LocationPermissionsPageViewModel>();
+        services.AddTransient<ReadQrCodePageViewModel>();
+        services.AddTransient<ActivitiesFilterPageViewModel>();
+        services.AddTransient<ViolationsListPageViewModel>();
+        services.AddTransient<EditUserTimesheetPageViewModel>();
     }
 
     private static MauiAppBuilder ConfigureLocalNotification(this MauiAppBuilder builder)

@@ -20,5 +20,5 @@ public static class CommonExtensions
 
     public static bool IsNative(this int menuId) =>
         (MainMenuIdType)menuId == MainMenuIdType.ReviewMyQuickPassLog
-        || (MainMenuIdType)menuId == MainMenuIdType.SubmitClinicalHours && FeatureFlags.EnableNativeClinicalHoursModule;
+        || (MainMenuIdType)menuId == MainMenuIdType.SubmitClinicalHours;
 }
