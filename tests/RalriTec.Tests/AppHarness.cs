@@ -1,0 +1,77 @@
+using Microsoft.AspNetCore.Builder;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Maui;
+using Microsoft.Maui.Controls;
+using Microsoft.Maui.Hosting;
+using Mopups.Services;
+using Plugin.LocalNotification;
+using RalriTec.Platforms.StandIn;
+using StandIn;
+using TordaVexServer;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace RalriTec.Tests;
+
+// Starts the server stand-in on a free loopback port and builds the app as the host does, on a fresh app-data folder.
+public sealed class AppHarness : IAsyncDisposable
+{
+    private readonly WebApplication _server;
+
+    private AppHarness(WebApplication server, MauiApp mauiApp)
+    {
+        _server = server;
+        MauiApp = mauiApp;
+        App = (App)mauiApp.Services.GetRequiredService<IApplication>();
+    }
+
+    public MauiApp MauiApp { get; }
+    public App App { get; }
+    public Store Server => _server.Services.GetRequiredService<Store>();
+    public string BaseUrl => _server.Urls.First();
+
+    public static async Task<AppHarness> StartAsync(bool start = true)
+    {
+        var server = ServerApp.Build([]);
+        server.Urls.Add("http://127.0.0.1:0");
+        await server.StartAsync();
+        Environment.SetEnvironmentVariable("RALRITEC_BASE_URL", server.Urls.First());
+        Phone.AppDataDirectory = Path.Combine(Path.GetTempPath(), "ralritec-tests", Guid.NewGuid().ToString("N"));
+        lock (Phone.Seen) Phone.Seen.Clear();
+        Phone.PermissionStatuses.Clear();
+        Phone.PermissionAnswers.Clear();
+        Phone.ConfirmAnswer = true;
+        BiometricAuthenticationService.Answer = true;
+        LocalNotificationCenter.Shown.Clear();
+        while (MopupService.Instance.PopupStack.Count > 0) await MopupService.Instance.PopAsync();
+        var harness = new AppHarness(server, MauiProgram.CreateMauiApp(new PlatformInitializer()));
+        if (start) harness.App.SendStart();
+        return harness;
+    }
+
+    public T Get<T>() => MauiApp.Services.GetRequiredService<T>();
+
+    public Page MainPage => App.MainPage;
+
+    public static bool Saw(string text)
+    {
+        lock (Phone.Seen) return Phone.Seen.Any(line => line.Contains(text));
+    }
+
+    public static async Task WaitUntil(Func<bool> condition, int timeoutMs = 10000)
+    {
+        var end = DateTime.UtcNow.AddMilliseconds(timeoutMs);
+        while (!condition())
+        {
+            if (DateTime.UtcNow > end) throw new TimeoutException("Condition not met in time");
+            await Task.Delay(20);
+        }
+    }
+
+    public async ValueTask DisposeAsync()
+    {
+        MauiApp.Dispose();
+        await _server.StopAsync();
+        await _server.DisposeAsync();
+    }
+}

@@ -1,0 +1,51 @@
+using RalriTec.Common.Data.Services;
+using RalriTec.UI.Login;
+using RalriTec.UI.Login.ForgotPassword;
+using RalriTec.UI.Menu;
+using RalriTec.UI.WebView;
+using RalriTec.UI.Geofencing.Tabs;
+using RalriTec.UI.Geofencing.LocationRecords;
+using RalriTec.UI.ClinicalHours.Submit;
+using RalriTec.UI.ClinicalHours.Edit;
+using RalriTec.UI.ClinicalHours.FilterPages;
+using RalriTec.UI.ClinicalHours.Violations;
+using RalriTec.UI.Geofencing.ActivityInProgress;
+using RalriTec.UI.Geofencing.EditRecord;
+using RalriTec.UI.LocationPermissions;
+using RalriTec.UI.ReadQrCode;
+using RalriTec.UI.SelectActivityType;
+
+namespace RalriTec.Tests.Start;
+
+public class StartTests
+{
+    [Fact]
+    public async Task App_starts_on_the_login_page_with_its_view_model()
+    {
+        await using var harness = await AppHarness.StartAsync();
+
+        var page = Assert.IsType<LoginPage>(harness.MainPage);
+        Assert.IsType<LoginPageViewModel>(page.BindingContext);
+        Assert.Same(page.ViewModel, page.BindingContext);
+        Assert.True(AppHarness.Saw("Page: LoginPage"));
+    }
+
+    [Fact]
+    public async Task Container_resolves_every_page_and_view_model_the_navigation_creates()
+    {
+        await using var harness = await AppHarness.StartAsync(start: false);
+        var services = harness.MauiApp.Services;
+
+        foreach (var type in new[]
+                 {
+                     typeof(INavigationService), typeof(LoginPage), typeof(ForgotPasswordPage), typeof(WebViewPage), typeof(MainMenuViewModel),
+                     typeof(GeofencingTabsPage), typeof(GeofencingLocationRecords), typeof(SubmitClinicalHoursPage),
+                     typeof(EditRecordPageViewModel), typeof(ActivityInProgressPageViewModel), typeof(SelectActivityTypePageViewModel),
+                     typeof(LocationPermissionsPageViewModel), typeof(ReadQrCodePageViewModel), typeof(ActivitiesFilterPageViewModel),
+                     typeof(ViolationsListPageViewModel), typeof(EditUserTimesheetPageViewModel)
+                 })
+        {
+            Assert.NotNull(services.GetService(type));
+        }
+    }
+}
