@@ -1,5 +1,4 @@
-// Stand-in for the leaf controls of Microsoft.Maui.Controls the project names (entry, buttons, pickers, item views, web view, map):
-// values and bindable properties only, nothing is drawn.
+// Stand-in for the leaf controls of Microsoft.Maui.Controls the project names (entry, buttons, pickers, item views, web view, map): values only.
 using System.Collections;
 using System.Net;
 using System.Windows.Input;

@@ -11,7 +11,6 @@ namespace Microsoft.Maui
     {
         static IPlatformApplication Current { get; set; }
         IServiceProvider Services { get; }
-        IApplication Application { get; }
     }
 }
 
@@ -26,9 +25,6 @@ namespace Microsoft.Maui.Hosting
 
     public sealed partial class MauiAppBuilder
     {
-        private readonly FontCollection _fonts = new();
-        private readonly HandlersCollection _handlers = new();
-
         private MauiAppBuilder() { }
 
         public IServiceCollection Services { get; } = new ServiceCollection();
@@ -44,13 +40,13 @@ namespace Microsoft.Maui.Hosting
 
         public MauiAppBuilder ConfigureFonts(Action<IFontCollection> configureDelegate)
         {
-            configureDelegate?.Invoke(_fonts);
+            configureDelegate?.Invoke(new FontCollection());
             return this;
         }
 
         public MauiAppBuilder ConfigureMauiHandlers(Action<IMauiHandlersCollection> configureDelegate)
         {
-            configureDelegate?.Invoke(_handlers);
+            configureDelegate?.Invoke(new HandlersCollection());
             return this;
         }
 
@@ -71,7 +67,6 @@ namespace Microsoft.Maui.Hosting
         private sealed class PlatformApplication(IServiceProvider services) : IPlatformApplication
         {
             public IServiceProvider Services { get; } = services;
-            public IApplication Application => Services.GetService<IApplication>();
         }
     }
 

@@ -1,5 +1,4 @@
-// Stand-in for Microsoft.Maui.Controls' application and page navigation: Application (main page, modal stack, lifecycle called by the host),
-// Page appearing / disappearing as it becomes or stops being the page shown, INavigation, NavigationPage, ContentPage.Content.
+// Stand-in for Microsoft.Maui.Controls' Application, Page, INavigation and NavigationPage: main page, modal and page stacks, lifecycle and the page shown.
 using Microsoft.Maui.Controls.PlatformConfiguration;
 
 namespace Microsoft.Maui.Controls

@@ -1,5 +1,4 @@
-// Stand-in for Microsoft.Maui.Controls.Shell: items / sections / contents with routes, Routing.RegisterRoute, GoToAsync with absolute ("//a/b"),
-// relative ("route", "..") locations and query parameters (IQueryAttributable, [QueryProperty]), pages created from the app's DI container.
+// Stand-in for Microsoft.Maui.Controls.Shell, Routing and DataTemplate: routes, GoToAsync with query parameters, pages made from the DI container.
 using System.Globalization;
 using System.Reflection;
 using Microsoft.Extensions.DependencyInjection;

@@ -1,5 +1,4 @@
-// Stand-in for Microsoft.Maui.Controls' BindableLayout (a layout's children made from ItemsSource and ItemTemplate)
-// and DataTrigger (setters applied while a bound value equals Value).
+// Stand-in for Microsoft.Maui.Controls' BindableLayout (children made from ItemsSource / ItemTemplate) and DataTrigger (setters while a value matches).
 using System.Collections;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;

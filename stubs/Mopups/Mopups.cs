@@ -1,5 +1,4 @@
-// Stand-in for the Mopups package: popup pages on a popup stack (each one shown is printed), and the PreBaked service that opens
-// a popup with its view model and returns the result the view model closes it with.
+// Stand-in for the Mopups package: a popup stack (each popup shown is printed) and the PreBaked service that returns a popup's result.
 using System.Windows.Input;
 using Microsoft.Maui.Controls;
 using Mopups.Interfaces;

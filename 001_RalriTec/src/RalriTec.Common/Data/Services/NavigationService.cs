@@ -243,6 +243,11 @@ public class NavigationService : INavigationService
        
         await PushModalAsync(navPage);
         var result = await page.ViewModel.ResultTask;
+        if (Navigation!.ModalStack.LastOrDefault() == navPage)
+        {
+            await MainThread.InvokeOnMainThreadAsync(() => Navigation!.PopModalAsync());
+        }
+
         return result;
     }
 
