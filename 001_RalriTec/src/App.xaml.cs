@@ -118,6 +118,7 @@ public partial class App : Application
 
         AppDomain.CurrentDomain.UnhandledException += CurrentDomainOnUnhandledException;
         TaskScheduler.UnobservedTaskException += TaskSchedulerOnUnobservedTaskException;
+        StartDetectingShake();
     }
 
     protected override void OnSleep()
@@ -147,6 +148,7 @@ public partial class App : Application
         {
             TPage homePage => homePage,
             NavigationPage { CurrentPage: TPage } navPage => (TPage)navPage.CurrentPage,
+            Shell { CurrentPage: TPage } shell => (TPage)shell.CurrentPage,
             _ => default
         };
     }

@@ -1,4 +1,4 @@
-// Stand-in for the leaf controls of Microsoft.Maui.Controls the project names (entry, buttons, pickers, item views, web view, map): values only.
+// Stand-in for the leaf controls of Microsoft.Maui.Controls the project names (entry, buttons, pickers, item views, web view, map): values only, but the web view fetches its pages.
 using System.Collections;
 using System.Net;
 using System.Windows.Input;
@@ -123,7 +123,9 @@ namespace Microsoft.Maui.Controls
         public WebNavigationResult Result { get; } = result;
     }
 
-    // Keeps its source and the history of sources shown; fetching and showing pages (and raising Navigating / Navigated) is not done yet.
+    // Setting Source (or following a link) raises Navigating, which may cancel; otherwise the page is fetched over HTTP with the view's
+    // cookie container (redirects followed), its title shown as one line, and Navigated raised with the outcome and the final URL.
+    // No rendering, no scripts.
     public class WebView : View
     {
         public static readonly BindableProperty SourceProperty = BindableProperty.Create(nameof(Source), typeof(WebViewSource), typeof(WebView),
@@ -132,7 +134,7 @@ namespace Microsoft.Maui.Controls
         private readonly List<WebViewSource> _history = new();
 
         public WebViewSource Source { get => (WebViewSource)GetValue(SourceProperty); set => SetValue(SourceProperty, value); }
-        public CookieContainer Cookies { get; set; }
+        public CookieContainer Cookies { get; set; } = new();
         public bool CanGoBack => _history.Count > 1;
 
         public event EventHandler<WebNavigatingEventArgs> Navigating;
@@ -149,12 +151,44 @@ namespace Microsoft.Maui.Controls
 
         public void Eval(string script) => EvaluateJavaScriptAsync(script);
 
-        public Task<string> EvaluateJavaScriptAsync(string script) => Task.FromResult<string>(null);
+        // No script engine: the script is shown as one line, and nothing runs.
+        public Task<string> EvaluateJavaScriptAsync(string script)
+        {
+            StandIn.Phone.Show($"Web view script: {script}");
+            return Task.FromResult<string>(null);
+        }
 
-        // Where the page at the source will be fetched and Navigating / Navigated raised.
+        // The person taps a link in the page shown.
+        public void FollowLink(string url) => Load(new UrlWebViewSource { Url = url }, WebNavigationEvent.NewPage);
+
         private void Load(WebViewSource source, WebNavigationEvent navigationEvent)
         {
-            if (source != null && navigationEvent == WebNavigationEvent.NewPage) _history.Add(source);
+            if (source is not UrlWebViewSource { Url: { } url }) return;
+            var navigating = new WebNavigatingEventArgs(navigationEvent, source, url);
+            Navigating?.Invoke(this, navigating);
+            if (navigating.Cancel) return;
+            if (navigationEvent == WebNavigationEvent.NewPage) _history.Add(source);
+            _ = FetchAsync(source, url, navigationEvent);
+        }
+
+        private async Task FetchAsync(WebViewSource source, string url, WebNavigationEvent navigationEvent)
+        {
+            WebNavigationResult result;
+            try
+            {
+                using var client = new HttpClient(new HttpClientHandler { CookieContainer = Cookies ?? new CookieContainer() });
+                using var response = await client.GetAsync(url);
+                url = response.RequestMessage?.RequestUri?.ToString() ?? url;
+                var title = System.Text.RegularExpressions.Regex.Match(await response.Content.ReadAsStringAsync(), "<title>(.*?)</title>").Groups[1].Value;
+                StandIn.Phone.Show($"Web page: {WebUtility.HtmlDecode(title)} ({(int)response.StatusCode}) {url}");
+                result = WebNavigationResult.Success;
+            }
+            catch (Exception e)
+            {
+                StandIn.Phone.Show($"Web page not loaded: {url} ({e.Message})");
+                result = e is TaskCanceledException ? WebNavigationResult.Timeout : WebNavigationResult.Failure;
+            }
+            Navigated?.Invoke(this, new WebNavigatedEventArgs(navigationEvent, source, url, result));
         }
     }
 

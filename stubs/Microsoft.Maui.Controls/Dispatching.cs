@@ -44,6 +44,8 @@ namespace Microsoft.Maui.Dispatching
         // Ticks one at a time: the next interval starts when a tick's handlers have returned.
         private sealed class Timer : IDispatcherTimer
         {
+            // A running timer is kept alive here, as the platform's loop keeps it, so the garbage collector can't stop it.
+            private static readonly HashSet<Timer> Running = new();
             private System.Threading.Timer _timer;
 
             public TimeSpan Interval { get; set; }
@@ -55,12 +57,14 @@ namespace Microsoft.Maui.Dispatching
             {
                 if (IsRunning) return;
                 IsRunning = true;
+                lock (Running) Running.Add(this);
                 _timer = new System.Threading.Timer(_ => Fire(), null, Interval, Timeout.InfiniteTimeSpan);
             }
 
             public void Stop()
             {
                 IsRunning = false;
+                lock (Running) Running.Remove(this);
                 _timer?.Dispose();
                 _timer = null;
             }

@@ -1,4 +1,4 @@
-// Stand-in for Microsoft.Maui.Controls' VisualElement / View: size, position and look as bindable properties, Loaded when attached,
+// Stand-in for Microsoft.Maui.Controls' VisualElement / View: size, position and look as bindable properties, Loaded when attached (Loading.cs),
 // and a plain layout pass: Layout(Rect) sets X/Y/Width/Height, calls OnSizeAllocated / SizeChanged when the bounds change and
 // arranges the children; a change that moves things (requests, margins, children, layout bounds) lays the tree out again.
 // Also the animations the project calls, which finish at once.
@@ -76,8 +76,9 @@ namespace Microsoft.Maui.Controls
 
         internal void SetAttached(bool attached)
         {
-            IsLoaded = attached;
-            if (attached) Loaded?.Invoke(this, EventArgs.Empty);
+            _loadPending = attached && Parent is View { _arranged: false };
+            IsLoaded = attached && !_loadPending;
+            if (IsLoaded) Loaded?.Invoke(this, EventArgs.Empty);
         }
 
         // One layout pass at a time (timers may call in from other threads); what a pass invalidates is laid out again after it.
@@ -97,7 +98,7 @@ namespace Microsoft.Maui.Controls
                         roots.ForEach(r => r.Place(r.Bounds));
                     }
                 }
-                finally { _inPass = false; Again.Clear(); }
+                finally { _inPass = false; Again.Clear(); RaisePendingLoads(); }
             }
         }
 
@@ -112,6 +113,7 @@ namespace Microsoft.Maui.Controls
                 SizeChanged?.Invoke(this, EventArgs.Empty);
             }
             ArrangeContent(bounds.Size);
+            if (_loadPending) { _loadPending = false; PendingLoads.Add(this); }
         }
 
         // Lays out again, at its current bounds, the outermost element above (or at) this one that has been laid out.

@@ -5,6 +5,10 @@ using Microsoft.Maui.Controls;
 using Microsoft.Maui.Hosting;
 using Mopups.Services;
 using Plugin.LocalNotification;
+using System.Reflection;
+using RalriTec.Common.Data.Manager;
+using RalriTec.Data.Geofence.Manager;
+using RalriTec.Data.Geofence.PlatformService;
 using RalriTec.Platforms.StandIn;
 using StandIn;
 using TordaVexServer;
@@ -44,6 +48,13 @@ public sealed class AppHarness : IAsyncDisposable
         BiometricAuthenticationService.Answer = true;
         LocalNotificationCenter.Shown.Clear();
         while (MopupService.Instance.PopupStack.Count > 0) await MopupService.Instance.PopAsync();
+        // A phone runs one app per process: a prompt that an earlier test's app left waiting must not hold GeofencingManager's
+        // process-wide semaphores for the apps built after it.
+        foreach (var field in typeof(GeofencingManager).GetFields(BindingFlags.NonPublic | BindingFlags.Static))
+        {
+            if (field.GetValue(null) is SemaphoreSlim { CurrentCount: 0 } semaphore) semaphore.Release();
+        }
+
         var harness = new AppHarness(server, MauiProgram.CreateMauiApp(new PlatformInitializer()));
         if (start) harness.App.SendStart();
         return harness;
@@ -68,9 +79,19 @@ public sealed class AppHarness : IAsyncDisposable
         }
     }
 
+    // Leaves nothing waiting: the pages and popups the test left open are closed and the session ends. The container stays
+    // alive, as background work that outlives the test still logs through it; only the phone's location stops reaching it.
     public async ValueTask DisposeAsync()
     {
-        MauiApp.Dispose();
+        for (var i = 0; i < 10 && App.MainPage?.Navigation.ModalStack.Count > 0; i++)
+        {
+            App.SendBackButtonPressed();
+            await Task.Delay(50);
+        }
+
+        while (MopupService.Instance.PopupStack.Count > 0) await MopupService.Instance.PopAsync();
+        Get<ISessionManager>().EndSession();
+        (Get<IGeofencingService>() as IDisposable)?.Dispose();
         await _server.StopAsync();
         await _server.DisposeAsync();
     }

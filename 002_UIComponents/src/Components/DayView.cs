@@ -86,7 +86,11 @@ namespace UI.Components.Controls
 
         public void SetEvents(List<DragNDropView> events)
         {
-            Events = events;
+            events.ForEach(AddEvent);
+            if (CustomHeight > 0 && Y > 0)
+            {
+                events.ForEach(ev => ev.SetPosition(Y + ev.EventModel.StartDate.Hour * (CustomHeight / 24) + ev.EventModel.StartDate.Minute));
+            }
         }
 
         public void SetTimeLine(TimeNowLine timeLine)

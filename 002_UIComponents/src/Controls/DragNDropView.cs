@@ -56,6 +56,7 @@ public class DragNDropView : Frame
     public void SetPosition(double y)
     {
         AbsoluteLayout.SetLayoutBounds(this, new Rect(0, y, 1, EventModel.DurationMinutes));
+        TranslationY = 0;
     }
 
     private void CreateTempDnDView()

@@ -244,7 +244,7 @@ public class CalendarControl : Grid
                     dayView.SetTimeLine(TimeLine);
                 }
 
-                var list = Events.Where(x => x.StartDate.Day == dayView.Date.Day).ToList();
+                var list = Events.Where(x => x.StartDate.Date == dayView.Date.Date).ToList();
                 dayView.SetEvents(list);
             }
         }

@@ -20,7 +20,7 @@ namespace UI.Components.Controls
                     if (old != null)
                     {
                         old.CollectionChanged -= control.Events_CollectionChanged;
-                        control._daysStackLayout.Children.Clear();
+                        control._dragNDropContent.Children.Clear();
                     }
                     var v = newValue as ObservableCollection<BaseDragNDropModel>;
                     if (v != null)

@@ -17,6 +17,9 @@ public static class UrlConstants
         public const string DownloadQuery = "/Download?";
         public const string CommentDownloads = "/CommentDownloads";
         public const string HomeDownloadWithIdQuery = "/Home/Download?id=";
+        public const string ScanQrCode = "/Mobile/Native/ScanQrCode";
+        public const string MyQuickPass = "/Mobile/Native/MyQuickPass";
+        public const string LogOff = "/Account/LogOff";
     }
 
     public static class Parameter

@@ -27,7 +27,7 @@ public class LocalNotificationsService : ILocalNotificationsService
     
     public Task ShowNotification(string id, string title, string body, string returningData, string regionId, RalriTec.Data.Geofence.Manager.Entity.ActivityTypeEntity[] activities)
     {
-        return ShowNotification(id, title, body, null);
+        return ShowNotification(id, title, body, returningData);
     }
 
     public async Task CheckPermissionsAsync()

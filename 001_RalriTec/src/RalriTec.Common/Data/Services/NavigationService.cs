@@ -154,7 +154,7 @@ public class NavigationService : INavigationService
         }
 
         var page = new GeofencingTabsPage(ServiceHelper.GetService<GeofencingTabsPageViewModel>(), true);
-        return PushModalAsync(page);
+        return PushModalAsync(WrapInNavigationPage(page));
     }
 
     #endregion

@@ -4,8 +4,11 @@ namespace RalriTec.Common.UI.Abstract;
 
 public abstract partial class BasePage<TViewModel> : ContentPage where TViewModel : BaseViewModel
 {
+    private Task? _initialization;
+
     protected override void OnAppearing()
     {
+        _initialization ??= ViewModel?.InitializeAsync();
         ViewModel?.OnViewAppearing();
     }
 

@@ -1,3 +1,4 @@
+using RalriTec.Common.Data.Constants;
 using RalriTec.Common.UI.Abstract;
 using Plugin.LocalNotification;
 
@@ -11,6 +12,20 @@ public partial class WebViewPage : BasePage<WebViewPageViewModel>
 	public WebViewPage(WebViewPageViewModel viewModel) : base(viewModel)
 	{
 		InitializeComponent();
+
+		WebView.CancelNavigationWhenUrlContains(UrlConstants.Route.Download, UrlConstants.Route.CommentDownloads,
+			UrlConstants.Route.ScanQrCode, UrlConstants.Route.MyQuickPass, UrlConstants.Route.LogOff);
+		WebView.RegisterCommandForUrl(UrlConstants.Route.Download, ViewModel.PreviewFileCommand);
+		WebView.RegisterCommandForUrl(UrlConstants.Route.CommentDownloads, ViewModel.PreviewFileCommand);
+		WebView.RegisterCommandForUrl(UrlConstants.Route.ScanQrCode, ViewModel.ReadQrCodeWebCommand);
+		WebView.RegisterCommandForUrl(UrlConstants.Route.MyQuickPass, ViewModel.GoToGeofencingPageCommand);
+		WebView.RegisterCommandForUrl(UrlConstants.Route.LogOff, ViewModel.LogOutCommand);
+		ViewModel.GoWebViewBackInteraction = new RelayCommand(WebView.GoBack);
+		ViewModel.ReloadInteraction = new RelayCommand(WebView.Reload);
+
+		// The XAML's Cookies (OneWayToSource) and Source (TwoWay) bindings
+		ViewModel.Cookies = WebView.Cookies;
+		WebView.SetBinding(Microsoft.Maui.Controls.WebView.SourceProperty, new Binding(nameof(ViewModel.Url), BindingMode.TwoWay, source: ViewModel));
 	}
 
 	private void WebView_Navigated(object sender, WebNavigatedEventArgs e)

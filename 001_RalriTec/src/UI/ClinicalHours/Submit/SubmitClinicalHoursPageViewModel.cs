@@ -201,14 +201,24 @@ public class SubmitClinicalHoursPageViewModel : BaseViewModel
     private async Task DateFilterTapped()
     {
         DateFilterValue = await _mopupService.PushAsync<ChangeDateRangePopupPageViewModel, ChangeDateRangePopupPage, DateRangeModel>(new ChangeDateRangePopupPageViewModel(_mopupService, DateFilterValue));
+        await LoadUserTimesheetsAsync();
+    }
+
+    private async Task LoadUserTimesheetsAsync()
+    {
         var models = await _userTimesheetManager.GetUserTimesheetsAsync(_authenticatorManager.Username, DateFilterValue.FromDate, DateFilterValue.ToDate);
-        UserTimesheetsModels = new ObservableCollection<UserTimesheetEntity>(models);
+        _allUserTimesheetsModels = [..models];
+        FilterUserTimesheets();
     }
 
     private async Task ActivitiesFilterTapped()
     {
-        ActivityFilterValue = await NavigationService.NavigateToActivitiesFilterPageAsync(ActivityFilterValue);
-        
+        ActivityFilterValue = await NavigationService.NavigateToActivitiesFilterPageAsync(ActivityFilterValue) ?? ActivityFilterValue;
+        FilterUserTimesheets();
+    }
+
+    private void FilterUserTimesheets()
+    {
         var data = _allUserTimesheetsModels.AsEnumerable();
         
         if (ActivityFilterValue.IsMyQuickPass)
@@ -266,18 +276,34 @@ public class SubmitClinicalHoursPageViewModel : BaseViewModel
 
     private Task DeleteUserTimesheets()
     {
-        void Undo() { }
-
-        Task Execute()
-        {
-            return Task.CompletedTask;
-        }
+        var checkedUserTimesheets = UserTimesheetsModels.Where(ut => ut.IsChecked).ToList();
 
         ExitDeleteMode();
         HideDeletePopup();
-        UndoPopup.Show("X Activities Deleted", Undo, Execute, 5000);
+        DeleteWithUndo(checkedUserTimesheets);
         
         return Task.CompletedTask;
+    }
+
+    private void DeleteWithUndo(List<UserTimesheetEntity> userTimesheets)
+    {
+        var shownUserTimesheets = UserTimesheetsModels.ToList();
+        var allUserTimesheets = _allUserTimesheetsModels;
+
+        void Undo()
+        {
+            UserTimesheetsModels = new ObservableCollection<UserTimesheetEntity>(shownUserTimesheets);
+            _allUserTimesheetsModels = allUserTimesheets;
+        }
+
+        Task Execute()
+        {
+            return _userTimesheetManager.DeleteUserTimesheetsAsync(userTimesheets.Select(ut => ut.UserTimesheetId).ToArray());
+        }
+
+        UserTimesheetsModels = new ObservableCollection<UserTimesheetEntity>(shownUserTimesheets.Except(userTimesheets));
+        _allUserTimesheetsModels = allUserTimesheets.Except(userTimesheets).ToList();
+        UndoPopup.Show($"{userTimesheets.Count} Activities Deleted", Undo, Execute, 5000);
     }
 
     private void HideDeletePopup()
@@ -316,9 +342,9 @@ public class SubmitClinicalHoursPageViewModel : BaseViewModel
             selectedItem.IsChecked = !selectedItem.IsChecked;
             selectedItem.IsSelected = !selectedItem.IsSelected;
         }
-        else
+        else if (await NavigationService.NavigateToEditActivityPageAsync(selectedItem))
         {
-            await NavigationService.NavigateToEditActivityPageAsync(selectedItem);
+            await LoadUserTimesheetsAsync();
         }
     }
 
@@ -336,5 +362,6 @@ public class SubmitClinicalHoursPageViewModel : BaseViewModel
 
     private void DoDeleteSingleItem(UserTimesheetEntity entity)
     {
+        DeleteWithUndo([entity]);
     }
 }

@@ -151,7 +151,7 @@ public partial class GeofencingLocationRecordsViewModel : BaseViewModel
             async () =>
             {
                 await _geofencingManager.DeleteRecord(geofenceRecord.Entity);
-                await InitializeAsync();
+                await InitAsync();
                 await _geofencingManager.SyncGeofenceEventsAsync(false);
             }, 5000);
     }

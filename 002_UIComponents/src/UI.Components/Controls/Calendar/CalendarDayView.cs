@@ -108,7 +108,8 @@ public class CalendarDayView : AbsoluteLayout
             };
 
             var absoluteY = GetOneMinuteBasedOnHeight() * (eventModel.StartDate.Hour * 60 + eventModel.StartDate.Minute);
-            var layoutBounds = new Rect(eventView.WidthRequest / 2, absoluteY, 1, eventView.Height);
+            var layoutBounds = new Rect(0, absoluteY, 1, eventView.Height);
+            SetLayoutFlags(eventView, AbsoluteLayoutFlags.WidthProportional);
             SetLayoutBounds(eventView, layoutBounds);
             Children.Add(eventView);
         }

@@ -62,7 +62,7 @@ public class GeofenceRecord : ObservableObject
 
     public TimeSpan? StartTimeOfDay
     {
-        get => Entity.AdjustedEnterTime.TimeOfDay;
+        get => EnterTime?.TimeOfDay;
         set
         {
             if (EnterTime is not null)
@@ -85,7 +85,7 @@ public class GeofenceRecord : ObservableObject
     {
         get
         {
-            var exitTime = Entity.AdjustedExitTime;
+            var exitTime = ExitTime;
             return exitTime?.TimeOfDay;
         }
         set

@@ -1,4 +1,5 @@
 using RalriTec.Common.UI.Abstract;
+using RalriTec.Data.ClinicalHours.Manager;
 using RalriTec.Data.ClinicalHours.Manager.Entity;
 using Mopups.Pages;
 using Mopups.Services;
@@ -18,6 +19,7 @@ public static class DateTimeEx
 public partial class EditUserTimesheetPageViewModel : BaseViewModelWithResult<UserTimesheetEntity, bool>
 {
     private readonly IPreBakedMopupService _mopupService;
+    private readonly IUserTimesheetManager _userTimesheetManager;
 
     private bool _showMyQuickPassTooltip;
     private bool _showEndsNextDayTooltip;
@@ -32,9 +34,10 @@ public partial class EditUserTimesheetPageViewModel : BaseViewModelWithResult<Us
     private TimeSpan _endTimeOfDay;
     private TimeSpan _duration;
 
-    public EditUserTimesheetPageViewModel(IPreBakedMopupService mopupService)
+    public EditUserTimesheetPageViewModel(IPreBakedMopupService mopupService, IUserTimesheetManager userTimesheetManager)
     {
         _mopupService = mopupService;
+        _userTimesheetManager = userTimesheetManager;
 
         ShowMyQuickPassTooltipCommand = new RelayCommand(() => ShowMyQuickPassTooltip = !ShowMyQuickPassTooltip);
         ShowEndsNextDayTooltipCommand = new RelayCommand(() => ShowEndsNextDayTooltip = !ShowEndsNextDayTooltip);
@@ -75,7 +78,11 @@ public partial class EditUserTimesheetPageViewModel : BaseViewModelWithResult<Us
     public DateTime StartDateTime
     {
         get => _startDateTime.Copy(StartTimeOfDay);
-        set => SetProperty(ref _startDateTime, value);
+        set
+        {
+            _endDateTime += value.Date - _startDateTime.Date;
+            SetProperty(ref _startDateTime, value);
+        }
     }
     public DateTime EndDateTime
     {
@@ -203,6 +210,7 @@ public partial class EditUserTimesheetPageViewModel : BaseViewModelWithResult<Us
         if (activity is not null)
         {
             UserTimesheet.Activity = activity;
+            UserTimesheet.ActivityId = activity.ActivityId;
         }
     }
 
@@ -215,6 +223,7 @@ public partial class EditUserTimesheetPageViewModel : BaseViewModelWithResult<Us
         if (rotation is not null)
         {
             UserTimesheet.Rotation = rotation;
+            UserTimesheet.RotationId = rotation.RotationId;
         }
     }
 
@@ -223,14 +232,23 @@ public partial class EditUserTimesheetPageViewModel : BaseViewModelWithResult<Us
         SetResult(false);
     }
 
-    private Task Save()
+    private async Task Save()
     {
-        return Task.CompletedTask;
+        UserTimesheet.StartDateTime = StartDateTime;
+        UserTimesheet.EndDateTime = EndDateTime;
+
+        if (await _userTimesheetManager.UpdateUserTimesheetsAsync(UserTimesheet) != null)
+        {
+            SetResult(true);
+        }
     }
 
-    private Task Delete()
+    private async Task Delete()
     {
-        return Task.CompletedTask;
+        if (await _userTimesheetManager.DeleteUserTimesheetsAsync(UserTimesheet.UserTimesheetId))
+        {
+            SetResult(true);
+        }
     }
 
     private void ValidateEndTime()

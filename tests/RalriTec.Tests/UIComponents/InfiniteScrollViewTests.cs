@@ -1,0 +1,113 @@
+using System.Collections.ObjectModel;
+using Microsoft.Maui.Controls;
+using Microsoft.Maui.Graphics;
+using UI.Components.Controls;
+using UI.Components.Models;
+
+namespace RalriTec.Tests.UIComponents;
+
+// U3/U4/U7: the endless day schedule as a caller places it: scrolled to now once shown, a day added at either end on a
+// finger scroll (asking LoadEventsCommand for it), Events bound two-way, the now line following the clock.
+public class InfiniteScrollViewTests
+{
+    internal static async Task<ScheduleTimeCalendar> Shown(ObservableCollection<BaseDragNDropModel> events, List<DateTime> asked = null)
+    {
+        var calendar = new ScheduleTimeCalendar { Events = events };
+        if (asked != null)
+            calendar.LoadEventsCommand = new Command<DateTime[]>(dates =>
+            {
+                asked.AddRange(dates);
+                foreach (var date in dates) events.Add(new BasicEventModel { Title = "Loaded", StartDate = date.Date.AddHours(9) });
+            });
+        calendar.Layout(new Rect(0, 0, 400, 800));
+        await AppHarness.WaitUntil(() => calendar.ItemsScrollView.ScrollY > 0);
+        await Task.Delay(100); // the scroll handler is hooked right after the first scroll
+        return calendar;
+    }
+
+    internal static List<DayView> Days(ScheduleTimeCalendar c) =>
+        ((Grid)c.ItemsScrollView.Content).Children.OfType<StackLayout>().Single().Children.Cast<DayView>().ToList();
+
+    internal static List<DragNDropView> Views(ScheduleTimeCalendar c) =>
+        ((Grid)c.ItemsScrollView.Content).Children.OfType<CustomAbsoluteLayout>().Single().Children.OfType<DragNDropView>().ToList();
+
+    internal static DayView Day(ScheduleTimeCalendar c, DateTime date) => Days(c).Single(d => d.CheckDay(date));
+
+    internal static double Top(View v) => v.Y + v.TranslationY;
+
+    [Fact]
+    public async Task Shown_at_now_and_a_finger_scroll_near_an_end_adds_a_day_that_the_command_fills()
+    {
+        var asked = new List<DateTime>();
+        var calendar = await Shown(new ObservableCollection<BaseDragNDropModel>(), asked);
+        var scroll = calendar.ItemsScrollView;
+        try
+        {
+            Assert.Equal(new[] { -2, -1, 0, 1, 2 }, asked.Select(d => (d.Date - DateTime.Today).Days));
+            var line = scroll.TimeLine;
+            Assert.Equal(Day(calendar, DateTime.Today).Y + line.Date.Hour * 60 + line.Date.Minute, line.Y);
+            Assert.InRange(line.Y + line.Height / 2 - scroll.ScrollY, 399, 401); // centred (the line may have moved a minute since)
+
+            scroll.SendScrolled(0, 1000);
+            Assert.Equal(DateTime.Today.AddDays(-3), asked.Last().Date);
+            Assert.Equal(6, Days(calendar).Count);
+            Assert.Equal(2440, scroll.ScrollY);
+
+            scroll.SendScrolled(0, 6500);
+            var added = Days(calendar).Last();
+            Assert.Equal(added.Date.Date, asked.Last().Date);
+            Assert.Equal(new[] { -3, -2, -1, 0, 1, 2, 3 }, Days(calendar).Select(d => (d.Date.Date - DateTime.Today).Days));
+            var loaded = Views(calendar).Single(v => v.EventModel.StartDate == added.Date.Date.AddHours(9));
+            Assert.Equal(added.Y + 9 * 60, Top(loaded));
+            Assert.Contains(loaded, added.Events);
+        }
+        finally { scroll.Dispose(); }
+    }
+
+    [Fact]
+    public async Task Events_added_later_or_replaced_stay_on_their_days_and_flow_both_ways()
+    {
+        var tomorrow = DateTime.Today.AddDays(1);
+        var first = new BasicEventModel { Title = "First", StartDate = tomorrow.AddHours(8) };
+        var events = new ObservableCollection<BaseDragNDropModel> { first };
+        var calendar = await Shown(events);
+        var scroll = calendar.ItemsScrollView;
+        try
+        {
+            var second = new CriticalEventModel { Title = "Second", StartDate = tomorrow.AddHours(12) };
+            events.Add(second);
+            Assert.Equal(Day(calendar, tomorrow).Y + 720, Top(Views(calendar).Single(v => v.EventModel == second)));
+
+            scroll.SendScrolled(0, 1000); // a day is added above: every day moves down and takes its events along
+            var day = Day(calendar, tomorrow);
+            Assert.Equal(new[] { day.Y + 480, day.Y + 720 }, Views(calendar).Select(Top));
+
+            var replaced = new ObservableCollection<BaseDragNDropModel> { new BasicEventModel { StartDate = DateTime.Today.AddHours(10) } };
+            calendar.Events = replaced;
+            Assert.Same(replaced, scroll.Events);
+            Assert.Equal(6, Days(calendar).Count);
+            Assert.Equal(Day(calendar, DateTime.Today).Y + 600, Top(Views(calendar).Single()));
+
+            var fromScroll = new ObservableCollection<BaseDragNDropModel>();
+            scroll.Events = fromScroll;
+            Assert.Same(fromScroll, calendar.Events);
+            Assert.Empty(Views(calendar));
+        }
+        finally { scroll.Dispose(); }
+    }
+
+    [Fact]
+    public async Task Now_line_moves_when_the_minute_changes()
+    {
+        var calendar = await Shown(new ObservableCollection<BaseDragNDropModel>());
+        var line = calendar.ItemsScrollView.TimeLine;
+        try
+        {
+            var shown = line.Date;
+            await AppHarness.WaitUntil(() => line.Date.Minute != shown.Minute, 70000);
+            var today = Day(calendar, line.Date);
+            await AppHarness.WaitUntil(() => line.Y == today.Y + line.Date.Hour * 60 + line.Date.Minute);
+        }
+        finally { calendar.ItemsScrollView.Dispose(); }
+    }
+}
