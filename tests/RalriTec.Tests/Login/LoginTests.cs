@@ -105,6 +105,7 @@ public class LoginTests
             Assert.Equal("jdoe", LoginViewModel.Username);
             await UntilShown<AppShell>();
             Assert.True(AppHarness.Saw("Biometric prompt: Authenticate to Access -> accepted"));
+            Assert.Single(harness.Server.Tokens); // the stored token, no new log-in
         }
 
         BiometricAuthenticationService.Answer = false;
