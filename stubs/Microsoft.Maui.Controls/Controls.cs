@@ -43,9 +43,19 @@ namespace Microsoft.Maui.Controls
     public class DatePicker : View
     {
         public static readonly BindableProperty DateProperty = BindableProperty.Create(nameof(Date), typeof(DateTime), typeof(DatePicker), null, BindingMode.TwoWay,
-            defaultValueCreator: _ => DateTime.Today);
+            coerceValue: (picker, date) => Clamp((DatePicker)picker, (DateTime)date), defaultValueCreator: _ => DateTime.Today);
+        public static readonly BindableProperty MinimumDateProperty = BindableProperty.Create(nameof(MinimumDate), typeof(DateTime), typeof(DatePicker), DateTime.MinValue,
+            propertyChanged: (picker, _, _) => picker.CoerceValue(DateProperty));
+        public static readonly BindableProperty MaximumDateProperty = BindableProperty.Create(nameof(MaximumDate), typeof(DateTime), typeof(DatePicker), DateTime.MaxValue,
+            propertyChanged: (picker, _, _) => picker.CoerceValue(DateProperty));
 
         public DateTime Date { get => (DateTime)GetValue(DateProperty); set => SetValue(DateProperty, value); }
+        public DateTime MinimumDate { get => (DateTime)GetValue(MinimumDateProperty); set => SetValue(MinimumDateProperty, value); }
+        public DateTime MaximumDate { get => (DateTime)GetValue(MaximumDateProperty); set => SetValue(MaximumDateProperty, value); }
+
+        // A picker keeps its date between its minimum and maximum dates.
+        private static DateTime Clamp(DatePicker picker, DateTime date) =>
+            date < picker.MinimumDate ? picker.MinimumDate : date > picker.MaximumDate ? picker.MaximumDate : date;
     }
 
     public class TimePicker : View
