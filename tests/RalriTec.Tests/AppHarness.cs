@@ -92,6 +92,9 @@ public sealed class AppHarness : IAsyncDisposable
         while (MopupService.Instance.PopupStack.Count > 0) await MopupService.Instance.PopAsync();
         Get<ISessionManager>().EndSession();
         (Get<IGeofencingService>() as IDisposable)?.Dispose();
+        // The web view page's first-load work runs 1.25 s after its page loaded: let it end here, so that it cannot take
+        // the next test's deep link from the shared preferences.
+        await Task.Delay(1500);
         await _server.StopAsync();
         await _server.DisposeAsync();
     }
