@@ -11,7 +11,6 @@ public interface IUserDialogs
     void HideLoading();
     void Toast(string message, TimeSpan? dismissTimer = null);
     void Alert(string message, string title = null, string okText = null);
-    Task AlertAsync(string message, string title = null, string okText = null, CancellationToken? cancelToken = null);
     Task<bool> ConfirmAsync(string message, string title = null, string okText = null, string cancelText = null, CancellationToken? cancelToken = null);
 }
 
@@ -25,12 +24,6 @@ public static class UserDialogs
         public void HideLoading() => Phone.Show("Loading hidden");
         public void Toast(string message, TimeSpan? dismissTimer = null) => Phone.Show($"Toast: {message}");
         public void Alert(string message, string title = null, string okText = null) => Phone.Show($"Alert: {Titled(title, message)} [{okText ?? "OK"}]");
-
-        public Task AlertAsync(string message, string title = null, string okText = null, CancellationToken? cancelToken = null)
-        {
-            Alert(message, title, okText);
-            return Task.CompletedTask;
-        }
 
         public Task<bool> ConfirmAsync(string message, string title = null, string okText = null, string cancelText = null, CancellationToken? cancelToken = null)
         {

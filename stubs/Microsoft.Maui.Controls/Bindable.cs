@@ -79,19 +79,6 @@ namespace Microsoft.Maui.Controls
             SetValueCore(property, value, null);
         }
 
-        public void ClearValue(BindableProperty property)
-        {
-            if (property == BindingContextProperty) _ownContext = false;
-            object old;
-            lock (_values) if (!_values.Remove(property, out old)) return;
-            Changed(property, old, GetValue(property), null);
-        }
-
-        public bool IsSet(BindableProperty property)
-        {
-            lock (_values) return _values.ContainsKey(property);
-        }
-
         public void SetBinding(BindableProperty targetProperty, BindingBase binding)
         {
             RemoveBinding(targetProperty);

@@ -104,12 +104,6 @@ namespace Microsoft.Maui.Controls
         public string Url { get; set; }
     }
 
-    public class HtmlWebViewSource : WebViewSource
-    {
-        public string Html { get; set; }
-        public string BaseUrl { get; set; }
-    }
-
     public enum WebNavigationEvent { Back, Forward, NewPage, Refresh }
 
     public enum WebNavigationResult { Success, Cancel, Timeout, Failure }

@@ -52,10 +52,6 @@ namespace Microsoft.Maui.Controls
                 (this as VisualElement)?.SetAttached(value != null);
             }
         }
-
-        public string AutomationId { get; set; }
-        public string ClassId { get; set; }
-        public string StyleId { get; set; }
     }
 
     public partial class NavigableElement : Element { }

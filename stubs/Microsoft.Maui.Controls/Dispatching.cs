@@ -3,9 +3,6 @@ namespace Microsoft.Maui.Dispatching
 {
     public interface IDispatcher
     {
-        bool IsDispatchRequired { get; }
-        bool Dispatch(Action action);
-        bool DispatchDelayed(TimeSpan delay, Action action);
         IDispatcherTimer CreateTimer();
     }
 
@@ -24,20 +21,6 @@ namespace Microsoft.Maui.Dispatching
         private static readonly Dispatcher Shared = new();
 
         public static IDispatcher GetForCurrentThread() => Shared;
-
-        public bool IsDispatchRequired => false;
-
-        public bool Dispatch(Action action)
-        {
-            action();
-            return true;
-        }
-
-        public bool DispatchDelayed(TimeSpan delay, Action action)
-        {
-            Task.Delay(delay).ContinueWith(_ => action(), TaskScheduler.Default);
-            return true;
-        }
 
         public IDispatcherTimer CreateTimer() => new Timer();
 

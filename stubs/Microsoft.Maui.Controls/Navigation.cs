@@ -171,10 +171,8 @@ namespace Microsoft.Maui.Controls
     public interface INavigation
     {
         IReadOnlyList<Page> ModalStack { get; }
-        IReadOnlyList<Page> NavigationStack { get; }
         Task PushAsync(Page page);
         Task<Page> PopAsync();
-        Task PopToRootAsync();
         Task PushModalAsync(Page page);
         Task<Page> PopModalAsync();
         Task<Page> PopModalAsync(bool animated);
@@ -237,8 +235,6 @@ namespace Microsoft.Maui.Controls
 
         public IReadOnlyList<Page> ModalStack => Application.Current?.ModalStack ?? [];
 
-        public IReadOnlyList<Page> NavigationStack => Stack?.Pages ?? (owner is Page p ? [p] : []);
-
         public Task PushAsync(Page page)
         {
             if (Stack is not { } stack) return Task.FromException(new InvalidOperationException("PushAsync is not supported globally on Android, please use a NavigationPage."));
@@ -252,13 +248,6 @@ namespace Microsoft.Maui.Controls
             var page = Stack?.Pop();
             Application.Current?.UpdateShownPages();
             return Task.FromResult(page);
-        }
-
-        public Task PopToRootAsync()
-        {
-            Stack?.Clear();
-            Application.Current?.UpdateShownPages();
-            return Task.CompletedTask;
         }
 
         public Task PushModalAsync(Page page)
@@ -287,8 +276,6 @@ namespace Microsoft.Maui.Controls
         internal PageStack Stack { get; }
 
         public Page CurrentPage => Stack.Top;
-
-        public Page RootPage => Stack.Pages.FirstOrDefault();
 
         internal override Page ShownChild => CurrentPage;
 

@@ -67,8 +67,6 @@ namespace Microsoft.Maui.Controls
 
     public sealed partial class PanGestureRecognizer : GestureRecognizer
     {
-        public int TouchPoints { get; set; } = 1;
-
         public event EventHandler<PanUpdatedEventArgs> PanUpdated;
 
         // Touch: one step of a pan on the view this recognizer is on (totalX / totalY as the platform reports them).

@@ -3,8 +3,6 @@ namespace Microsoft.Maui.ApplicationModel;
 
 public static class MainThread
 {
-    public static bool IsMainThread => true;
-
     public static void BeginInvokeOnMainThread(Action action) => action();
 
     public static Task InvokeOnMainThreadAsync(Action action)

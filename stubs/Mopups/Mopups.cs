@@ -16,16 +16,6 @@ namespace Mopups.Pages
         public ICommand BackgroundClickedCommand { get; set; }
 
         public bool CloseWhenBackgroundIsClicked { get; set; } = true;
-
-        public event EventHandler BackgroundClicked;
-
-        // Host: the person taps outside the popup.
-        public void SendBackgroundClick()
-        {
-            BackgroundClicked?.Invoke(this, EventArgs.Empty);
-            if (BackgroundClickedCommand?.CanExecute(null) == true) BackgroundClickedCommand.Execute(null);
-            if (CloseWhenBackgroundIsClicked) MopupService.Instance.RemovePageAsync(this);
-        }
     }
 }
 
@@ -43,7 +33,6 @@ namespace Mopups.Interfaces
         IReadOnlyList<PopupPage> PopupStack { get; }
         Task PushAsync(PopupPage page, bool animate = true);
         Task PopAsync(bool animate = true);
-        Task PopAllAsync(bool animate = true);
         Task RemovePageAsync(PopupPage page, bool animate = true);
     }
 }
@@ -72,11 +61,6 @@ namespace Mopups.Services
         }
 
         public Task PopAsync(bool animate = true) => RemovePageAsync(PopupStack.LastOrDefault(), animate);
-
-        public async Task PopAllAsync(bool animate = true)
-        {
-            while (PopupStack.LastOrDefault() is { } page) await RemovePageAsync(page, animate);
-        }
 
         public Task RemovePageAsync(PopupPage page, bool animate = true)
         {
