@@ -13,7 +13,8 @@ public static class ServerApp
 {
     public static readonly JsonSerializerOptions Json = new(JsonSerializerDefaults.Web)
     {
-        IncludeFields = true, ReadCommentHandling = JsonCommentHandling.Skip, AllowTrailingCommas = true
+        ReadCommentHandling = JsonCommentHandling.Skip,
+        AllowTrailingCommas = true
     };
 
     // Seed: the seedPath argument, else `--seed <path>`, else the TORDAVEX_SEED environment variable, else seed.json beside the program.
@@ -21,7 +22,7 @@ public static class ServerApp
     {
         var builder = WebApplication.CreateBuilder(new WebApplicationOptions { Args = args, ContentRootPath = AppContext.BaseDirectory });
         builder.Logging.AddFilter("Microsoft.AspNetCore", LogLevel.Warning);
-        builder.Services.Configure<ConsoleLoggerOptions>(o => o.LogToStandardErrorThreshold = LogLevel.Trace);
+        builder.Services.Configure<ConsoleLoggerOptions>(options => options.LogToStandardErrorThreshold = LogLevel.Trace);
         seedPath ??= builder.Configuration["seed"] ?? builder.Configuration["TORDAVEX_SEED"] ?? Path.Combine(AppContext.BaseDirectory, "seed.json");
         var store = Store.Load(seedPath);
         builder.Services.AddSingleton(store);

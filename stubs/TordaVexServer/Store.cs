@@ -5,77 +5,157 @@ namespace TordaVexServer;
 
 public class User
 {
-    public string Username = "", Password = "", Email = "", FullName = "";
-    public bool MobileAccess;
-    public List<int> Menu = [];
-    public Dictionary<int, int> Counters = [];
-    public List<int>? Regions;
+    public string Username { get; set; } = "";
+    public string Password { get; set; } = "";
+    public string Email { get; set; } = "";
+    public string FullName { get; set; } = "";
+    public bool MobileAccess { get; set; }
+    public List<int> Menu { get; set; } = [];
+    public Dictionary<int, int> Counters { get; set; } = [];
+    public List<int>? Regions { get; set; }
 }
 
-public class MenuItem { public int MenuId; public string Caption = "", Url = ""; }
-public class Activity { public int ActivityId; public string Name = "", Color = ""; }
-public class Rotation { public int RotationId; public string Name = ""; }
-public class RotationDates { public int RotationId, StartDay, EndDay; public DateTime StartDate, EndDate; }
-public class Location { public int LocationId; public string LocationName = ""; }
-public class PredefinedExplanation { public int DepartmentExplanationId; public string Explanation = ""; }
-public class Violation { public int ViolationId, ViolationStatus; public string Name = "", Description = ""; }
-public class LocationPoint { public double Longitude, Latitude; }
+public class MenuItem
+{
+    public int MenuId { get; set; }
+    public string Caption { get; set; } = "";
+    public string Url { get; set; } = "";
+}
+
+public class Activity
+{
+    public int ActivityId { get; set; }
+    public string Name { get; set; } = "";
+    public string Color { get; set; } = "";
+}
+
+public class Rotation
+{
+    public int RotationId { get; set; }
+    public string Name { get; set; } = "";
+}
+
+public class RotationDates
+{
+    public int RotationId { get; set; }
+    public int StartDay { get; set; }
+    public int EndDay { get; set; }
+    public DateTime StartDate { get; set; }
+    public DateTime EndDate { get; set; }
+}
+
+public class Location
+{
+    public int LocationId { get; set; }
+    public string LocationName { get; set; } = "";
+}
+
+public class PredefinedExplanation
+{
+    public int DepartmentExplanationId { get; set; }
+    public string Explanation { get; set; } = "";
+}
+
+public class Violation
+{
+    public int ViolationId { get; set; }
+    public int ViolationStatus { get; set; }
+    public string Name { get; set; } = "";
+    public string Description { get; set; } = "";
+}
+
+public class LocationPoint
+{
+    public double Longitude { get; set; }
+    public double Latitude { get; set; }
+}
 
 public class Timesheet
 {
-    public int UserTimesheetId, ActivityId, RotationId;
-    public int? LocationId;
-    public bool IsMyQuickPass;
-    public DateTime StartDateTime, EndDateTime;
-    public List<Violation>? Violations;
-    public string Username = "";
-    public string? EventId, Start;
-    public int Day;
-    public double Hours;
+    public int UserTimesheetId { get; set; }
+    public int ActivityId { get; set; }
+    public int RotationId { get; set; }
+    public int? LocationId { get; set; }
+    public bool IsMyQuickPass { get; set; }
+    public DateTime StartDateTime { get; set; }
+    public DateTime EndDateTime { get; set; }
+    public List<Violation>? Violations { get; set; }
+    public string Username { get; set; } = "";
+    public string? EventId { get; set; }
+    public string? Start { get; set; }
+    public int Day { get; set; }
+    public double Hours { get; set; }
 }
 
 public class Region
 {
-    public int LocationId, DefaultActivityId;
-    public string LocationName = "";
-    public List<LocationPoint> Coordinates = [];
-    public List<int> ActivityIds = [];
+    public int LocationId { get; set; }
+    public int DefaultActivityId { get; set; }
+    public string LocationName { get; set; } = "";
+    public List<LocationPoint> Coordinates { get; set; } = [];
+    public List<int> ActivityIds { get; set; } = [];
 }
 
 public class GeoEvent
 {
-    public string? Id, Username, Start;
-    public int LocationId, ActivityTypeId, Day, Minutes;
-    public int? AdjustedActivityTypeId;
-    public DateTimeOffset EnterTime;
-    public DateTimeOffset? AdjustedEnterTime, ExitTime, AdjustedExitTime;
+    public string? Id { get; set; }
+    public string? Username { get; set; }
+    public string? Start { get; set; }
+    public int LocationId { get; set; }
+    public int ActivityTypeId { get; set; }
+    public int Day { get; set; }
+    public int Minutes { get; set; }
+    public int? AdjustedActivityTypeId { get; set; }
+    public DateTimeOffset EnterTime { get; set; }
+    public DateTimeOffset? AdjustedEnterTime { get; set; }
+    public DateTimeOffset? ExitTime { get; set; }
+    public DateTimeOffset? AdjustedExitTime { get; set; }
 }
 
-public class QrCode { public string Code = "", Title = ""; public string? RedirectUrl, SuccessMessage, ErrorMessage, AlreadyMessage; }
-public class Document { public int Id; public string? Username, Text, Base64; public string FileName = "", ContentType = ""; public bool Comment; }
+public class QrCode
+{
+    public string Code { get; set; } = "";
+    public string? RedirectUrl { get; set; }
+    public string? SuccessMessage { get; set; }
+    public string? ErrorMessage { get; set; }
+}
+
+public class Document
+{
+    public int Id { get; set; }
+    public string? Username { get; set; }
+    public string? Text { get; set; }
+    public string? Base64 { get; set; }
+    public string FileName { get; set; } = "";
+    public string ContentType { get; set; } = "";
+    public bool Comment { get; set; }
+}
 
 public class Seed
 {
-    public List<User> Users = [];
-    public List<MenuItem> MenuItems = [];
-    public List<Activity> Activities = [];
-    public List<Rotation> Rotations = [];
-    public List<RotationDates> RotationDates = [];
-    public List<Location> Locations = [];
-    public List<PredefinedExplanation> PredefinedExplanations = [];
-    public List<Timesheet> Timesheets = [];
-    public List<Region> GeofenceRegions = [];
-    public List<GeoEvent> GeofenceEvents = [];
-    public List<QrCode> QrCodes = [];
-    public List<Document> Documents = [];
+    public List<User> Users { get; set; } = [];
+    public List<MenuItem> MenuItems { get; set; } = [];
+    public List<Activity> Activities { get; set; } = [];
+    public List<Rotation> Rotations { get; set; } = [];
+    public List<RotationDates> RotationDates { get; set; } = [];
+    public List<Location> Locations { get; set; } = [];
+    public List<PredefinedExplanation> PredefinedExplanations { get; set; } = [];
+    public List<Timesheet> Timesheets { get; set; } = [];
+    public List<Region> GeofenceRegions { get; set; } = [];
+    public List<GeoEvent> GeofenceEvents { get; set; } = [];
+    public List<QrCode> QrCodes { get; set; } = [];
+    public List<Document> Documents { get; set; } = [];
 }
 
 public record CheckIn(string Username, string Code, DateTime At);
-public record Mail(string To, string Subject, string Link, DateTime At);
+public record Mail(string To, string Subject, DateTime At);
 public record Registration(string Username, string RegisterId, string Platform, bool Enabled, DateTime At);
 
 public class Store
 {
+    private int _nextEventId = 5000;
+    private int _nextTimesheetId = 9000;
+
     public object Gate { get; } = new();
     public Seed Data { get; private set; } = new();
     public Dictionary<string, string> Tokens { get; } = [];
@@ -83,27 +163,28 @@ public class Store
     public List<Registration> Registrations { get; } = [];
     public List<CheckIn> CheckIns { get; } = [];
     public List<Mail> Outbox { get; } = [];
-    public Dictionary<string, string> ResetCodes { get; } = [];
-    private int _nextEventId = 5000, _nextTimesheetId = 9000;
 
     public static Store Load(string path)
     {
         var seed = JsonSerializer.Deserialize<Seed>(File.ReadAllText(path), ServerApp.Json) ?? new Seed();
         var today = DateTime.SpecifyKind(DateTime.Today, DateTimeKind.Unspecified);
-        foreach (var r in seed.RotationDates)
-            (r.StartDate, r.EndDate) = (today.AddDays(r.StartDay), today.AddDays(r.EndDay));
-        foreach (var t in seed.Timesheets.Where(t => t.Start != null))
+        foreach (var rotationDates in seed.RotationDates)
         {
-            t.StartDateTime = today.AddDays(t.Day) + TimeSpan.Parse(t.Start!);
-            t.EndDateTime = t.StartDateTime.AddHours(t.Hours);
+            rotationDates.StartDate = today.AddDays(rotationDates.StartDay);
+            rotationDates.EndDate = today.AddDays(rotationDates.EndDay);
         }
-        foreach (var e in seed.GeofenceEvents.Where(e => e.Start != null))
+        foreach (var timesheet in seed.Timesheets.Where(t => t.Start != null))
         {
-            e.EnterTime = new DateTimeOffset(DateTime.Today.AddDays(e.Day) + TimeSpan.Parse(e.Start!));
-            if (e.Minutes > 0) e.ExitTime = e.EnterTime.AddMinutes(e.Minutes);
+            timesheet.StartDateTime = today.AddDays(timesheet.Day) + TimeSpan.Parse(timesheet.Start!);
+            timesheet.EndDateTime = timesheet.StartDateTime.AddHours(timesheet.Hours);
+        }
+        foreach (var geoEvent in seed.GeofenceEvents.Where(e => e.Start != null))
+        {
+            geoEvent.EnterTime = new DateTimeOffset(DateTime.Today.AddDays(geoEvent.Day) + TimeSpan.Parse(geoEvent.Start!));
+            if (geoEvent.Minutes > 0) geoEvent.ExitTime = geoEvent.EnterTime.AddMinutes(geoEvent.Minutes);
         }
         var store = new Store { Data = seed };
-        store._nextEventId = seed.GeofenceEvents.Select(e => int.TryParse(e.Id, out var i) ? i : 0).Append(5000).Max() + 1;
+        store._nextEventId = seed.GeofenceEvents.Select(e => int.TryParse(e.Id, out var id) ? id : 0).Append(5000).Max() + 1;
         store._nextTimesheetId = seed.Timesheets.Select(t => t.UserTimesheetId).Append(9000).Max() + 1;
         return store;
     }
@@ -120,54 +201,48 @@ public class Store
         return token;
     }
 
-    public IEnumerable<MenuItem> MenuOf(User u) => u.Menu.Select(id => Data.MenuItems.FirstOrDefault(m => m.MenuId == id)).OfType<MenuItem>();
+    public IEnumerable<MenuItem> MenuOf(User user) => user.Menu.Select(id => Data.MenuItems.FirstOrDefault(m => m.MenuId == id)).OfType<MenuItem>();
 
-    public IEnumerable<Timesheet> TimesheetsOf(User u) => Data.Timesheets.Where(t => t.Username.Equals(u.Username, StringComparison.OrdinalIgnoreCase));
+    public IEnumerable<Timesheet> TimesheetsOf(User user) => Data.Timesheets.Where(t => t.Username.Equals(user.Username, StringComparison.OrdinalIgnoreCase));
 
-    public IEnumerable<GeoEvent> EventsOf(User u) => Data.GeofenceEvents.Where(e => u.Username.Equals(e.Username, StringComparison.OrdinalIgnoreCase));
+    public IEnumerable<GeoEvent> EventsOf(User user) => Data.GeofenceEvents.Where(e => user.Username.Equals(e.Username, StringComparison.OrdinalIgnoreCase));
 
-    public Dictionary<int, int> CountersOf(User u)
+    public GeoEvent AddEvent(User user, GeoEvent geoEvent)
     {
-        var counts = new Dictionary<int, int>(u.Counters);
-        int Count(Func<Timesheet, bool> f) => TimesheetsOf(u).Count(f);
-        counts[24] = Count(t => t.Violations?.Any(v => v.ViolationStatus == 2) == true);
-        counts[665] = Count(t => t.Violations?.Any(v => v.ViolationStatus == 3) == true);
-        counts[62] = EventsOf(u).Count(e => (e.AdjustedActivityTypeId ?? e.ActivityTypeId) == 0);
-        return counts.Where(c => u.Menu.Contains(c.Key)).ToDictionary();
-    }
-
-    public GeoEvent AddEvent(User u, GeoEvent e)
-    {
-        e.Id = (_nextEventId++).ToString();
-        e.Username = u.Username;
-        Data.GeofenceEvents.Add(e);
-        SyncTimesheet(e);
-        return e;
+        geoEvent.Id = (_nextEventId++).ToString();
+        geoEvent.Username = user.Username;
+        Data.GeofenceEvents.Add(geoEvent);
+        SyncTimesheet(geoEvent);
+        return geoEvent;
     }
 
     // A MyQuickPass event that has ended and has an activity shows as a timesheet row (isMyQuickPass) of its owner.
-    public void SyncTimesheet(GeoEvent e)
+    public void SyncTimesheet(GeoEvent geoEvent)
     {
-        var t = Data.Timesheets.FirstOrDefault(t => t.EventId == e.Id);
-        var activity = e.AdjustedActivityTypeId ?? e.ActivityTypeId;
-        var exit = e.AdjustedExitTime ?? e.ExitTime;
+        var timesheet = Data.Timesheets.FirstOrDefault(t => t.EventId == geoEvent.Id);
+        var activity = geoEvent.AdjustedActivityTypeId ?? geoEvent.ActivityTypeId;
+        var exit = geoEvent.AdjustedExitTime ?? geoEvent.ExitTime;
         if (activity == 0 || exit == null)
         {
-            if (t != null) Data.Timesheets.Remove(t);
+            if (timesheet != null) Data.Timesheets.Remove(timesheet);
             return;
         }
-        if (t == null) Data.Timesheets.Add(t = new Timesheet { UserTimesheetId = _nextTimesheetId++, EventId = e.Id, Username = e.Username!, IsMyQuickPass = true });
-        t.ActivityId = activity;
-        t.LocationId = e.LocationId;
-        t.StartDateTime = (e.AdjustedEnterTime ?? e.EnterTime).DateTime;
-        t.EndDateTime = exit.Value.DateTime;
-        t.RotationId = Data.RotationDates.FirstOrDefault(r => r.StartDate <= t.StartDateTime && t.StartDateTime < r.EndDate.AddDays(1))?.RotationId
-                       ?? Data.Rotations.FirstOrDefault()?.RotationId ?? 0;
+        if (timesheet == null)
+        {
+            timesheet = new Timesheet { UserTimesheetId = _nextTimesheetId++, EventId = geoEvent.Id, Username = geoEvent.Username!, IsMyQuickPass = true };
+            Data.Timesheets.Add(timesheet);
+        }
+        timesheet.ActivityId = activity;
+        timesheet.LocationId = geoEvent.LocationId;
+        timesheet.StartDateTime = (geoEvent.AdjustedEnterTime ?? geoEvent.EnterTime).DateTime;
+        timesheet.EndDateTime = exit.Value.DateTime;
+        timesheet.RotationId = Data.RotationDates.FirstOrDefault(r => r.StartDate <= timesheet.StartDateTime && timesheet.StartDateTime < r.EndDate.AddDays(1))?.RotationId
+                               ?? Data.Rotations.FirstOrDefault()?.RotationId ?? 0;
     }
 
-    public void DeleteEvent(GeoEvent e)
+    public void DeleteEvent(GeoEvent geoEvent)
     {
-        Data.GeofenceEvents.Remove(e);
-        Data.Timesheets.RemoveAll(t => t.EventId == e.Id);
+        Data.GeofenceEvents.Remove(geoEvent);
+        Data.Timesheets.RemoveAll(t => t.EventId == geoEvent.Id);
     }
 }
