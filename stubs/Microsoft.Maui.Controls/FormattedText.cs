@@ -12,15 +12,28 @@ namespace Microsoft.Maui.Controls
         public Style Style { get; set; }
     }
 
+    // The spans are its children and the label is its parent, so spans bind to the label's BindingContext.
     public class FormattedString : Element
     {
-        public IList<Span> Spans { get; } = new List<Span>();
+        public FormattedString() => Spans = new ChildList<Span>(this);
+
+        public IList<Span> Spans { get; }
 
         public override string ToString() => string.Concat(Spans.Select(span => span.Text));
     }
 
     public partial class Label
     {
-        public FormattedString FormattedText { get; set; }
+        private FormattedString _formattedText;
+
+        public FormattedString FormattedText
+        {
+            get => _formattedText;
+            set
+            {
+                SwapChild(_formattedText, value);
+                _formattedText = value;
+            }
+        }
     }
 }

@@ -249,7 +249,9 @@ public class ClinicalHoursTests
 
         var opening = vm.OpenViolationsPageCommand.ExecuteAsync(null);
         var page = await Shown<ViolationsListPage>(harness);
-        Assert.Equal("Jul 1, 2022–Jul 31, 2022", page.ViewModel.RotationBlockViolations[0].DateRange);
+        var rotationBlocks = (Layout)((Layout)((Grid)page.Content).Children.OfType<ScrollView>().Single().Content).Children[2];
+        var heading = (Label)((Layout)rotationBlocks.Children[0]).Children[0];
+        Assert.Equal("Rotation Block: Jul 1, 2022–Jul 31, 2022", heading.FormattedText.ToString());
         page.ViewModel.CloseCommand.Execute(null);
         await opening;
 
