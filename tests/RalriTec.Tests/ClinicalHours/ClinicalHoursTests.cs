@@ -9,6 +9,8 @@ using RalriTec.UI.ClinicalHours.FilterPages;
 using RalriTec.UI.ClinicalHours.Submit;
 using RalriTec.UI.ClinicalHours.Violations;
 using RalriTec.UI.Login;
+using RalriTec.UI.WebView;
+using StandIn;
 using Syncfusion.Maui.ListView;
 using TordaVexServer;
 
@@ -20,16 +22,23 @@ public class ClinicalHoursTests
     private static async Task<(AppHarness, SubmitClinicalHoursPageViewModel)> OpenAsync()
     {
         var harness = await AppHarness.StartAsync();
+        Phone.LocationServicesEnabled = false; // the web view's start asks to turn them on (answered) instead of opening the permission page
         var login = ((LoginPage)harness.MainPage).ViewModel;
         (login.Username, login.Password) = ("jdoe", "Resident#1");
         await login.LoginCommand.ExecuteAsync(null);
-        await AppHarness.WaitUntil(() => harness.MainPage is AppShell);
-        var menu = ((AppShellViewModel)harness.MainPage.BindingContext).MenuViewModel;
-        menu.ItemClickedCommand.Execute(menu.MenuItemModels.Single(item => item.MenuId == 666));
+        await AppHarness.WaitUntil(() => AppHarness.Saw("Enable Location Services"));
+        Phone.LocationServicesEnabled = true;
+        OpenMenuItem(harness, 666);
         SubmitClinicalHoursPage? page = null;
         await AppHarness.WaitUntil(() => (page = Shell.Current?.CurrentPage as SubmitClinicalHoursPage) != null);
         await Loaded(page!);
         return (harness, page!.ViewModel);
+    }
+
+    private static void OpenMenuItem(AppHarness harness, int menuId)
+    {
+        var menu = ((AppShellViewModel)harness.MainPage.BindingContext).MenuViewModel;
+        menu.ItemClickedCommand.Execute(menu.MenuItemModels.Single(item => item.MenuId == menuId));
     }
 
     // The loading that BasePage starts (ViewModel.InitializeAsync) when the page is first shown.
@@ -83,6 +92,23 @@ public class ClinicalHoursTests
         Assert.False(vm.IsListMode);
         vm.ListModeCommand.Execute(null);
         Assert.True(vm.IsListMode);
+    }
+
+    [Fact]
+    public async Task Reopened_from_the_menu_the_list_shows_the_servers_current_rows()
+    {
+        var (harness, vm) = await OpenAsync();
+        await using var _ = harness;
+        lock (harness.Server.Gate)
+            harness.Server.Data.Timesheets.Add(new Timesheet
+                { UserTimesheetId = 2001, Username = "jdoe", ActivityId = 1, RotationId = 1, StartDateTime = DateTime.Today.AddHours(6), EndDateTime = DateTime.Today.AddHours(9) });
+
+        OpenMenuItem(harness, 19);
+        await AppHarness.WaitUntil(() => Shell.Current.CurrentPage is WebViewPage);
+        OpenMenuItem(harness, 666);
+
+        await AppHarness.WaitUntil(() => Ids(vm).Contains(2001));
+        Assert.Same(vm, ((SubmitClinicalHoursPage)Shell.Current.CurrentPage).ViewModel);
     }
 
     [Fact]

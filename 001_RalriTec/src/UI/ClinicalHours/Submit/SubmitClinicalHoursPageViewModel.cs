@@ -175,6 +175,15 @@ public class SubmitClinicalHoursPageViewModel : BaseViewModel
         }
     }
 
+    // Shown again (from the menu, or after a page on top closed): the list shows the server's current rows.
+    public override void OnViewAppearing()
+    {
+        if (_allUserTimesheetsModels != null)
+        {
+            LoadUserTimesheetsAsync();
+        }
+    }
+
     private void ExecuteLoadEventsCommand(DateTime[] dates)
     {
         if (dates != null && dates.Any())
