@@ -2,6 +2,7 @@ using System.Reflection;
 using Microsoft.Maui.Controls;
 using Mopups.Services;
 using RalriTec.Common.UI.Abstract;
+using RalriTec.Common.UI.Popup.Error;
 using RalriTec.Common.UI.Popup.Undo;
 using RalriTec.UI.ClinicalHours.Delete;
 using RalriTec.UI.ClinicalHours.Edit;
@@ -298,6 +299,7 @@ public class ClinicalHoursTests
         Assert.False(edit.EndTimeIsValid);
         await edit.SaveCommand.ExecuteAsync(null);
         Assert.False(editing.IsCompleted);
+        (await Shown<ErrorPopup>(harness)).GetViewModel().CloseCommand.Execute(null);
         edit.CloseCommand.Execute(null);
         await editing;
         Assert.Equal(before, OnServer(harness, 1001)!.EndDateTime);

@@ -6,6 +6,7 @@ using Mopups.Services;
 using Mopups.PreBaked.Interfaces;
 using CommunityToolkit.Mvvm.Input;
 using RalriTec.UI.ClinicalHours.Edit;
+using RalriTec.Resources.Languages;
 
 namespace RalriTec.UI.ClinicalHours.Edit;
 
@@ -241,6 +242,10 @@ public partial class EditUserTimesheetPageViewModel : BaseViewModelWithResult<Us
         {
             SetResult(true);
         }
+        else
+        {
+            NavigationService.ShowError(Strings.error_general);
+        }
     }
 
     private async Task Delete()
@@ -248,6 +253,10 @@ public partial class EditUserTimesheetPageViewModel : BaseViewModelWithResult<Us
         if (await _userTimesheetManager.DeleteUserTimesheetsAsync(UserTimesheet.UserTimesheetId))
         {
             SetResult(true);
+        }
+        else
+        {
+            NavigationService.ShowError(Strings.error_general);
         }
     }
 
