@@ -16,6 +16,9 @@ public static class Phone
         Console.WriteLine(line);
     }
 
+    // The phone has its documents folder, where the app writes its logs.
+    static Phone() => Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments, Environment.SpecialFolderOption.Create);
+
     public static string AppDataDirectory { get; set; } =
         Environment.GetEnvironmentVariable("RALRITEC_APPDATA") is { Length: > 0 } dir ? dir : Path.Combine(Path.GetTempPath(), "RalriTec");
 

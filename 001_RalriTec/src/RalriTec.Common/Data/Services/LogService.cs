@@ -13,8 +13,6 @@ public class LogService : ILogService
     
     private static Logger CreateLogger()
     {
-        // Creates MyDocuments where it is missing, so NLog.config and GetLogsDirectory name the same folder.
-        Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments, Environment.SpecialFolderOption.Create);
         LogManager.Setup()
             .LoadConfigurationFromAssemblyResource(typeof(App).GetTypeInfo().Assembly, "NLog.config");
         return LogManager.GetCurrentClassLogger();
