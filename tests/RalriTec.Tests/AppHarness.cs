@@ -6,6 +6,7 @@ using Microsoft.Maui.Hosting;
 using Mopups.Services;
 using Plugin.LocalNotification;
 using System.Reflection;
+using RalriTec.Common.Data.Cache.SqLite;
 using RalriTec.Common.Data.Manager;
 using RalriTec.Data.Geofence.Manager;
 using RalriTec.Data.Geofence.PlatformService;
@@ -54,6 +55,9 @@ public sealed class AppHarness : IAsyncDisposable
         {
             if (field.GetValue(null) is SemaphoreSlim { CurrentCount: 0 } semaphore) semaphore.Release();
         }
+
+        // Each app opens its own database, in its own app-data folder.
+        typeof(SqLiteDatabaseBase).GetField("_database", BindingFlags.NonPublic | BindingFlags.Static)!.SetValue(null, null);
 
         var harness = new AppHarness(server, MauiProgram.CreateMauiApp(new PlatformInitializer()));
         if (start) harness.App.SendStart();

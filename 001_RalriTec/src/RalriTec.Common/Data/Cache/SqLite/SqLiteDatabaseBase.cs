@@ -8,11 +8,13 @@ public abstract class SqLiteDatabaseBase
 
     private static SQLiteAsyncConnection _database;
 
-    private static string DatabasePath => Path.Combine(FileSystem.AppDataDirectory, DatabaseFilename);
+    protected static SQLiteAsyncConnection Database => _database ??= CreateDatabase();
 
-    protected static SQLiteAsyncConnection Database => _database?.DatabasePath == DatabasePath
-        ? _database
-        : _database = new SQLiteAsyncConnection(DatabasePath, SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create | SQLiteOpenFlags.SharedCache);
+    private static SQLiteAsyncConnection CreateDatabase()
+    {
+        var databasePath = Path.Combine(FileSystem.AppDataDirectory, DatabaseFilename);
+        return new SQLiteAsyncConnection(databasePath, SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create | SQLiteOpenFlags.SharedCache);
+    }
 
     public static async Task ClearAsync()
     {

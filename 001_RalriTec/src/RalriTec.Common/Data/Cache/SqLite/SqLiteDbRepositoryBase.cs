@@ -7,25 +7,47 @@ public abstract class SqLiteDbRepositoryBase<TEntity> : SqLiteDatabaseBase, IRep
 {
     private Task _createTableTask;
 
-    private async Task<SQLite.SQLiteAsyncConnection> GetDatabaseAsync()
+    private Task EnsureTableCreatedAsync() => _createTableTask ??= Database.CreateTableAsync<TEntity>();
+
+    public async Task CreateAsync(TEntity entity)
     {
-        await (_createTableTask ??= Database.CreateTableAsync<TEntity>());
-        return Database;
+        await EnsureTableCreatedAsync();
+        await Database.InsertAsync(entity);
     }
 
-    public async Task CreateAsync(TEntity entity) => await (await GetDatabaseAsync()).InsertAsync(entity);
+    public async Task<List<TEntity>> GetAsync()
+    {
+        await EnsureTableCreatedAsync();
+        return await Database.Table<TEntity>().ToListAsync();
+    }
 
-    public async Task<List<TEntity>> GetAsync() => await (await GetDatabaseAsync()).Table<TEntity>().ToListAsync();
+    public async Task<List<TEntity>> GetAsync(Expression<Func<TEntity, bool>> predicate)
+    {
+        await EnsureTableCreatedAsync();
+        return await Database.Table<TEntity>().Where(predicate).ToListAsync();
+    }
 
-    public async Task<List<TEntity>> GetAsync(Expression<Func<TEntity, bool>> predicate) =>
-        await (await GetDatabaseAsync()).Table<TEntity>().Where(predicate).ToListAsync();
+    public async Task<TEntity> FindAsync(Expression<Func<TEntity, bool>> predicate)
+    {
+        await EnsureTableCreatedAsync();
+        return await Database.Table<TEntity>().FirstOrDefaultAsync(predicate);
+    }
 
-    public async Task<TEntity> FindAsync(Expression<Func<TEntity, bool>> predicate) =>
-        await (await GetDatabaseAsync()).Table<TEntity>().FirstOrDefaultAsync(predicate);
+    public async Task RemoveAsync(TEntity entity)
+    {
+        await EnsureTableCreatedAsync();
+        await Database.DeleteAsync(entity);
+    }
 
-    public async Task RemoveAsync(TEntity entity) => await (await GetDatabaseAsync()).DeleteAsync(entity);
+    public async Task DeleteAllAsync()
+    {
+        await EnsureTableCreatedAsync();
+        await Database.DeleteAllAsync<TEntity>();
+    }
 
-    public async Task DeleteAllAsync() => await (await GetDatabaseAsync()).DeleteAllAsync<TEntity>();
-
-    public async Task UpdateAsync(TEntity entity) => await (await GetDatabaseAsync()).UpdateAsync(entity);
+    public async Task UpdateAsync(TEntity entity)
+    {
+        await EnsureTableCreatedAsync();
+        await Database.UpdateAsync(entity);
+    }
 }
