@@ -2,12 +2,7 @@ namespace RalriTec.Common.Data.Constants;
 
 public static class UrlConstants
 {
-    public const string BaseUrlVariable = "RALRITEC_BASE_URL";
-
-    public static string BaseUrl =>
-        Environment.GetEnvironmentVariable(BaseUrlVariable)?.TrimEnd('/') is { Length: > 0 } baseUrl
-            ? baseUrl
-            : throw new InvalidOperationException($"The server's address is not set: set the environment variable {BaseUrlVariable}.");
+    public static string BaseUrl => Environment.GetEnvironmentVariable("RALRITEC_BASE_URL");
 
     public static class Route
     {

@@ -5,8 +5,6 @@ namespace RalriTec.Common.UI.Popup.Info;
 
 public partial class InfoPopup : BasePopupPage, IGenericViewModel<InfoPopupViewModel>
 {
-    private static InfoPopupViewModel _current;
-
     public InfoPopup()
     {
         InitializeComponent();
@@ -18,14 +16,10 @@ public partial class InfoPopup : BasePopupPage, IGenericViewModel<InfoPopupViewM
         popupService.PopAsync<InfoPopup>();
 
         var newViewModel = new InfoPopupViewModel(popupService, message, details);
-        _current = newViewModel;
         popupService.PushAsync<InfoPopupViewModel, InfoPopup, bool>(newViewModel);
 
         await Task.Delay(autoCloseDelayMs);
-        if (ReferenceEquals(_current, newViewModel))
-        {
-            Hide();
-        }
+        Hide();
     }
 
     public static void Hide()

@@ -5,8 +5,6 @@ namespace RalriTec.Common.UI.Popup.Success;
 
 public partial class SuccessPopup : BasePopupPage, IGenericViewModel<SuccessPopupViewModel>
 {
-    private static SuccessPopupViewModel _current;
-
     public SuccessPopup()
     {
         InitializeComponent();
@@ -18,14 +16,10 @@ public partial class SuccessPopup : BasePopupPage, IGenericViewModel<SuccessPopu
         popupService.PopAsync<SuccessPopup>();
 
         var newViewModel = new SuccessPopupViewModel(popupService, message);
-        _current = newViewModel;
         popupService.PushAsync<SuccessPopupViewModel, SuccessPopup, bool>(newViewModel);
 
         await Task.Delay(autoCloseDelayMs);
-        if (ReferenceEquals(_current, newViewModel))
-        {
-            popupService.PopAsync<SuccessPopup>();
-        }
+        popupService.PopAsync<SuccessPopup>();
     }
 
     #region IGenericViewModel implementation

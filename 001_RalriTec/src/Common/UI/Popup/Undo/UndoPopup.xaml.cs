@@ -1,4 +1,3 @@
-using RalriTec.Common.Data.Extensions;
 using RalriTec.Common.Data.Helpers;
 using Mopups.PreBaked.Interfaces;
 
@@ -23,21 +22,14 @@ public partial class UndoPopup : BasePopupPage, IGenericViewModel<UndoPopupViewM
         popupService.PushAsync<UndoPopupViewModel, UndoPopup, bool>(newViewModel);
 
         await Task.Delay(delayMs);
-        if (!newViewModel.TryComplete()) return;
+        if (newViewModel.IsUndone) return;
 
         if (ReferenceEquals(_current, newViewModel))
         {
             popupService.PopAsync<UndoPopup>();
         }
 
-        try
-        {
-            await execute();
-        }
-        catch (Exception ex)
-        {
-            ex.Log();
-        }
+        await execute();
     }
 
     #region IGenericViewModel implementation

@@ -4,16 +4,13 @@ namespace RalriTec.Common.UI.Popup.Undo;
 
 public class UndoPopupViewModel : PopupViewModel<bool>
 {
-    private int _completed;
-
     public UndoPopupViewModel(IPreBakedMopupService popupService, string message, Action undo) : base(popupService)
     {
         Message = message;
 
         UndoCommand = new RelayCommand(() =>
         {
-            if (!TryComplete()) return;
-
+            IsUndone = true;
             SafeCloseModal<UndoPopup>(true);
             undo();
         });
@@ -23,5 +20,5 @@ public class UndoPopupViewModel : PopupViewModel<bool>
 
     public IRelayCommand UndoCommand { get; }
 
-    public bool TryComplete() => Interlocked.Exchange(ref _completed, 1) == 0;
+    public bool IsUndone { get; private set; }
 }
