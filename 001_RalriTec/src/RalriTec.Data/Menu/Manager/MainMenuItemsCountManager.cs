@@ -1,3 +1,4 @@
+using RalriTec.Common.Data.Services;
 using RalriTec.Data.Login.Manager;
 using RalriTec.Data.Menu.Api;
 using RalriTec.Data.Menu.Manager.Entity;
@@ -9,16 +10,24 @@ public class MainMenuItemsCountManager : IMainMenuItemsCountManager
 {
     private readonly IMainMenuItemsCountService _mainMenuItemsCountService;
     private readonly IAuthenticatorManager _authenticatorManager;
+    private readonly ILogService _logService;
 
-    public MainMenuItemsCountManager(IMainMenuItemsCountService mainMenuItemsCountService, IAuthenticatorManager authenticatorManager)
+    public MainMenuItemsCountManager(IMainMenuItemsCountService mainMenuItemsCountService, IAuthenticatorManager authenticatorManager, ILogService logService)
     {
         _mainMenuItemsCountService = mainMenuItemsCountService;
         _authenticatorManager = authenticatorManager;
+        _logService = logService;
     }
 
     public async Task<IList<MainMenuItemCountEntity>> GetMainMenuItemsCount(CancellationToken cancellationToken)
     {
         var counts = await _mainMenuItemsCountService.GetMainMenuCounter(_authenticatorManager.Username, cancellationToken);
-        return counts?.Map();
+        if (counts == null)
+        {
+            _logService.LogError($"{nameof(MainMenuItemsCountManager)} {nameof(GetMainMenuItemsCount)} {nameof(counts)} is null");
+            return null;
+        }
+
+        return counts.Map();
     }
 }

@@ -2,6 +2,7 @@ using System.Net;
 using RalriTec.Common.Data.Api.Dto;
 using RalriTec.Common.Data.Api.Handlers;
 using RalriTec.Common.Data.Extensions;
+using RalriTec.Common.Data.Services;
 using RalriTec.Data.Entities.Documents;
 using RalriTec.Resources.Languages;
 
@@ -10,10 +11,12 @@ namespace RalriTec.Data.WebView.Manager;
 public class DocumentsManager : IDocumentsManager
 {
     private readonly IHttpMessageHandlerProvider _httpMessageHandlerProvider;
+    private readonly ILogService _logService;
 
-    public DocumentsManager(IHttpMessageHandlerProvider httpMessageHandlerProvider)
+    public DocumentsManager(IHttpMessageHandlerProvider httpMessageHandlerProvider, ILogService logService)
     {
         _httpMessageHandlerProvider = httpMessageHandlerProvider;
+        _logService = logService;
     }
 
     public async Task<Response<FileEntity>> DownloadAsync(string url, CookieContainer cookies)
@@ -31,6 +34,7 @@ public class DocumentsManager : IDocumentsManager
             using var response = await client.SendAsync(request);
             if (!response.IsSuccessStatusCode)
             {
+                _logService.LogError($"{nameof(DocumentsManager)} {nameof(DownloadAsync)} {nameof(response.StatusCode)} {response.StatusCode}");
                 return Response<FileEntity>.Fail(Strings.error_general);
             }
 
@@ -51,7 +55,7 @@ public class DocumentsManager : IDocumentsManager
         }
         catch (Exception e)
         {
-            e.Log();
+            _logService.Log(e);
             return Response<FileEntity>.Fail(Strings.error_general);
         }
     }
