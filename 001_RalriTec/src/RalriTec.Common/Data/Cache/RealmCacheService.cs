@@ -11,7 +11,6 @@ public class CacheInfo : RealmObject
     public DateTimeOffset? ExpiresAt { get; set; }
 }
 
-// Expiry is kept per cached type; cacheDuration is in hours, CacheConstants.Ignore never expires.
 public class RealmCacheService<T> : ICacheService<T> where T : RealmObject
 {
     private static readonly string TypeName = typeof(T).FullName;

@@ -4,5 +4,13 @@ public class ApiStatusResult
 {
     public string StatusCode { get; set; }
     public string StatusMessage { get; set; }
-    public bool IsSuccessful => int.TryParse(StatusCode, out var code) && code is >= 200 and < 300;
+
+    public bool IsSuccessful
+    {
+        get
+        {
+            int.TryParse(StatusCode, out var statusCode);
+            return statusCode >= 200 && statusCode < 300;
+        }
+    }
 }
