@@ -4,6 +4,7 @@ using NLog;
 
 namespace RalriTec.UI.ClinicalHours.Violations;
 
+[XamlFilePath("UI/ClinicalHours/Violations/ViolationsListPage.xaml")]
 public partial class ViolationsListPage : BasePageWithResult<ViolationsListPageViewModel, ViolationListNavigationArgs, bool>
 {
 

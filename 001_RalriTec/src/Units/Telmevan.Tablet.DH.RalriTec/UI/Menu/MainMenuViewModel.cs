@@ -3,6 +3,7 @@ using System.Linq;
 using CommunityToolkit.Mvvm.Input;
 using CommunityToolkit.Mvvm.Messaging;
 using Microsoft.Maui.Storage;
+using RalriTec.Common.Data;
 using Constants = RalriTec.Common.Data.Constants;
 using RalriTec.Common.Data.Extensions;
 using RalriTec.Common.Data.Manager;

@@ -5,6 +5,7 @@ using RalriTec.Common.UI.Controls;
 
 namespace RalriTec.UI.ClinicalHours.Violations;
 
+[XamlCompilation(XamlCompilationOptions.Compile)]
 public partial class ViolationsListPage : BasePageWithResult<ViolationsListPageViewModel, ViolationListNavigationArgs, bool>
 {
     private DataTemplate CreateRotationBlockViolationsItemTemplate()
