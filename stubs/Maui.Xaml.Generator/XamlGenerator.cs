@@ -1,4 +1,5 @@
-// Stands in for MAUI's XAML compiler: turns each .xaml into its partial class (x:Name fields, InitializeComponent with Shell items and resources).
+// Stands in for MAUI's XAML compiler: turns each .xaml into its partial class (x:Name fields, InitializeComponent with Shell items and resources,
+// and the bindings and behaviors of the elements it creates).
 using System;
 using System.Collections.Generic;
 using System.Collections.Immutable;
@@ -112,6 +113,7 @@ namespace Maui.Xaml.Generator
             _body = new StringBuilder();
             _n = 0;
             var seen = new HashSet<string>();
+            var created = new Dictionary<XElement, ITypeSymbol>();
 
             void Named(XElement e, string expr, TypeRef t)
             {
@@ -120,6 +122,7 @@ namespace Maui.Xaml.Generator
                 var modifier = ((string)e.Attribute(X + "FieldModifier"))?.ToLowerInvariant() ?? "private";
                 fields.Append($"        {(modifier == "notpublic" ? "internal" : modifier)} {t.Code} {Id(fieldName)};\n");
                 Line($"{Id(fieldName)} = {expr};");
+                created[e] = t.Sym;
             }
             Named(root, "this", new TypeRef { Sym = sym, Code = "global::" + cls });
             WireEvents(root, "this", rootType.Sym, sym);
@@ -129,6 +132,10 @@ namespace Maui.Xaml.Generator
                 Named(e, $"new {t.Code}()", t);
                 WireEvents(e, Id((string)e.Attribute(X + "Name")), t.Sym, sym);
             }
+            var names = new HashSet<string>(created.Keys.Select(e => (string)e.Attribute(X + "Name")));
+            Bind(root, "this", rootType.Sym, names);
+            foreach (var c in created.Where(c => c.Key != root))
+                Bind(c.Key, Id((string)c.Key.Attribute(X + "Name")), c.Value, names);
 
             if (DerivesFrom(rootType.Sym, "Microsoft.Maui.Controls.ResourceDictionary"))
             {
@@ -198,6 +205,38 @@ namespace Maui.Xaml.Generator
                     m.Parameters.Zip(invoke.Parameters, (mp, ip) => _comp.ClassifyCommonConversion(ip.Type, mp.Type).IsImplicit).All(ok => ok);
                 if (Members(cls, a.Value).OfType<IMethodSymbol>().Any(Fits))
                     Line($"{target}.{ev.Name} += {a.Value};");
+            }
+        }
+
+        // The {Binding} attributes (Path, Mode, Source={x:Reference name}) and Behaviors of a created element. Named elements and
+        // behaviors are created without their parents: a binding of theirs without Source reads the page's BindingContext.
+        void Bind(XElement e, string target, ITypeSymbol type, HashSet<string> names)
+        {
+            foreach (var a in e.Attributes().Where(a => a.Name.Namespace == XNamespace.None))
+            {
+                var m = Markup(a.Value);
+                var bp = Members(type, a.Name.LocalName + "Property").OfType<IFieldSymbol>().FirstOrDefault(f => f.IsStatic);
+                if (m?.Item1 != "Binding" || bp == null) continue;
+                string Arg(string key) => m.Item2.FirstOrDefault(x => x.Key == key).Value;
+                var reference = Markup(Arg("Source") ?? "");
+                var name = reference?.Item1 == "x:Reference" ? reference.Item2.FirstOrDefault().Value : null;
+                if (Arg("Source") != null && !names.Contains(name)) continue;
+                var path = Arg(null) ?? Arg("Path") ?? "";
+                var source = name != null ? Id(name) : target == "this" ? null : "this";
+                if (source == "this") path = path.Length == 0 ? "BindingContext" : "BindingContext." + path;
+                Line($"{target}.SetBinding({bp.ContainingType.ToDisplayString(SymbolDisplayFormat.FullyQualifiedFormat)}.{bp.Name}, " +
+                     $"new {Ctl}Binding({Lit(path)}, {Ctl}BindingMode.{Arg("Mode") ?? "Default"}{(source != null ? ", source: " + source : "")}));");
+            }
+            if (!Members(type, "Behaviors").Any()) return;
+            foreach (var b in e.Elements().Where(c => c.Name.LocalName.EndsWith(".Behaviors")).SelectMany(TypeChildren))
+            {
+                var t = Resolve(b.Name, (string)b.Attribute(X + "TypeArguments"), b, true);
+                var v = Fresh();
+                Line($"var {v} = new {t.Code}();");
+                foreach (var a in b.Attributes().Where(a => a.Name.Namespace == XNamespace.None))
+                    SetSimple(v, t.Sym, a, "null");
+                Bind(b, v, t.Sym, names);
+                Line($"{target}.Behaviors.Add({v});");
             }
         }
 
@@ -476,10 +515,17 @@ namespace Maui.Xaml.Generator
             return false;
         }
 
-        static IEnumerable<ISymbol> Members(ITypeSymbol t, string name)
+        // The members of a type and of its base classes; a class whose base class only its .xaml names goes on with that one.
+        IEnumerable<ISymbol> Members(ITypeSymbol t, string name)
         {
-            for (; t != null; t = t.BaseType)
+            for (; t != null; t = t.BaseType?.SpecialType == SpecialType.System_Object ? XamlBase(t) : t.BaseType)
                 foreach (var m in t.GetMembers(name)) yield return m;
+        }
+
+        ITypeSymbol XamlBase(ITypeSymbol t)
+        {
+            var root = _docs.FirstOrDefault(d => ((string)d.Root.Attribute(X + "Class"))?.Trim() == t.ToDisplayString())?.Root;
+            return root == null ? t.BaseType : Resolve(root.Name, (string)root.Attribute(X + "TypeArguments"), root).Sym ?? t.BaseType;
         }
 
         static List<string> SplitArgs(string s)

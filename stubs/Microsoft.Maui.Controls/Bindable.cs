@@ -97,8 +97,6 @@ namespace Microsoft.Maui.Controls
             if (!bindable._ownContext) bindable.SetValueCore(BindingContextProperty, value, null);
         }
 
-        public void CoerceValue(BindableProperty property) => SetValueCore(property, GetValue(property), null);
-
         internal void SetValueCore(BindableProperty property, object value, BindingExpression from)
         {
             value = ConvertTo(value, property.ReturnType);

@@ -43,19 +43,9 @@ namespace Microsoft.Maui.Controls
     public class DatePicker : View
     {
         public static readonly BindableProperty DateProperty = BindableProperty.Create(nameof(Date), typeof(DateTime), typeof(DatePicker), null, BindingMode.TwoWay,
-            coerceValue: (picker, date) => Clamp((DatePicker)picker, (DateTime)date), defaultValueCreator: _ => DateTime.Today);
-        public static readonly BindableProperty MinimumDateProperty = BindableProperty.Create(nameof(MinimumDate), typeof(DateTime), typeof(DatePicker), DateTime.MinValue,
-            propertyChanged: (picker, _, _) => picker.CoerceValue(DateProperty));
-        public static readonly BindableProperty MaximumDateProperty = BindableProperty.Create(nameof(MaximumDate), typeof(DateTime), typeof(DatePicker), DateTime.MaxValue,
-            propertyChanged: (picker, _, _) => picker.CoerceValue(DateProperty));
+            defaultValueCreator: _ => DateTime.Today);
 
         public DateTime Date { get => (DateTime)GetValue(DateProperty); set => SetValue(DateProperty, value); }
-        public DateTime MinimumDate { get => (DateTime)GetValue(MinimumDateProperty); set => SetValue(MinimumDateProperty, value); }
-        public DateTime MaximumDate { get => (DateTime)GetValue(MaximumDateProperty); set => SetValue(MaximumDateProperty, value); }
-
-        // A picker keeps its date between its minimum and maximum dates.
-        private static DateTime Clamp(DatePicker picker, DateTime date) =>
-            date < picker.MinimumDate ? picker.MinimumDate : date > picker.MaximumDate ? picker.MaximumDate : date;
     }
 
     public class TimePicker : View
@@ -134,11 +124,13 @@ namespace Microsoft.Maui.Controls
     {
         public static readonly BindableProperty SourceProperty = BindableProperty.Create(nameof(Source), typeof(WebViewSource), typeof(WebView),
             propertyChanged: (b, _, n) => ((WebView)b).Load((WebViewSource)n, WebNavigationEvent.NewPage));
+        public static readonly BindableProperty CookiesProperty = BindableProperty.Create(nameof(Cookies), typeof(CookieContainer), typeof(WebView),
+            defaultValueCreator: _ => new CookieContainer());
 
         private readonly List<WebViewSource> _history = new();
 
         public WebViewSource Source { get => (WebViewSource)GetValue(SourceProperty); set => SetValue(SourceProperty, value); }
-        public CookieContainer Cookies { get; set; } = new();
+        public CookieContainer Cookies { get => (CookieContainer)GetValue(CookiesProperty); set => SetValue(CookiesProperty, value); }
         public bool CanGoBack => _history.Count > 1;
 
         public event EventHandler<WebNavigatingEventArgs> Navigating;

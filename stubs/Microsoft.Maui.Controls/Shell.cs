@@ -12,8 +12,10 @@ namespace Microsoft.Maui.Controls
 {
     public partial class Shell : Page
     {
+        public static readonly BindableProperty FlyoutIsPresentedProperty = BindableProperty.Create(nameof(FlyoutIsPresented), typeof(bool), typeof(Shell), false,
+            BindingMode.TwoWay, propertyChanged: (_, _, value) => StandIn.Phone.Show((bool)value ? "Flyout menu: open" : "Flyout menu: closed"));
+
         private ShellItem _currentItem;
-        private bool _flyoutIsPresented;
 
         public Shell() => Items = new ChildList<ShellItem>(this);
 
@@ -36,16 +38,7 @@ namespace Microsoft.Maui.Controls
 
         public FlyoutBehavior FlyoutBehavior { get; set; } = FlyoutBehavior.Flyout;
 
-        public bool FlyoutIsPresented
-        {
-            get => _flyoutIsPresented;
-            set
-            {
-                if (_flyoutIsPresented == value) return;
-                _flyoutIsPresented = value;
-                StandIn.Phone.Show(value ? "Flyout menu: open" : "Flyout menu: closed");
-            }
-        }
+        public bool FlyoutIsPresented { get => (bool)GetValue(FlyoutIsPresentedProperty); set => SetValue(FlyoutIsPresentedProperty, value); }
 
         internal override Page ShownChild => CurrentPage;
 

@@ -1,5 +1,5 @@
 // Stand-in for Microsoft.Maui.Controls' VisualElement / View: size, position and look as bindable properties, Loaded when attached (Loading.cs),
-// and a plain layout pass: Layout(Rect) sets X/Y/Width/Height, calls OnSizeAllocated / SizeChanged when the bounds change and
+// its Behaviors, and a plain layout pass: Layout(Rect) sets X/Y/Width/Height, calls OnSizeAllocated / SizeChanged when the bounds change and
 // arranges the children; a change that moves things (requests, margins, children, layout bounds) lays the tree out again.
 // Also the animations the project calls, which finish at once.
 using Microsoft.Maui.Graphics;
@@ -21,6 +21,7 @@ namespace Microsoft.Maui.Controls
         private static bool _inPass;
         private bool _arranged;
         private ResourceDictionary _resources;
+        private IList<Behavior> _behaviors;
 
         internal static BindableProperty Prop<T>(string name, object defaultValue = null, bool layout = false) =>
             BindableProperty.Create(name, typeof(T), typeof(VisualElement), defaultValue, propertyChanged: layout ? (b, _, _) => ((VisualElement)b).Remeasure() : null);
@@ -63,6 +64,7 @@ namespace Microsoft.Maui.Controls
         public int ZIndex { get => (int)GetValue(ZIndexProperty); set => SetValue(ZIndexProperty, value); }
         public Color BackgroundColor { get => (Color)GetValue(BackgroundColorProperty); set => SetValue(BackgroundColorProperty, value); }
         public ResourceDictionary Resources { get => _resources ??= new(); set => _resources = value; }
+        public IList<Behavior> Behaviors => _behaviors ??= new ChildList<Behavior>(this);
         public Rect Bounds => new(X, Y, Width, Height);
         public bool IsLoaded { get; private set; }
 
@@ -195,13 +197,14 @@ namespace Microsoft.Maui.Controls
         public IList<IGestureRecognizer> GestureRecognizers { get; }
     }
 
-    // A child list that makes its owner the parent of what is added (and lets a layout know its children changed).
+    // A child list that makes its owner the parent of what is added, or attaches an added behavior to it (and lets a layout know its children changed).
     internal sealed class ChildList<T>(Element owner, Action changed = null) : System.Collections.ObjectModel.Collection<T>
     {
         protected override void InsertItem(int index, T item)
         {
             base.InsertItem(index, item);
             if (item is Element e) e.Parent = owner;
+            (item as Behavior)?.OnAttachedTo(owner);
             changed?.Invoke();
         }
 
@@ -225,6 +228,12 @@ namespace Microsoft.Maui.Controls
             foreach (var e in old.OfType<Element>().Where(e => e.Parent == owner)) e.Parent = null;
             changed?.Invoke();
         }
+    }
+
+    // Attached to the element whose Behaviors it is added to.
+    public abstract class Behavior : BindableObject
+    {
+        protected internal abstract void OnAttachedTo(BindableObject bindable);
     }
 
     public interface IAnimatable

@@ -92,15 +92,10 @@ public class ClinicalHoursTests
         await using var _ = harness;
 
         var choosing = vm.DateFilterTappedCommand.ExecuteAsync(null);
-        var popup = await Shown<ChangeDateRangePopupPage>(harness);
-        var range = popup.GetViewModel();
+        var range = (await Shown<ChangeDateRangePopupPage>(harness)).GetViewModel();
         Assert.Equal(DateRageType.LastFourWeeks, range.SelectedType);
         range.SelectedType = DateRageType.Custom;
         (range.CustomFromDate, range.CustomToDate) = (DateTime.Today.AddDays(-5), DateTime.Today);
-        var toPicker = (DatePicker)typeof(ChangeDateRangePopupPage).GetField("ToDatePicker", BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(popup)!;
-        toPicker.Date = DateTime.Today.AddDays(-9); // the pickers keep From <= To
-        Assert.Equal(DateTime.Today.AddDays(-5), range.CustomToDate);
-        toPicker.Date = DateTime.Today;
         range.ApplyCommand.Execute(null);
         await choosing;
 

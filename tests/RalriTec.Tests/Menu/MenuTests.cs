@@ -70,12 +70,13 @@ public class MenuTests
     public async Task Opening_the_menu_loads_the_servers_counters_and_the_MyQuickPass_count()
     {
         await using var h = await AppHarness.StartAsync();
-        var (_, menu, _, _) = await LogIn(h);
+        var (shell, menu, _, _) = await LogIn(h);
         lock (h.Server.Gate) h.Server.FindUser("jdoe")!.Counters[19] = 7;
         var geofencing = h.Get<IGeofencingManager>();
         await AppHarness.WaitUntil(() => geofencing.GetMenuCountAsync().Result == 1); // the unfilled record the web view's start fetched
 
-        menu.FlyoutIsPresented = true; // the Shell's FlyoutIsPresented binding
+        shell.FlyoutIsPresented = false; // the person closes the menu and opens it again
+        shell.FlyoutIsPresented = true;
 
         int Counter(int id) => menu.MenuItemModels.Single(m => m.MenuId == id).CounterValue;
         await AppHarness.WaitUntil(() => Counter(19) == 7);

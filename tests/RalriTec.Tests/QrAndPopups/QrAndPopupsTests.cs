@@ -1,4 +1,3 @@
-using System.Reflection;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Devices.Sensors;
 using Mopups.Services;
@@ -28,16 +27,12 @@ public class QrAndPopupsTests
         return (harness, ((AppShellViewModel)harness.MainPage.BindingContext).MenuViewModel);
     }
 
-    // Waits for the QR page and holds a code in front of its camera;
-    // the XAML's EventToCommandBehavior, which the stand-in does not realise, hands BarcodesDetected to ScanResultCommand.
+    // Waits for the QR page and holds a code in front of the camera until it reads it.
     private static async Task ShowCameraAsync(AppHarness harness, string value)
     {
         ReadQrCodePage? page = null;
         await AppHarness.WaitUntil(() => (page = harness.MainPage.Navigation.ModalStack.LastOrDefault() as ReadQrCodePage) != null);
-        var camera = (CameraBarcodeReaderView)typeof(ReadQrCodePage)
-            .GetField("BarcodeReaderView", BindingFlags.Instance | BindingFlags.NonPublic)!.GetValue(page)!;
-        camera.BarcodesDetected += (_, e) => page!.ViewModel.ScanResultCommand.Execute(e);
-        Assert.True(CameraBarcodeReaderView.ShowToCamera(value));
+        await AppHarness.WaitUntil(() => CameraBarcodeReaderView.ShowToCamera(value));
         await AppHarness.WaitUntil(() => !harness.MainPage.Navigation.ModalStack.Contains(page!));
     }
 

@@ -12,17 +12,7 @@ public partial class ChangeDateRangePopupPage : BasePopupPage,
     /// <summary>
     /// Initializes a new instance of the <see cref="ChangeDateRangePopupPage"/> class.
     /// </summary>
-    public ChangeDateRangePopupPage()
-    {
-        this.InitializeComponent();
-
-        // The XAML's date bindings: each picker keeps a custom range's From <= To.
-        FromDatePicker.SetBinding(DatePicker.DateProperty, nameof(ChangeDateRangePopupPageViewModel.CustomFromDate), BindingMode.TwoWay);
-        FromDatePicker.SetBinding(DatePicker.MaximumDateProperty, nameof(ChangeDateRangePopupPageViewModel.CustomToDate));
-        ToDatePicker.SetBinding(DatePicker.DateProperty, nameof(ChangeDateRangePopupPageViewModel.CustomToDate), BindingMode.TwoWay);
-        ToDatePicker.SetBinding(DatePicker.MinimumDateProperty, nameof(ChangeDateRangePopupPageViewModel.CustomFromDate));
-        BindingContextChanged += (_, _) => FromDatePicker.BindingContext = ToDatePicker.BindingContext = BindingContext;
-    }
+    public ChangeDateRangePopupPage() => this.InitializeComponent();
 
     /// <summary>
     /// Gets the view model.

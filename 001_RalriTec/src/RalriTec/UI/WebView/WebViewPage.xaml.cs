@@ -22,10 +22,6 @@ public partial class WebViewPage : BasePage<WebViewPageViewModel>
 		WebView.RegisterCommandForUrl(UrlConstants.Route.LogOff, ViewModel.LogOutCommand);
 		ViewModel.GoWebViewBackInteraction = new RelayCommand(WebView.GoBack);
 		ViewModel.ReloadInteraction = new RelayCommand(WebView.Reload);
-
-		// The XAML's Cookies (OneWayToSource) and Source (TwoWay) bindings
-		ViewModel.Cookies = WebView.Cookies;
-		WebView.SetBinding(Microsoft.Maui.Controls.WebView.SourceProperty, new Binding(nameof(ViewModel.Url), BindingMode.TwoWay, source: ViewModel));
 	}
 
 	private void WebView_Navigated(object sender, WebNavigatedEventArgs e)
