@@ -66,5 +66,6 @@ namespace Syncfusion.Maui.ListView
     {
         public System.Collections.IEnumerable ItemsSource { get; set; }
         public DataTemplate ItemTemplate { get; set; }
+        public event EventHandler<ItemSelectionChangedEventArgs> SelectionChanged;
     }
 }
