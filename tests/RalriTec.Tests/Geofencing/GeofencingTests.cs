@@ -101,6 +101,7 @@ public class GeofencingTests
         Assert.True(Saw("Exit Main Hospital - Patient Care"));
         Assert.Empty(Events(h)); // under five minutes: not reported
 
+        await h.Get<IRepository<GeofenceRecordEntity>>().CreateAsync(new("asmith", 12, 1, Now.AddHours(-3)) { OriginExitTime = Now, AdjustedExitTime = Now }); // the phone's previous user
         await Stay(h, 11, Now.AddHours(-2), Now.AddHours(-1));
         var posted = Assert.Single(Events(h));
         Assert.Equal((11, 4), (posted.LocationId, posted.ActivityTypeId));
@@ -158,6 +159,7 @@ public class GeofencingTests
         await using var h = await LogInAsync();
         await Stay(h, 11, Y.AddHours(8), Y.AddHours(10));
         var tabs = await OpenLogFromMenuAsync(h);
+        Assert.Equal((true, false), (tabs.IsEventsTabSelected, tabs.IsLocationsTabSelected)); // the Activities list shows on arrival
         Assert.Equal("Outpatient Clinic", Assert.Single(tabs.Records).Name);
 
         tabs.SelectLocationsTabCommand.Execute(null);

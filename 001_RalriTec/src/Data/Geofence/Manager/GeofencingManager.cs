@@ -634,6 +634,7 @@ public class GeofencingManager : IGeofencingManager
 			return false;
 
 		var localRecords = await _geofenceRecordsRepository.GetAsync(otherRecord => record.DatabaseId != otherRecord.DatabaseId
+			&& otherRecord.Username == CurrentUsername
 			&& (record.AdjustedEnterTime > otherRecord.AdjustedEnterTime && record.AdjustedExitTime < otherRecord.AdjustedExitTime
 			|| record.AdjustedEnterTime < otherRecord.AdjustedEnterTime && record.AdjustedExitTime > otherRecord.AdjustedExitTime
 			|| record.AdjustedEnterTime > otherRecord.AdjustedEnterTime && record.AdjustedEnterTime < otherRecord.AdjustedExitTime

@@ -222,8 +222,8 @@ public class GeofenceRecord : ObservableObject
         {
             return timeSpan.Value.TotalMinutes <= 1 ? $"{timeSpan:ss} sec. {noteReportWarning}" :
                 timeSpan.Value.TotalMinutes <= 5 ? $"{timeSpan:mm} min. {noteReportWarning}" :
-                timeSpan.Value.TotalHours <= 1 ? $"{timeSpan:mm} min." :
-                timeSpan.Value.TotalHours > 1 ? $"{(int)timeSpan.Value.TotalHours} hrs. {timeSpan:mm} min." : Strings.unable_to_determine;
+                timeSpan.Value.TotalHours < 1 ? $"{timeSpan:mm} min." :
+                timeSpan.Value.TotalHours >= 1 ? $"{(int)timeSpan.Value.TotalHours} hrs. {timeSpan:mm} min." : Strings.unable_to_determine;
         }
 
         return Strings.unable_to_determine;

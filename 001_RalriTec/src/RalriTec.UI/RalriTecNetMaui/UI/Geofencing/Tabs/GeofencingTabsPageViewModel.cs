@@ -58,6 +58,7 @@ public class GeofencingTabsPageViewModel : BaseViewModel
         RefreshEventsCommand = new AsyncRelayCommand(RefreshEventsAsync);
         SelectRecordCommand = new AsyncRelayCommand<GeofenceRecord>(SelectRecord);
         CloseCommand = new AsyncRelayCommand(() => Application.Current!.MainPage!.Navigation.PopModalAsync());
+        IsEventsTabSelected = true;
     }
 
     public override async Task InitializeAsync()
