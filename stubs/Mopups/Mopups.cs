@@ -54,7 +54,8 @@ namespace Mopups.Services
         {
             lock (_stack) _stack.Add(page);
             page.Parent = Application.Current;
-            var text = page.BindingContext?.GetType().GetProperty("Message")?.GetValue(page.BindingContext) as string;
+            var text = string.Join(" - ", new[] { "Message", "Details" }
+                .Select(name => page.BindingContext?.GetType().GetProperty(name)?.GetValue(page.BindingContext) as string).Where(value => !string.IsNullOrEmpty(value)));
             StandIn.Phone.Show($"Popup: {page.GetType().Name}{(string.IsNullOrEmpty(text) ? "" : $": {text}")}");
             page.SendAppearing();
             return Task.CompletedTask;

@@ -35,6 +35,8 @@ public class GeofencingService : IGeofencingService, IDisposable
         {
             _regions = regions;
             _inside.Clear();
+            if (Phone.Location is { } location)
+                _inside.UnionWith(regions.Where(region => IsInside(region, location)).Select(region => region.Id));
         }
 
         Phone.Show($"Geofencing: monitoring {regions.Length} location(s)");
@@ -59,7 +61,7 @@ public class GeofencingService : IGeofencingService, IDisposable
         {
             foreach (var region in _regions)
             {
-                var inside = region.PolygonCenter.GetDistanceTo(point) <= region.Radius;
+                var inside = IsInside(region, location);
                 if (inside ? _inside.Add(region.Id) : _inside.Remove(region.Id))
                 {
                     events.Add(new GeofenceEventEntity(region.Username, region.Id, point.Longitude, point.Latitude,
@@ -73,4 +75,7 @@ public class GeofencingService : IGeofencingService, IDisposable
             ServiceHelper.GetService<IGeofencingManager>().HandleEventsAsync(false, events.ToArray()).GetAwaiter().GetResult();
         }
     }
+
+    private static bool IsInside(GeofenceRegionEntity region, Location location) =>
+        region.PolygonCenter.GetDistanceTo(new LocationPoint(location.Longitude, location.Latitude)) <= region.Radius;
 }

@@ -247,6 +247,7 @@ public class LoginTests
     {
         await using var harness = await AppHarness.StartAsync();
         Phone.PermissionStatuses["LocationAlways"] = Microsoft.Maui.ApplicationModel.PermissionStatus.Granted;
+        Phone.MoveTo(0, 0); // outside every location when monitoring starts
         var vm = LoginViewModel;
         (vm.Username, vm.Password, vm.AutoLogin) = ("jdoe", "Resident#1", true);
         await UntilShown<AppShell>();
