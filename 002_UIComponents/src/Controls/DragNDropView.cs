@@ -266,15 +266,6 @@ public class DragNDropView : Frame
                 _resizeY = TemporaryDnDView.TranslationY;
                 break;
             case GestureStatus.Running:
-                if (InfiniteView.IsIntersectsWith(TemporaryDnDView, this))
-                {
-                    (TemporaryDnDView.Content as EventView).SetErrorState();
-                }
-                else
-                {
-                    (TemporaryDnDView.Content as EventView).SetNormalState();
-                }
-
                 var newHeight = this.Height;
                 if (DeviceInfo.Platform == DevicePlatform.Android)
                 {
@@ -299,10 +290,20 @@ public class DragNDropView : Frame
                 TemporaryDnDView.PropertyChanged += tempHeightChanged;
 
                 AbsoluteLayout.SetLayoutBounds(TemporaryDnDView, new Rect(X + TranslationX, Y + TranslationY - InfiniteView.ScrollY, Width, newHeight));
+                if (InfiniteView.IsIntersectsWith(TemporaryDnDView, this))
+                {
+                    (TemporaryDnDView.Content as EventView).SetErrorState();
+                }
+                else
+                {
+                    (TemporaryDnDView.Content as EventView).SetNormalState();
+                }
 
                 break;
             case GestureStatus.Completed:
             case GestureStatus.Canceled:
+                if (InfiniteView.IsIntersectsWith(TemporaryDnDView, this))
+                    (TemporaryDnDView.Content as EventView).SetErrorState();
 
                 if (!((TemporaryDnDView.Content as EventView).IsErrorState))
                 {
@@ -338,15 +339,6 @@ public class DragNDropView : Frame
         switch (e.StatusType)
         {
             case GestureStatus.Running:
-                if (InfiniteView.IsIntersectsWith(TemporaryDnDView, this))
-                {
-                    (TemporaryDnDView.Content as EventView).SetErrorState();
-                }
-                else
-                {
-                    (TemporaryDnDView.Content as EventView).SetNormalState();
-                }
-
                 double newHeight = this.Height;
                 if (DeviceInfo.Platform == DevicePlatform.Android)
                 {
@@ -359,9 +351,19 @@ public class DragNDropView : Frame
 
                 TemporaryEventModel.DurationMinutes = (int)Math.Round(newHeight) + ((int)Math.Round(newHeight)).MinutesToNearestStep();
                 AbsoluteLayout.SetLayoutBounds(TemporaryDnDView, new Rect(X + TranslationX, Y + TranslationY - InfiniteView.ScrollY, Width, newHeight));
+                if (InfiniteView.IsIntersectsWith(TemporaryDnDView, this))
+                {
+                    (TemporaryDnDView.Content as EventView).SetErrorState();
+                }
+                else
+                {
+                    (TemporaryDnDView.Content as EventView).SetNormalState();
+                }
                 break;
             case GestureStatus.Completed:
             case GestureStatus.Canceled:
+                if (InfiniteView.IsIntersectsWith(TemporaryDnDView, this))
+                    (TemporaryDnDView.Content as EventView).SetErrorState();
 
                 if (!((TemporaryDnDView.Content as EventView).IsErrorState))
                 {

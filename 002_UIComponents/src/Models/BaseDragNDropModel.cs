@@ -70,7 +70,9 @@ namespace UI.Components.Models
 
         public BaseDragNDropModel Clone()
         {
-            return (BaseDragNDropModel)MemberwiseClone();
+            var clone = (BaseDragNDropModel)MemberwiseClone();
+            clone.PropertyChanged = null;
+            return clone;
         }
     }
 }

@@ -64,11 +64,14 @@ public class DragNDropViewTests
     }
 
     [Fact]
-    public async Task A_drop_onto_another_event_goes_back_and_a_drop_past_midnight_moves_it_to_the_next_day()
+    public async Task A_drop_or_resize_onto_another_event_goes_back_and_a_drop_past_midnight_moves_it_to_the_next_day()
     {
         var late = new BasicEventModel { Title = "Night shift", StartDate = DateTime.Today.AddHours(22) };
+        var changes = new List<string?>();
+        late.PropertyChanged += (_, e) => changes.Add(e.PropertyName); // a library user watching the model
         var other = new CriticalEventModel { Title = "Handover", StartDate = DateTime.Today.AddHours(20) };
-        var (calendar, view) = await Tapped(late, other);
+        var next = new BasicEventModel { Title = "Ward round", StartDate = DateTime.Today.AddDays(1).AddHours(2) };
+        var (calendar, view) = await Tapped(late, other, next);
         try
         {
             var pan = Pan(Handles(view).TempMiddleDnDView, -50, -50);
@@ -78,11 +81,22 @@ public class DragNDropViewTests
             Assert.Equal(Day(calendar, DateTime.Today).Y + 22 * 60, Top(view));
             Assert.False(Handles(view).IsErrorState);
 
+            pan = Pan(Handles(view).TempTopResizeView, -50, -20); // the second step reaches into the Handover
+            Assert.True(Handles(view).IsErrorState);
+            pan.SendPan(GestureStatus.Completed);
+            Assert.Equal((DateTime.Today.AddHours(22), 60), (late.StartDate, late.DurationMinutes));
+            Assert.Empty(changes);
+
             Drop(Handles(view).TempMiddleDnDView, 60, 60, 33);
             var tomorrow = Day(calendar, DateTime.Today.AddDays(1));
             Assert.Equal((DateTime.Today.AddDays(1).AddMinutes(30), 60), (late.StartDate, late.DurationMinutes));
             Assert.Contains(view, tomorrow.Events);
             Assert.DoesNotContain(view, Day(calendar, DateTime.Today).Events);
+
+            pan = Pan(Handles(view).TempBottomResizeView, 20, 20); // the second step reaches into the Ward round
+            Assert.True(Handles(view).IsErrorState);
+            pan.SendPan(GestureStatus.Completed);
+            Assert.Equal(60, late.DurationMinutes);
 
             calendar.ItemsScrollView.SendScrolled(0, 1000); // a day added above moves the dropped event along with its day
             Assert.Equal(Day(calendar, DateTime.Today.AddDays(1)).Y + 30, Top(view));
