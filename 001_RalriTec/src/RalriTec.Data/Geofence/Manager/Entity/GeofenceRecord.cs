@@ -220,7 +220,7 @@ public class GeofenceRecord : ObservableObject
         var timeSpan = (TimeSpan?)(exitTime - EnterTime);
         if (timeSpan != null)
         {
-            return timeSpan.Value.TotalMinutes <= 1 ? $"{timeSpan:ss} sec. {noteReportWarning}" :
+            return timeSpan.Value.TotalMinutes < 1 ? $"{timeSpan:ss} sec. {noteReportWarning}" :
                 timeSpan.Value.TotalMinutes <= 5 ? $"{timeSpan:mm} min. {noteReportWarning}" :
                 timeSpan.Value.TotalHours < 1 ? $"{timeSpan:mm} min." :
                 timeSpan.Value.TotalHours >= 1 ? $"{(int)timeSpan.Value.TotalHours} hrs. {timeSpan:mm} min." : Strings.unable_to_determine;
