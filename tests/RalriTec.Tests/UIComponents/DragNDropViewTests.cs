@@ -1,13 +1,14 @@
 using System.Collections.ObjectModel;
 using System.Globalization;
 using Microsoft.Maui.Controls;
+using Microsoft.Maui.Graphics;
 using UI.Components.Controls;
 using UI.Components.Models;
 using static RalriTec.Tests.UIComponents.InfiniteScrollViewTests;
 
 namespace RalriTec.Tests.UIComponents;
 
-// U6: a tap shows the handles; the middle pans the event, the handles resize it, 15-minute steps; the stand-in reports
+// A tap shows the handles; the middle pans the event, the handles resize it, 15-minute steps; the stand-in reports
 // Android, where the library adds up each step's TotalY, so each SendPan carries that step's movement.
 public class DragNDropViewTests
 {
@@ -26,6 +27,7 @@ public class DragNDropViewTests
     private static async Task<(ScheduleTimeCalendar, DragNDropView)> Tapped(BaseDragNDropModel model, params BaseDragNDropModel[] others)
     {
         var calendar = await Shown(new ObservableCollection<BaseDragNDropModel>(others.Prepend(model)));
+        await ScrolledUp(calendar); // a finger scroll is taken from here on
         var view = Views(calendar).Single(v => v.EventModel == model);
         await calendar.ItemsScrollView.ScrollToAsync(0, Top(view) - 300, false);
         ((View)view.Content).GestureRecognizers.OfType<TapGestureRecognizer>().Single().SendTapped();
@@ -79,7 +81,7 @@ public class DragNDropViewTests
             pan.SendPan(GestureStatus.Completed);
             Assert.Equal(DateTime.Today.AddHours(22), late.StartDate);
             Assert.Equal(Day(calendar, DateTime.Today).Y + 22 * 60, Top(view));
-            Assert.False(Handles(view).IsErrorState);
+            Assert.Equal(Color.FromArgb("#820497"), Handles(view).BackgroundColor); // back to a basic event's colour
 
             pan = Pan(Handles(view).TempTopResizeView, -50, -20); // the second step reaches into the Handover
             Assert.True(Handles(view).IsErrorState);

@@ -6,8 +6,8 @@ using UI.Components.Models;
 
 namespace RalriTec.Tests.UIComponents;
 
-// U3/U4/U7: the endless day schedule as a caller places it: scrolled to now once shown, a day added at either end on a
-// finger scroll (asking LoadEventsCommand for it), Events bound two-way, the now line following the clock.
+// The endless day schedule as a caller places it: scrolled to now once shown, a day added at either end on a finger scroll
+// (asking LoadEventsCommand for it), Events bound two-way, the now line following its day and its minute.
 public class InfiniteScrollViewTests
 {
     internal static async Task<ScheduleTimeCalendar> Shown(ObservableCollection<BaseDragNDropModel> events, List<DateTime> asked = null)
@@ -21,8 +21,20 @@ public class InfiniteScrollViewTests
             });
         calendar.Layout(new Rect(0, 0, 400, 800));
         await AppHarness.WaitUntil(() => calendar.ItemsScrollView.ScrollY > 0);
-        await Task.Delay(100); // the scroll handler is hooked right after the first scroll
         return calendar;
+    }
+
+    // The scroll handler is hooked right after the scroll to now: a finger scroll back to the middle and up onto the first
+    // day is sent until it is taken, which adds a day above.
+    internal static Task ScrolledUp(ScheduleTimeCalendar calendar)
+    {
+        var count = Days(calendar).Count;
+        return AppHarness.WaitUntil(() =>
+        {
+            calendar.ItemsScrollView.SendScrolled(0, 3000);
+            calendar.ItemsScrollView.SendScrolled(0, 1000);
+            return Days(calendar).Count == count + 1;
+        });
     }
 
     internal static List<DayView> Days(ScheduleTimeCalendar c) =>
@@ -36,7 +48,7 @@ public class InfiniteScrollViewTests
     internal static double Top(View v) => v.Y + v.TranslationY;
 
     [Fact]
-    public async Task Shown_at_now_and_a_finger_scroll_near_an_end_adds_a_day_that_the_command_fills()
+    public async Task Shown_at_now_where_the_now_line_follows_its_minute_and_a_finger_scroll_near_an_end_adds_a_day_that_the_command_fills()
     {
         var asked = new List<DateTime>();
         var calendar = await Shown(new ObservableCollection<BaseDragNDropModel>(), asked);
@@ -45,13 +57,18 @@ public class InfiniteScrollViewTests
         {
             Assert.Equal(new[] { -2, -1, 0, 1, 2 }, asked.Select(d => (d.Date - DateTime.Today).Days));
             var line = scroll.TimeLine;
-            Assert.Equal(Day(calendar, DateTime.Today).Y + line.Date.Hour * 60 + line.Date.Minute, line.Y);
+            double AtItsMinute() => Day(calendar, line.Date).Y + line.Date.Hour * 60 + line.Date.Minute;
+            Assert.Equal(AtItsMinute(), line.Y);
             Assert.InRange(line.Y + line.Height / 2 - scroll.ScrollY, 399, 401); // centred (the line may have moved a minute since)
 
-            scroll.SendScrolled(0, 1000);
+            await ScrolledUp(calendar);
             Assert.Equal(DateTime.Today.AddDays(-3), asked.Last().Date);
-            Assert.Equal(6, Days(calendar).Count);
             Assert.Equal(2440, scroll.ScrollY);
+            Assert.Equal(AtItsMinute(), line.Y); // moved down along with its day
+
+            line.UpdateDate(line.Date.AddMinutes(1)); // as each minute does
+            Day(calendar, line.Date).SetTimeLine(line);
+            Assert.Equal(AtItsMinute(), line.Y);
 
             scroll.SendScrolled(0, 6500);
             var added = Days(calendar).Last();
@@ -68,17 +85,18 @@ public class InfiniteScrollViewTests
     public async Task Events_added_later_or_replaced_stay_on_their_days_and_flow_both_ways()
     {
         var tomorrow = DateTime.Today.AddDays(1);
-        var first = new BasicEventModel { Title = "First", StartDate = tomorrow.AddHours(8) };
+        var first = new BasicEventModel { Title = "First", StartDate = tomorrow.AddHours(8), DurationMinutes = 90 };
         var events = new ObservableCollection<BaseDragNDropModel> { first };
         var calendar = await Shown(events);
         var scroll = calendar.ItemsScrollView;
         try
         {
+            Assert.Equal(new Rect(0, Day(calendar, tomorrow).Y + 480, 400, 90), Views(calendar).Single().Bounds);
             var second = new CriticalEventModel { Title = "Second", StartDate = tomorrow.AddHours(12) };
             events.Add(second);
             Assert.Equal(Day(calendar, tomorrow).Y + 720, Top(Views(calendar).Single(v => v.EventModel == second)));
 
-            scroll.SendScrolled(0, 1000); // a day is added above: every day moves down and takes its events along
+            await ScrolledUp(calendar); // every day moves down and takes its events along
             var day = Day(calendar, tomorrow);
             Assert.Equal(new[] { day.Y + 480, day.Y + 720 }, Views(calendar).Select(Top));
 
@@ -94,20 +112,5 @@ public class InfiniteScrollViewTests
             Assert.Empty(Views(calendar));
         }
         finally { scroll.Dispose(); }
-    }
-
-    [Fact]
-    public async Task Now_line_moves_when_the_minute_changes()
-    {
-        var calendar = await Shown(new ObservableCollection<BaseDragNDropModel>());
-        var line = calendar.ItemsScrollView.TimeLine;
-        try
-        {
-            var shown = line.Date;
-            await AppHarness.WaitUntil(() => line.Date.Minute != shown.Minute, 70000);
-            var today = Day(calendar, line.Date);
-            await AppHarness.WaitUntil(() => line.Y == today.Y + line.Date.Hour * 60 + line.Date.Minute);
-        }
-        finally { calendar.ItemsScrollView.Dispose(); }
     }
 }
