@@ -35,8 +35,6 @@ namespace Plugin.LocalNotification
         public static INotificationService Current => Service;
         public static List<NotificationRequest> Shown { get; } = new();
 
-        internal static void Reset() => Service.Reset();
-
         public static bool Tap(int notificationId, int actionId = 0)
         {
             NotificationRequest request;
@@ -55,9 +53,6 @@ namespace Plugin.LocalNotification
             public event NotificationActionTappedEventHandler NotificationActionTapped;
 
             public void Tapped(NotificationActionEventArgs e) => NotificationActionTapped?.Invoke(e);
-
-            // A newly built app starts with no listeners left from an app built before it in the same process.
-            public void Reset() => NotificationActionTapped = null;
 
             public Task<bool> AreNotificationsEnabled() =>
                 Task.FromResult(Phone.CheckPermission(Permission) == Microsoft.Maui.ApplicationModel.PermissionStatus.Granted);

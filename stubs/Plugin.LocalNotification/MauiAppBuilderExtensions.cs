@@ -1,4 +1,4 @@
-// Stand-in for Plugin.LocalNotification's UseLocalNotification() builder extension: the stand-in center drops the tap listeners of an app built before.
+// Stand-in for Plugin.LocalNotification's UseLocalNotification() builder extension: the stand-in center needs no setup.
 using Microsoft.Maui.Hosting;
 
 namespace Plugin.LocalNotification;
@@ -7,7 +7,6 @@ public static class LocalNotificationBuilderExtensions
 {
     public static MauiAppBuilder UseLocalNotification(this MauiAppBuilder builder)
     {
-        LocalNotificationCenter.Reset();
         return builder;
     }
 }

@@ -11,7 +11,7 @@ using StandIn;
 
 namespace RalriTec.Platforms.StandIn;
 
-public class GeofencingService : IGeofencingService, IDisposable
+public class GeofencingService : IGeofencingService
 {
     private readonly object _lock = new();
     private readonly HashSet<int> _inside = new();
@@ -21,9 +21,6 @@ public class GeofencingService : IGeofencingService, IDisposable
     {
         Phone.LocationChanged += OnLocationChanged;
     }
-
-    // The app is gone (its container disposed): the phone's moves no longer reach it.
-    public void Dispose() => Phone.LocationChanged -= OnLocationChanged;
 
     public bool LocationServicesEnabled => Phone.LocationServicesEnabled;
 

@@ -5,12 +5,14 @@ using Microsoft.Maui.Controls;
 using Microsoft.Maui.Hosting;
 using Mopups.Services;
 using Plugin.LocalNotification;
-using System.Reflection;
+using Plugin.LocalNotification.EventArgs;
 using RalriTec.Common.Data.Cache.SqLite;
 using RalriTec.Common.Data.Manager;
-using RalriTec.Data.Geofence.Manager;
-using RalriTec.Data.Geofence.PlatformService;
+using RalriTec.Data.Login.Manager;
 using RalriTec.Platforms.StandIn;
+using RalriTec.UI.Geofencing.Tabs;
+using RalriTec.UI.Login;
+using RalriTec.UI.WebView;
 using StandIn;
 using TordaVexServer;
 
@@ -22,11 +24,13 @@ namespace RalriTec.Tests;
 public sealed class AppHarness : IAsyncDisposable
 {
     private readonly WebApplication _server;
+    private readonly List<MauiApp> _mauiApps = [];
 
     private AppHarness(WebApplication server, MauiApp mauiApp)
     {
         _server = server;
         MauiApp = mauiApp;
+        _mauiApps.Add(mauiApp);
         App = (App)mauiApp.Services.GetRequiredService<IApplication>();
     }
 
@@ -45,32 +49,47 @@ public sealed class AppHarness : IAsyncDisposable
         lock (Phone.Seen) Phone.Seen.Clear();
         Phone.PermissionStatuses.Clear();
         Phone.PermissionAnswers.Clear();
+        Phone.LocationServicesEnabled = true;
         Phone.ConfirmAnswer = true;
         BiometricAuthenticationService.Answer = true;
         LocalNotificationCenter.Shown.Clear();
         while (MopupService.Instance.PopupStack.Count > 0) await MopupService.Instance.PopAsync();
-        // A phone runs one app per process: a prompt that an earlier test's app left waiting must not hold GeofencingManager's
-        // process-wide semaphores for the apps built after it.
-        foreach (var field in typeof(GeofencingManager).GetFields(BindingFlags.NonPublic | BindingFlags.Static))
-        {
-            if (field.GetValue(null) is SemaphoreSlim { CurrentCount: 0 } semaphore) semaphore.Release();
-        }
-
-        // Each app opens its own database, in its own app-data folder.
-        typeof(SqLiteDatabaseBase).GetField("_database", BindingFlags.NonPublic | BindingFlags.Static)!.SetValue(null, null);
+        // The process keeps one database, as a phone does: the fresh phone's app finds it empty.
+        await SqLiteDatabaseBase.ClearAsync();
 
         var harness = new AppHarness(server, MauiProgram.CreateMauiApp(new PlatformInitializer()));
         if (start) harness.App.SendStart();
         return harness;
     }
 
+    // The person closes the app and opens it again: a new app on the same phone and server.
+    public MauiApp Reopen()
+    {
+        var mauiApp = MauiProgram.CreateMauiApp(new PlatformInitializer());
+        _mauiApps.Add(mauiApp);
+        ((App)mauiApp.Services.GetRequiredService<IApplication>()).SendStart();
+        return mauiApp;
+    }
+
     public T Get<T>() => MauiApp.Services.GetRequiredService<T>();
 
     public Page MainPage => App.MainPage;
 
-    public static bool Saw(string text)
+    // The modal page of that type on top, once shown.
+    public async Task<TPage> ModalAsync<TPage>() where TPage : Page
     {
-        lock (Phone.Seen) return Phone.Seen.Any(line => line.Contains(text));
+        await WaitUntil(() => MainPage.Navigation.ModalStack.LastOrDefault() is TPage);
+        return (TPage)MainPage.Navigation.ModalStack.Last();
+    }
+
+    // The MyQuickPass log, shown modally in a navigation page.
+    public async Task<GeofencingTabsPage> TabsModalAsync() => (GeofencingTabsPage)(await ModalAsync<NavigationPage>()).CurrentPage;
+
+    public static bool Saw(string text) => Count(text) > 0;
+
+    public static int Count(string text)
+    {
+        lock (Phone.Seen) return Phone.Seen.Count(line => line.Contains(text));
     }
 
     public static async Task WaitUntil(Func<bool> condition, int timeoutMs = 10000)
@@ -83,22 +102,42 @@ public sealed class AppHarness : IAsyncDisposable
         }
     }
 
-    // Leaves nothing waiting: the pages and popups the test left open are closed and the session ends. The container stays
-    // alive, as background work that outlives the test still logs through it; only the phone's location stops reaching it.
+    // Logs in on the login page shown, as the person would (Remember Password logs in after the biometric prompt), and waits for
+    // the web view's first load to end. Location services are off, and the person declines to turn them on.
+    public async Task LogInAsync(string username = "jdoe", string password = "Resident#1", bool remember = false)
+    {
+        var asked = Count("Confirm: Enable Location Services");
+        Phone.LocationServicesEnabled = false;
+        Phone.ConfirmAnswer = false;
+        var login = ((LoginPage)Application.Current.MainPage).ViewModel;
+        (login.Username, login.Password) = (username, password);
+        if (remember) login.AutoLogin = true;
+        else await login.LoginCommand.ExecuteAsync(null);
+        await FirstLoadAsync(username, asked + 1);
+    }
+
+    // The web view's first load ends, for a user with locations, in geofencing's start asking to turn location services on (with
+    // them off, rather than opening the location permission page).
+    public async Task FirstLoadAsync(string username = "jdoe", int asked = 1)
+    {
+        await WaitUntil(() => Application.Current.MainPage is AppShell { CurrentPage: WebViewPage page } && page.ViewModel.InitialzationTask.IsCompleted);
+        bool located;
+        lock (Server.Gate) located = Server.FindUser(username)!.Regions is { Count: > 0 };
+        if (located) await WaitUntil(() => Count("Confirm: Enable Location Services") >= asked);
+    }
+
+    // Each app of the test logs out as the app does (its session ends, geofencing monitoring stops) and stops hearing notification
+    // taps: on a phone its process would end with it, here the next test's app shares the process.
     public async ValueTask DisposeAsync()
     {
-        for (var i = 0; i < 10 && App.MainPage?.Navigation.ModalStack.Count > 0; i++)
+        foreach (var mauiApp in _mauiApps)
         {
-            App.SendBackButtonPressed();
-            await Task.Delay(50);
+            mauiApp.Services.GetRequiredService<ISessionManager>().EndSession();
+            mauiApp.Services.GetRequiredService<IAuthenticatorManager>().LogOut(true);
+            LocalNotificationCenter.Current.NotificationActionTapped -= (NotificationActionTappedEventHandler)Delegate.CreateDelegate(
+                typeof(NotificationActionTappedEventHandler), mauiApp.Services.GetRequiredService<IApplication>(), "OnNotificationActionTapped");
         }
 
-        while (MopupService.Instance.PopupStack.Count > 0) await MopupService.Instance.PopAsync();
-        Get<ISessionManager>().EndSession();
-        (Get<IGeofencingService>() as IDisposable)?.Dispose();
-        // The web view page's first-load work runs 1.25 s after its page loaded: let it end here, so that it cannot take
-        // the next test's deep link from the shared preferences.
-        await Task.Delay(1500);
         await _server.StopAsync();
         await _server.DisposeAsync();
     }

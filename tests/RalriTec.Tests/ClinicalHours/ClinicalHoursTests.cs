@@ -1,7 +1,5 @@
-using System.Reflection;
 using Microsoft.Maui.Controls;
 using Mopups.Services;
-using RalriTec.Common.UI.Abstract;
 using RalriTec.Common.UI.Popup.Error;
 using RalriTec.Common.UI.Popup.Undo;
 using RalriTec.UI.ClinicalHours.Delete;
@@ -9,9 +7,7 @@ using RalriTec.UI.ClinicalHours.Edit;
 using RalriTec.UI.ClinicalHours.FilterPages;
 using RalriTec.UI.ClinicalHours.Submit;
 using RalriTec.UI.ClinicalHours.Violations;
-using RalriTec.UI.Login;
 using RalriTec.UI.WebView;
-using StandIn;
 using Syncfusion.Maui.ListView;
 using TordaVexServer;
 
@@ -19,20 +15,14 @@ namespace RalriTec.Tests.ClinicalHours;
 
 public class ClinicalHoursTests
 {
-    // jdoe logs in as on the login page, taps menu item 666 and the Submit Clinical Hours page loads as it is shown.
+    // jdoe logs in as on the login page, taps menu item 666 and the Submit Clinical Hours page shows its loaded list.
     private static async Task<(AppHarness, SubmitClinicalHoursPageViewModel)> OpenAsync()
     {
         var harness = await AppHarness.StartAsync();
-        Phone.LocationServicesEnabled = false; // the web view's start asks to turn them on (answered) instead of opening the permission page
-        var login = ((LoginPage)harness.MainPage).ViewModel;
-        (login.Username, login.Password) = ("jdoe", "Resident#1");
-        await login.LoginCommand.ExecuteAsync(null);
-        await AppHarness.WaitUntil(() => AppHarness.Saw("Enable Location Services"));
-        Phone.LocationServicesEnabled = true;
+        await harness.LogInAsync();
         OpenMenuItem(harness, 666);
         SubmitClinicalHoursPage? page = null;
-        await AppHarness.WaitUntil(() => (page = Shell.Current?.CurrentPage as SubmitClinicalHoursPage) != null);
-        await Loaded(page!);
+        await AppHarness.WaitUntil(() => (page = Shell.Current?.CurrentPage as SubmitClinicalHoursPage) is { ViewModel: { IsLoading: false, UserTimesheetsModels: not null } });
         return (harness, page!.ViewModel);
     }
 
@@ -40,14 +30,6 @@ public class ClinicalHoursTests
     {
         var menu = ((AppShellViewModel)harness.MainPage.BindingContext).MenuViewModel;
         menu.ItemClickedCommand.Execute(menu.MenuItemModels.Single(item => item.MenuId == menuId));
-    }
-
-    // The loading that BasePage starts (ViewModel.InitializeAsync) when the page is first shown.
-    private static async Task Loaded<TViewModel>(BasePage<TViewModel> page) where TViewModel : BaseViewModel
-    {
-        var field = typeof(BasePage<TViewModel>).GetField("_initialization", BindingFlags.Instance | BindingFlags.NonPublic)!;
-        await AppHarness.WaitUntil(() => field.GetValue(page) != null);
-        await (Task)field.GetValue(page)!;
     }
 
     // The popup or modal page of that type now on screen.
@@ -69,11 +51,12 @@ public class ClinicalHoursTests
         lock (harness.Server.Gate) return harness.Server.Data.Timesheets.SingleOrDefault(t => t.UserTimesheetId == id);
     }
 
+    // The filter page shows its activities once loaded.
     private static async Task<ActivitiesFilterPageViewModel> OpenFilterAsync(AppHarness harness)
     {
-        var page = await Shown<ActivitiesFilterPage>(harness);
-        await Loaded(page);
-        return page.ViewModel;
+        var filter = (await Shown<ActivitiesFilterPage>(harness)).ViewModel;
+        await AppHarness.WaitUntil(() => filter.Activities != null);
+        return filter;
     }
 
     [Fact]

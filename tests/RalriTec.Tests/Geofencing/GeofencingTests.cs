@@ -30,12 +30,17 @@ public class GeofencingTests
     [Fact]
     public async Task Start_loads_locations_and_last_week_records_monitors_and_records_where_the_phone_already_is()
     {
-        await using var h = await LogInAsync(keepEvents: true, atHospital: true);
-        var select = (await ModalAsync<SelectActivityTypePage>(h)).ViewModel; // the server's record 5003 has no activity yet
+        await using var h = await StartAsync(); // location services on: the web view's first load starts geofencing in full
+        Phone.MoveTo(52.5251, 13.3766); // at "Main Hospital"
+        Phone.PermissionStatuses["LocationAlways"] = PermissionStatus.Granted;
+        var login = ((LoginPage)h.MainPage).ViewModel;
+        (login.Username, login.Password) = ("jdoe", "Resident#1");
+        await login.LoginCommand.ExecuteAsync(null);
+        var select = (await h.ModalAsync<SelectActivityTypePage>()).ViewModel; // the server's record 5003 has no activity yet
         Assert.Equal("Main Hospital", select.Location);
         select.SelectedActivityType = select.ActivityTypes[0];
         select.SaveCommand.Execute(null);
-        await TabsModalAsync(h); // Init ends on the log
+        await h.TabsModalAsync(); // Init ends on the log
 
         Assert.True(Saw("Geofencing: monitoring 3 location(s)"));
         Assert.Equal(new[] { "Main Hospital", "Outpatient Clinic", "Simulation Center" }, (await h.Get<IRepository<GeofenceRegionEntity>>().GetAsync()).Select(r => r.Name).Order());
@@ -49,9 +54,11 @@ public class GeofencingTests
     {
         await using var h = await LogInAsync(monitored: false, server: s => s.FindUser("jdoe")!.Regions = []);
         await WaitUntil(() => ErrorShown("No Locations to monitor"));
+        ((ErrorPopup)MopupService.Instance.PopupStack.Last()).GetViewModel().CloseCommand.Execute(null);
+        await WaitUntil(() => DeviceInfo(h) != ""); // the first load's device info is sent
 
         lock (h.Server.Gate) h.Server.FindUser("jdoe")!.Regions = [10, 11, 12];
-        Phone.LocationServicesEnabled = false;
+        Phone.ConfirmAnswer = true; // the person opens the settings
         await Within(Manager(h).Init());
         Assert.True(Saw("Confirm: Enable Location Services") && Saw("Settings: location services") && !Saw("Geofencing: monitoring"));
         await WaitUntil(() => DeviceInfo(h).Contains("LocationServicesDisabled"));
@@ -59,24 +66,29 @@ public class GeofencingTests
         Phone.LocationServicesEnabled = true;
         h.App.SendResume();
         await WaitUntil(() => Saw("Geofencing: monitoring 3 location(s)"));
+        await WaitUntil(() => DeviceInfo(h).Contains("Granted"));
     }
 
     [Fact]
     public async Task Location_permission_page_closes_asks_and_after_a_permanent_denial_opens_settings()
     {
-        await using var h = await LogInAsync(monitored: false, granted: false);
-        (await ModalAsync<LocationPermissionsPage>(h)).ViewModel.CloseCommand.Execute(null);
-        await WaitUntil(() => h.MainPage.Navigation.ModalStack.Count == 0);
+        await using var h = await LogInAsync(monitored: false);
+        Phone.PermissionStatuses.Clear();
+        Phone.LocationServicesEnabled = true;
+        var init = Task.Run(Manager(h).Init);
+        (await h.ModalAsync<LocationPermissionsPage>()).ViewModel.CloseCommand.Execute(null);
+        await Within(init);
+        Assert.Empty(h.MainPage.Navigation.ModalStack);
 
         Phone.PermissionAnswers["LocationAlways"] = PermissionStatus.Denied;
-        var init = Task.Run(Manager(h).Init);
-        await (await ModalAsync<LocationPermissionsPage>(h)).ViewModel.ActionCommand.ExecuteAsync(null);
+        init = Task.Run(Manager(h).Init);
+        await (await h.ModalAsync<LocationPermissionsPage>()).ViewModel.ActionCommand.ExecuteAsync(null);
         await Within(init);
         Assert.True(Saw("Permission request: LocationAlways -> Denied"));
         Assert.Empty(h.MainPage.Navigation.ModalStack);
 
         init = Task.Run(Manager(h).Init);
-        var page = (await ModalAsync<LocationPermissionsPage>(h)).ViewModel;
+        var page = (await h.ModalAsync<LocationPermissionsPage>()).ViewModel;
         Assert.Equal("Open Settings", page.ActionTitle);
         await page.ActionCommand.ExecuteAsync(null);
         Assert.True(Saw("Settings: app settings opened"));
@@ -136,11 +148,11 @@ public class GeofencingTests
         await Manager(h).HandleEventsAsync(false, Event(10, Enter, Now.AddHours(-2)));
         Assert.True(LocalNotificationCenter.Tap(Notification("Enter Main Hospital")));
 
-        var select = (await ModalAsync<SelectActivityTypePage>(h)).ViewModel;
+        var select = (await h.ModalAsync<SelectActivityTypePage>()).ViewModel;
         Assert.False(select.SaveCommand.CanExecute(null));
         select.SelectedActivityType = select.ActivityTypes.Single(a => a.Name == "Didactics");
         select.SaveCommand.Execute(null);
-        var tabs = (await TabsModalAsync(h)).ViewModel;
+        var tabs = (await h.TabsModalAsync()).ViewModel;
         await WaitUntil(() => tabs.Records?.Count == 1);
         Assert.Equal("Didactics", tabs.Records[0].SelectedActivity.Name);
 
@@ -281,26 +293,23 @@ public class GeofencingTests
         Assert.Equal(new[] { (14, "Main Hospital"), (11, "Main Hospital") }, list.Records!.Select(r => (r.EnterTime!.Value.Hour, r.Name)));
     }
 
-    // Logs in as the app's user would; the web view's first load then starts geofencing (GeofencingManager.Init).
-    private static async Task<AppHarness> LogInAsync(bool monitored = true, bool granted = true, bool keepEvents = false,
-        bool atHospital = false, Action<Store>? server = null)
+    // Logs in as the app's user would, on a phone outside every location, with no records on the server. The web view's first load
+    // starts geofencing with location services off; monitored, the person turns them on and geofencing starts again, as on resume.
+    private static async Task<AppHarness> LogInAsync(bool monitored = true, Action<Store>? server = null)
     {
         var h = await StartAsync();
-        Phone.MoveTo(atHospital ? 52.5251 : 0, atHospital ? 13.3766 : 0);
-        Phone.LocationServicesEnabled = true;
-        if (granted) Phone.PermissionStatuses["LocationAlways"] = PermissionStatus.Granted;
+        Phone.MoveTo(0, 0);
+        Phone.PermissionStatuses["LocationAlways"] = PermissionStatus.Granted;
         lock (h.Server.Gate)
         {
-            if (!keepEvents) h.Server.Data.GeofenceEvents.Clear();
+            h.Server.Data.GeofenceEvents.Clear();
             server?.Invoke(h.Server);
         }
 
-        var login = ((LoginPage)h.MainPage).ViewModel;
-        (login.Username, login.Password) = ("jdoe", "Resident#1");
-        await login.LoginCommand.ExecuteAsync(null);
+        await h.LogInAsync();
         if (!monitored) return h;
-        await WaitUntil(() => Saw("Geofencing: monitoring"));
-        await Task.Delay(300); // the rest of Init: the already-inside check and the activity prompt
+        Phone.LocationServicesEnabled = true;
+        await Within(Manager(h).Init());
         return h;
     }
 
@@ -338,18 +347,10 @@ public class GeofencingTests
     private static bool ErrorShown(string text) =>
         MopupService.Instance.PopupStack.Select(p => p.BindingContext).OfType<ErrorPopupViewModel>().Any(vm => vm.Message == text || vm.Details == text);
 
-    private static async Task<TPage> ModalAsync<TPage>(AppHarness h) where TPage : Page
-    {
-        await WaitUntil(() => h.MainPage.Navigation.ModalStack.LastOrDefault() is TPage);
-        return (TPage)h.MainPage.Navigation.ModalStack.Last();
-    }
-
-    private static async Task<GeofencingTabsPage> TabsModalAsync(AppHarness h) => (GeofencingTabsPage)(await ModalAsync<NavigationPage>(h)).CurrentPage;
-
     private static Task<TPage> OpenRecordAsync<TPage>(AppHarness h, GeofencingTabsPageViewModel tabs, int index) where TPage : Page
     {
         _ = tabs.SelectRecordCommand.ExecuteAsync(tabs.Records[index]);
-        return ModalAsync<TPage>(h);
+        return h.ModalAsync<TPage>();
     }
 
     private static async Task<GeofencingTabsPageViewModel> OpenLogFromMenuAsync(AppHarness h)

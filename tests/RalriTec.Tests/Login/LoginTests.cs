@@ -1,19 +1,16 @@
 using Microsoft.Extensions.DependencyInjection;
-using Microsoft.Maui;
 using Microsoft.Maui.Controls;
-using Microsoft.Maui.Hosting;
 using Mopups.Services;
 using RalriTec.Common.Data.Cache.SqLite;
 using RalriTec.Common.Data.Manager;
-using RalriTec.Common.Data.Services;
 using RalriTec.Common.UI.Popup.Error;
 using RalriTec.Data.Geofence.Manager.Entity;
 using RalriTec.Data.Login.Manager;
 using RalriTec.Platforms.StandIn;
-using RalriTec.UI.Geofencing.Tabs;
 using RalriTec.UI.Login;
 using RalriTec.UI.Login.ForgotPassword;
 using RalriTec.UI.Menu;
+using RalriTec.UI.SelectActivityType;
 using StandIn;
 
 namespace RalriTec.Tests.Login;
@@ -34,14 +31,6 @@ public class LoginTests
         await vm.LoginCommand.ExecuteAsync(null);
     }
 
-    // The person closes the app and opens it again: a new app on the same phone (app-data folder) and server.
-    private static MauiApp Reopen()
-    {
-        var mauiApp = MauiProgram.CreateMauiApp(new PlatformInitializer());
-        ((App)mauiApp.Services.GetRequiredService<IApplication>()).SendStart();
-        return mauiApp;
-    }
-
     private static void ForgetSeen()
     {
         lock (Phone.Seen) Phone.Seen.Clear();
@@ -54,13 +43,13 @@ public class LoginTests
     {
         await using var harness = await AppHarness.StartAsync();
 
-        await LogIn(" jdoe ", "Resident#1");
+        await harness.LogInAsync(" jdoe ", "Resident#1");
 
         Assert.Equal(harness.Server.MenuOf(harness.Server.FindUser("jdoe")!).Select(m => m.Caption), Menu.MenuItemModels.Select(m => m.Caption));
         Assert.Contains("jdoe", harness.Server.Tokens.Values);
         Assert.Equal("jdoe", harness.Get<IAuthenticatorManager>().Username);
-        await AppHarness.WaitUntil(() => AppHarness.Saw("Web page: Tasks to Do (200)"));
         Assert.True(AppHarness.Saw("Page: WebViewPage"));
+        Assert.True(AppHarness.Saw("Web page: Tasks to Do (200)"));
     }
 
     [Fact]
@@ -92,43 +81,32 @@ public class LoginTests
     {
         await using var harness = await AppHarness.StartAsync();
 
-        var vm = LoginViewModel;
-        vm.Username = "jdoe";
-        vm.Password = "Resident#1";
-        vm.AutoLogin = true;
-        await UntilShown<AppShell>();
+        await harness.LogInAsync(remember: true);
         Assert.True(AppHarness.Saw("Biometric prompt: Authenticate to Access -> accepted"));
 
         ForgetSeen();
-        using (Reopen())
-        {
-            Assert.Equal("jdoe", LoginViewModel.Username);
-            await UntilShown<AppShell>();
-            Assert.True(AppHarness.Saw("Biometric prompt: Authenticate to Access -> accepted"));
-            Assert.Single(harness.Server.Tokens); // the stored token, no new log-in
-        }
+        harness.Reopen();
+        Assert.Equal("jdoe", LoginViewModel.Username);
+        await harness.FirstLoadAsync();
+        Assert.True(AppHarness.Saw("Biometric prompt: Authenticate to Access -> accepted"));
+        Assert.Single(harness.Server.Tokens); // the stored token, no new log-in
 
         BiometricAuthenticationService.Answer = false;
-        using (Reopen())
-        {
-            await AppHarness.WaitUntil(() => AppHarness.Saw("Toast: Authentication canceled"));
-            Assert.IsType<LoginPage>(Shown);
-        }
+        harness.Reopen();
+        await AppHarness.WaitUntil(() => AppHarness.Saw("Toast: Authentication canceled"));
+        Assert.IsType<LoginPage>(Shown);
     }
 
     [Fact]
     public async Task Another_user_logging_in_clears_the_previous_users_local_data()
     {
         await using var harness = await AppHarness.StartAsync();
-        Phone.PermissionStatuses["LocationAlways"] = Microsoft.Maui.ApplicationModel.PermissionStatus.Granted;
-        await LogIn("jdoe", "Resident#1");
-        await AppHarness.WaitUntil(() => AppHarness.Saw("Geofencing: monitoring 3 location(s)"));
-        var records = harness.Get<IRepository<GeofenceRecordEntity>>();
-        await AppHarness.WaitUntil(() => records.GetAsync().Result.Count > 0);
+        await harness.LogInAsync(); // the web view's first load keeps jdoe's locations and last week's records
+        Assert.NotEmpty(await harness.Get<IRepository<GeofenceRecordEntity>>().GetAsync());
 
-        using var reopened = Reopen();
+        var reopened = harness.Reopen();
         Assert.Equal("jdoe", LoginViewModel.Username);
-        await LogIn("asmith", "Student#2");
+        await harness.LogInAsync("asmith", "Student#2");
 
         Assert.True(AppHarness.Saw("Geofencing: monitoring stopped"));
         Assert.Empty(await reopened.Services.GetRequiredService<IRepository<GeofenceRecordEntity>>().GetAsync());
@@ -177,33 +155,27 @@ public class LoginTests
         await using var harness = await AppHarness.StartAsync();
         FirebaseMessagingTokenProvider.Token = "token-1";
 
-        await LogIn("jdoe", "Resident#1");
+        await harness.LogInAsync();
         await AppHarness.WaitUntil(() => harness.Server.Registrations.Count == 1);
         var first = harness.Server.Registrations.Single();
         Assert.Equal(("jdoe", "token-1", "Android"), (first.Username, first.RegisterId, first.Platform));
 
-        using (Reopen())
-        {
-            await LogIn("jdoe", "Resident#1");
-            await Task.Delay(500);
-            Assert.Same(first, harness.Server.Registrations.Single());
-        }
+        // The registration starts as the log-in ends, well before the web view's first load has ended.
+        harness.Reopen();
+        await harness.LogInAsync();
+        Assert.Same(first, harness.Server.Registrations.Single());
 
         FirebaseMessagingTokenProvider.Token = "token-2";
-        using (Reopen())
-        {
-            await LogIn("jdoe", "Resident#1");
-            await AppHarness.WaitUntil(() => harness.Server.Registrations.Single().RegisterId == "token-2");
-        }
+        harness.Reopen();
+        await harness.LogInAsync();
+        await AppHarness.WaitUntil(() => harness.Server.Registrations.Single().RegisterId == "token-2");
     }
 
     [Fact]
     public async Task Logging_out_from_the_menu_ends_the_session_and_forgets_the_credentials()
     {
         await using var harness = await AppHarness.StartAsync();
-        var vm = LoginViewModel;
-        (vm.Username, vm.Password, vm.AutoLogin) = ("jdoe", "Resident#1", true);
-        await UntilShown<AppShell>();
+        await harness.LogInAsync(remember: true);
         Assert.True(harness.Get<ISessionManager>().IsRunning);
 
         ForgetSeen();
@@ -214,7 +186,9 @@ public class LoginTests
         Assert.False(harness.Get<IAuthenticatorManager>().IsAuthenticated);
         Assert.Null(LoginViewModel.Username);
         Assert.True(AppHarness.Saw("Geofencing: monitoring stopped"));
-        await Task.Delay(300);
+
+        // Logging in again takes the password: the login page asked for no biometric meanwhile.
+        await harness.LogInAsync();
         Assert.False(AppHarness.Saw("Biometric prompt"));
     }
 
@@ -222,14 +196,13 @@ public class LoginTests
     public async Task The_session_ends_after_its_idle_time_and_user_activity_extends_it()
     {
         await using var harness = await AppHarness.StartAsync();
-        await LogIn("jdoe", "Resident#1");
+        await harness.LogInAsync();
         var session = (SessionManager)harness.Get<ISessionManager>();
-        await AppHarness.WaitUntil(() => session.IsRunning);
+        Assert.True(session.IsRunning);
 
         session.LastUserActivityDateTime = DateTime.Now.AddMinutes(-58);
         Menu.ItemClickedCommand.Execute(Menu.MenuItemModels.First(m => m.MenuId == 124));
         await AppHarness.WaitUntil(() => AppHarness.Saw("Web page: Evaluations to Sign (200)"));
-        await Task.Delay(100);
         Assert.True(session.SessionTimeSpan < TimeSpan.FromMinutes(1));
         session.LastUserActivityDateTime -= TimeSpan.FromMinutes(2);
         Assert.True(session.CheckSessionExpired());
@@ -250,25 +223,19 @@ public class LoginTests
         Phone.MoveTo(0, 0); // outside every location when monitoring starts
         var vm = LoginViewModel;
         (vm.Username, vm.Password, vm.AutoLogin) = ("jdoe", "Resident#1", true);
-        await UntilShown<AppShell>();
-        await AppHarness.WaitUntil(() => AppHarness.Saw("Geofencing: monitoring 3 location(s)"));
-        await harness.Get<INavigationService>().NavigateToGeofencingTabsPageWithResultAsync();
-        var tabs = (GeofencingTabsPage)((NavigationPage)Shown.Navigation.ModalStack.Last()).CurrentPage;
+        var select = (await harness.ModalAsync<SelectActivityTypePage>()).ViewModel; // geofencing's start: last week's record 5003 has no activity
+        select.SelectedActivityType = select.ActivityTypes[0];
+        select.SaveCommand.Execute(null);
+        var tabs = await harness.TabsModalAsync(); // then it shows the log
         await AppHarness.WaitUntil(() => tabs.ViewModel.Records?.Count > 0);
         var count = tabs.ViewModel.Records.Count;
 
         harness.App.SendSleep();
         Phone.MoveTo(52.5251, 13.3766); // into "Main Hospital" while the app sleeps
-        try
-        {
-            Assert.Equal(count, tabs.ViewModel.Records.Count);
-            harness.App.SendResume();
-            await AppHarness.WaitUntil(() => tabs.ViewModel.Records.Count == count + 1);
-        }
-        finally
-        {
-            Phone.MoveTo(0, 0);
-        }
+        Assert.Equal(count, tabs.ViewModel.Records.Count);
+        harness.App.SendResume();
+        await AppHarness.WaitUntil(() => tabs.ViewModel.Records.Count == count + 1);
+        Phone.MoveTo(0, 0);
 
         BiometricAuthenticationService.Answer = false;
         ((SessionManager)harness.Get<ISessionManager>()).LastUserActivityDateTime = DateTime.Now.AddHours(-1);
@@ -279,6 +246,7 @@ public class LoginTests
         BiometricAuthenticationService.Answer = true;
         harness.App.SendResume();
         await UntilShown<AppShell>();
+        await AppHarness.WaitUntil(() => AppHarness.Count("Geofencing: monitoring 3 location(s)") == 2); // the web view's first load
     }
 
     [Fact]

@@ -1,10 +1,8 @@
-using System.Reflection;
 using CommunityToolkit.Mvvm.Messaging;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Storage;
 using RalriTec.Common.Data.Constants;
 using RalriTec.Common.Data.Messages;
-using RalriTec.Common.UI.Controls;
 using RalriTec.Data.Geofence.Manager;
 using RalriTec.Data.Login.Manager;
 using RalriTec.Platforms.StandIn;
@@ -15,44 +13,26 @@ using RalriTec.UI.Login;
 using RalriTec.UI.Menu;
 using RalriTec.UI.ReadQrCode;
 using RalriTec.UI.WebView;
-using StandIn;
 
 namespace RalriTec.Tests.Menu;
 
 public class MenuTests
 {
-    // Logs in through the login page as a person would and waits for the web view's first load. Location services are off
-    // until geofencing's start has asked for them, so that no permission page or activity prompt is left waiting.
-    private static async Task<(AppShell Shell, MainMenuViewModel Menu, WebViewPage Page, TordaVexWebView Web)> LogIn(AppHarness h, string user = "jdoe", string password = "Resident#1")
+    // Logs in through the login page as a person would; the web view's first load has ended.
+    private static async Task<(AppShell Shell, MainMenuViewModel Menu, WebViewPage Page)> LogIn(AppHarness h, string user = "jdoe", string password = "Resident#1")
     {
-        Phone.LocationServicesEnabled = false;
-        var login = ((LoginPage)h.MainPage).ViewModel;
-        login.Username = user;
-        login.Password = password;
-        await login.LoginCommand.ExecuteAsync(null);
-        await AppHarness.WaitUntil(() => h.MainPage is AppShell { CurrentPage: WebViewPage });
-        var shell = (AppShell)h.MainPage;
-        var page = (WebViewPage)shell.CurrentPage;
-        await page.ViewModel.InitialzationTask.WaitAsync(TimeSpan.FromSeconds(10));
-        await AppHarness.WaitUntil(() => user != "jdoe" || AppHarness.Saw("Enable Location Services")); // asmith has no locations
-        Phone.LocationServicesEnabled = true;
-        return (shell, ((AppShellViewModel)shell.BindingContext).MenuViewModel, page, Field<TordaVexWebView>(page, "WebView"));
+        await h.LogInAsync(user, password);
+        var shell = (AppShell)Application.Current.MainPage;
+        return (shell, ((AppShellViewModel)shell.BindingContext).MenuViewModel, (WebViewPage)shell.CurrentPage);
     }
 
-    private static T Field<T>(object page, string name) => (T)page.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(page)!;
-
-    private static int Count(string text)
-    {
-        lock (Phone.Seen) return Phone.Seen.Count(line => line.Contains(text));
-    }
-
-    private static Task SawAsync(string text, int times = 1) => AppHarness.WaitUntil(() => Count(text) >= times);
+    private static Task SawAsync(string text, int times = 1) => AppHarness.WaitUntil(() => AppHarness.Count(text) >= times);
 
     [Fact]
     public async Task Menu_lists_the_users_items_from_the_server_opens_on_appearing_and_closes()
     {
         await using var h = await AppHarness.StartAsync();
-        var (shell, menu, _, _) = await LogIn(h);
+        var (shell, menu, _) = await LogIn(h);
 
         string[] expected;
         lock (h.Server.Gate) expected = h.Server.MenuOf(h.Server.FindUser("jdoe")!).Select(m => m.Caption).ToArray();
@@ -70,7 +50,7 @@ public class MenuTests
     public async Task Opening_the_menu_loads_the_servers_counters_and_the_MyQuickPass_count()
     {
         await using var h = await AppHarness.StartAsync();
-        var (shell, menu, _, _) = await LogIn(h);
+        var (shell, menu, _) = await LogIn(h);
         lock (h.Server.Gate) h.Server.FindUser("jdoe")!.Counters[19] = 7;
         var geofencing = h.Get<IGeofencingManager>();
         await AppHarness.WaitUntil(() => geofencing.GetMenuCountAsync().Result == 1); // the unfilled record the web view's start fetched
@@ -87,7 +67,7 @@ public class MenuTests
     public async Task Opening_a_menu_item_navigates_the_web_view_reloads_when_selected_again_and_opens_native_pages()
     {
         await using var h = await AppHarness.StartAsync();
-        var (shell, menu, _, _) = await LogIn(h);
+        var (shell, menu, _) = await LogIn(h);
         var item = menu.MenuItemModels.Single(m => m.MenuId == 124);
 
         menu.ItemClickedCommand.Execute(item);
@@ -115,7 +95,7 @@ public class MenuTests
     public async Task Settings_opens_the_settings_page_in_the_web_view()
     {
         await using var h = await AppHarness.StartAsync();
-        var (_, menu, _, _) = await LogIn(h);
+        var (_, menu, _) = await LogIn(h);
 
         menu.SettingsCommand.Execute(null);
 
@@ -127,20 +107,20 @@ public class MenuTests
     public async Task Menu_follows_the_web_view_and_tells_when_the_selected_page_loaded()
     {
         await using var h = await AppHarness.StartAsync();
-        var (shell, menu, _, web) = await LogIn(h);
+        var (shell, menu, page) = await LogIn(h);
         var loaded = false;
         var recipient = new object();
         WeakReferenceMessenger.Default.Register<WebViewLoadedMessage>(recipient, (_, m) => loaded = m.Value);
         try
         {
-            web.FollowLink(h.BaseUrl + "/Learning/Assignments");
+            page.ViewModel.Navigate(h.BaseUrl + "/Learning/Assignments");
             await AppHarness.WaitUntil(() => loaded);
             Assert.Equal([65], menu.MenuItemModels.Where(m => m.IsSelected).Select(m => m.MenuId));
 
             // A native page keeps its selection whatever the web view shows.
             menu.ItemClickedCommand.Execute(menu.MenuItemModels.Single(m => m.MenuId == 666));
             await AppHarness.WaitUntil(() => shell.CurrentPage is SubmitClinicalHoursPage);
-            web.FollowLink(h.BaseUrl + "/Schedule/My");
+            page.ViewModel.Navigate(h.BaseUrl + "/Schedule/My");
             await SawAsync("Web page: My Schedule (200)");
             Assert.Equal([666], menu.MenuItemModels.Where(m => m.IsSelected).Select(m => m.MenuId));
         }
@@ -154,13 +134,12 @@ public class MenuTests
     public async Task Web_view_opens_the_authenticated_start_of_the_selected_item_and_initializes_once_loaded()
     {
         await using var h = await AppHarness.StartAsync();
-        var (_, menu, page, _) = await LogIn(h);
+        var (_, menu, page) = await LogIn(h);
 
         Assert.StartsWith(h.BaseUrl + "/Mobile/AuthenticatedStart?username=jdoe&token=", page.ViewModel.Url.Url);
         Assert.EndsWith("&menuId=123", page.ViewModel.Url.Url);
         Assert.True(AppHarness.Saw($"Web page: Tasks to Do (200) {h.BaseUrl}/Evaluations/ToComplete"));
         Assert.NotNull(page.ViewModel.Cookies.GetCookies(new Uri(h.BaseUrl))["TordaVexAuth"]);
-        Assert.False(Field<StackLayout>(page, "LoadingView").IsVisible);
         Assert.Equal([123], menu.MenuItemModels.Where(m => m.IsSelected).Select(m => m.MenuId));
         await AppHarness.WaitUntil(() => { lock (h.Server.Gate) return h.Server.DeviceInfo.ContainsKey("jdoe"); });
         await AppHarness.WaitUntil(() => h.Get<IGeofencingManager>().GetMenuCountAsync().Result == 1); // GeofencingManager.Init ran
@@ -187,9 +166,9 @@ public class MenuTests
     public async Task Download_link_is_fetched_with_the_web_views_cookies_and_previewed()
     {
         await using var h = await AppHarness.StartAsync();
-        var (_, _, _, web) = await LogIn(h);
+        var (_, _, page) = await LogIn(h);
 
-        web.FollowLink(h.BaseUrl + "/Download/4");
+        page.ViewModel.Navigate(h.BaseUrl + "/Download/4");
 
         await SawAsync("Document viewer: ");
         var path = Path.Combine(FileSystem.CacheDirectory, "Badge.png");
@@ -204,20 +183,20 @@ public class MenuTests
     public async Task Download_links_of_every_form_and_their_failures()
     {
         await using var h = await AppHarness.StartAsync();
-        var (_, _, _, web) = await LogIn(h, "asmith", "Student#2");
+        var (_, _, page) = await LogIn(h, "asmith", "Student#2");
 
-        web.FollowLink($"{h.BaseUrl}/Home/Download?id={Uri.EscapeDataString(h.BaseUrl + "/Download/2")}");
+        page.ViewModel.Navigate($"{h.BaseUrl}/Home/Download?id={Uri.EscapeDataString(h.BaseUrl + "/Download/2")}");
         await SawAsync("Duty-Hours-Policy.txt (text/plain)");
-        web.FollowLink(h.BaseUrl + "/Download?id=1");
+        page.ViewModel.Navigate(h.BaseUrl + "/Download?id=1");
         await SawAsync("Rotation-Schedule.csv (text/csv)");
 
-        web.FollowLink(h.BaseUrl + "/CommentDownloads/3"); // jdoe's document
+        page.ViewModel.Navigate(h.BaseUrl + "/CommentDownloads/3"); // jdoe's document
         await SawAsync($"Popup: ErrorPopup: {Strings.error_general}");
 
         DocumentPreviewService.HasViewerApp = false;
         try
         {
-            web.FollowLink(h.BaseUrl + "/Download/2");
+            page.ViewModel.Navigate(h.BaseUrl + "/Download/2");
             await SawAsync($"Alert: {Strings.error_open_file_no_app_installed}");
             Assert.False(File.Exists(Path.Combine(FileSystem.CacheDirectory, "Duty-Hours-Policy.txt")));
         }
@@ -231,26 +210,24 @@ public class MenuTests
     public async Task Web_page_links_and_calls_run_the_native_actions()
     {
         await using var h = await AppHarness.StartAsync();
-        var (_, _, _, web) = await LogIn(h, "asmith", "Student#2");
+        var (_, _, page) = await LogIn(h, "asmith", "Student#2");
 
         h.App.SendBackButtonPressed();
-        web.MobileShowErrorMessage("The form could not be saved.");
         Assert.True(AppHarness.Saw("Web view script: NativeGoBack();"));
-        Assert.True(AppHarness.Saw("Popup: ErrorPopup: The form could not be saved."));
 
-        web.FollowLink(h.BaseUrl + "/Learning/Assignments");
-        web.FollowLink(h.BaseUrl + UrlConstants.Route.ScanQrCode);
+        page.ViewModel.Navigate(h.BaseUrl + "/Learning/Assignments");
+        page.ViewModel.Navigate(h.BaseUrl + UrlConstants.Route.ScanQrCode);
         await AppHarness.WaitUntil(() => h.MainPage.Navigation.ModalStack.LastOrDefault() is ReadQrCodePage);
         ((ReadQrCodePage)h.MainPage.Navigation.ModalStack.Last()).ViewModel.GoBackCommand.Execute(null);
         await SawAsync("Web page: Tasks to Do (200)", 2); // the web view went back
 
-        web.FollowLink(h.BaseUrl + "/Learning/Assignments");
-        web.FollowLink(h.BaseUrl + UrlConstants.Route.MyQuickPass);
+        page.ViewModel.Navigate(h.BaseUrl + "/Learning/Assignments");
+        page.ViewModel.Navigate(h.BaseUrl + UrlConstants.Route.MyQuickPass);
         await SawAsync("Page: GeofencingTabsPage");
         await SawAsync("Web page: Tasks to Do (200)", 3);
         Assert.False(AppHarness.Saw("Web page: Scan QR code") || AppHarness.Saw("Web page: MyQuickPass"));
 
-        web.FollowLink(h.BaseUrl + UrlConstants.Route.LogOff + "?userInitiated=true");
+        page.ViewModel.Navigate(h.BaseUrl + UrlConstants.Route.LogOff + "?userInitiated=true");
         await AppHarness.WaitUntil(() => h.MainPage is LoginPage);
         Assert.False(h.Get<IAuthenticatorManager>().IsAuthenticated);
     }

@@ -19,11 +19,7 @@ public class QrAndPopupsTests
     private static async Task<(AppHarness, MainMenuViewModel)> LogInAsync()
     {
         var harness = await AppHarness.StartAsync();
-        var login = ((LoginPage)harness.MainPage).ViewModel;
-        login.Username = "jdoe";
-        login.Password = "Resident#1";
-        await login.LoginCommand.ExecuteAsync(null);
-        await AppHarness.WaitUntil(() => harness.MainPage is AppShell);
+        await harness.LogInAsync();
         return (harness, ((AppShellViewModel)harness.MainPage.BindingContext).MenuViewModel);
     }
 
@@ -80,6 +76,7 @@ public class QrAndPopupsTests
         menu.ItemClickedCommand.Execute(menu.MenuItemModels.Single(item => item.MenuId == 1036));
         await ShowCameraAsync(harness, "https://example.com/wifi?ssid=guest");
         await AppHarness.WaitUntil(() => AppHarness.Saw("Popup: ErrorPopup: This QR code is not a valid ClinicalHours code."));
+        ((ErrorPopup)MopupService.Instance.PopupStack.Last()).GetViewModel().CloseCommand.Execute(null);
 
         Assert.Equal("Failed to process QR code, please try again.", (await ScanAsync(harness, "")).ErrorMessage);
         Assert.Equal("Attendance for Journal Club is closed.", (await ScanAsync(harness, "100200302")).ErrorMessage);
@@ -135,14 +132,13 @@ public class QrAndPopupsTests
         Assert.True(AppHarness.Saw("Popup: InfoPopup: Location saved") && AppHarness.Saw("Popup: SuccessPopup: Email Sent"));
         await AppHarness.WaitUntil(() => MopupService.Instance.PopupStack.Count == 0);
 
-        var undone = 0;
-        var executed = 0;
-        UndoPopup.Show("Activity Deleted", () => undone++, () => { executed++; return Task.CompletedTask; }, 300);
+        // The undone deletion's time ends before the other one's, which is then executed: the undone one never is.
+        var (undone, executedUndone, executed) = (0, 0, 0);
+        UndoPopup.Show("Activity Deleted", () => undone++, () => { executedUndone++; return Task.CompletedTask; }, 100);
         ((UndoPopup)MopupService.Instance.PopupStack.Last()).GetViewModel().UndoCommand.Execute(null);
-        UndoPopup.Show("Activity Deleted", () => undone++, () => { executed++; return Task.CompletedTask; }, 100);
+        UndoPopup.Show("Activity Deleted", () => undone++, () => { executed++; return Task.CompletedTask; }, 300);
         await AppHarness.WaitUntil(() => executed == 1 && !Open<UndoPopup>());
-        await Task.Delay(400);
-        Assert.Equal((1, 1), (undone, executed));
+        Assert.Equal((1, 0), (undone, executedUndone));
 
         // A command built with loading: logging in with a wrong password.
         var login = ((LoginPage)harness.MainPage).ViewModel;

@@ -36,9 +36,10 @@ public class StartTests
         await using var harness = await AppHarness.StartAsync(start: false);
         var services = harness.MauiApp.Services;
 
+        var webViewPage = Assert.IsType<WebViewPage>(services.GetService(typeof(WebViewPage)));
         foreach (var type in new[]
                  {
-                     typeof(INavigationService), typeof(LoginPage), typeof(ForgotPasswordPage), typeof(WebViewPage), typeof(MainMenuViewModel),
+                     typeof(INavigationService), typeof(LoginPage), typeof(ForgotPasswordPage), typeof(MainMenuViewModel),
                      typeof(GeofencingTabsPage), typeof(GeofencingLocationRecords), typeof(SubmitClinicalHoursPage),
                      typeof(EditRecordPageViewModel), typeof(ActivityInProgressPageViewModel), typeof(SelectActivityTypePageViewModel),
                      typeof(LocationPermissionsPageViewModel), typeof(ReadQrCodePageViewModel), typeof(ActivitiesFilterPageViewModel),
@@ -47,5 +48,7 @@ public class StartTests
         {
             Assert.NotNull(services.GetService(type));
         }
+
+        await AppHarness.WaitUntil(() => webViewPage.ViewModel.InitialzationTask.IsCompleted); // the first load it started as it was created
     }
 }
