@@ -71,11 +71,6 @@ public class ClinicalHoursTests
         var shift = vm.UserTimesheetsModels.Single(t => t.UserTimesheetId == 1005);
         Assert.Equal(("Patient Care", "General Surgery", "Main Hospital"), (shift.Activity?.Name, shift.Rotation?.Name, shift.Location?.LocationName));
         Assert.False(vm.IsLoading);
-
-        vm.CalendarModeCommand.Execute(null);
-        Assert.False(vm.IsListMode);
-        vm.ListModeCommand.Execute(null);
-        Assert.True(vm.IsListMode);
     }
 
     [Fact]

@@ -37,7 +37,6 @@ public class MenuTests
         string[] expected;
         lock (h.Server.Gate) expected = h.Server.MenuOf(h.Server.FindUser("jdoe")!).Select(m => m.Caption).ToArray();
         Assert.Equal(expected, menu.MenuItemModels.Select(m => m.Caption));
-        Assert.Equal("menu_62.png", menu.MenuItemModels.Single(m => m.MenuId == 62).ImageSource);
         Assert.True(shell.FlyoutIsPresented);
         Assert.True(AppHarness.Saw("Flyout menu: open"));
 

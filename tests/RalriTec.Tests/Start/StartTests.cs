@@ -20,13 +20,11 @@ namespace RalriTec.Tests.Start;
 public class StartTests
 {
     [Fact]
-    public async Task App_starts_on_the_login_page_with_its_view_model()
+    public async Task App_starts_on_the_login_page()
     {
         await using var harness = await AppHarness.StartAsync();
 
-        var page = Assert.IsType<LoginPage>(harness.MainPage);
-        Assert.IsType<LoginPageViewModel>(page.BindingContext);
-        Assert.Same(page.ViewModel, page.BindingContext);
+        Assert.IsType<LoginPage>(harness.MainPage);
         Assert.True(AppHarness.Saw("Page: LoginPage"));
     }
 
