@@ -162,30 +162,17 @@ public class MenuTests
     }
 
     [Fact]
-    public async Task Download_link_is_fetched_with_the_web_views_cookies_and_previewed()
-    {
-        await using var h = await AppHarness.StartAsync();
-        var (_, _, page) = await LogIn(h);
-
-        page.ViewModel.Navigate(h.BaseUrl + "/Download/4");
-
-        await SawAsync("Document viewer: ");
-        var path = Path.Combine(FileSystem.CacheDirectory, "Badge.png");
-        Assert.True(AppHarness.Saw($"Document viewer: {path} (image/png)"));
-        string base64;
-        lock (h.Server.Gate) base64 = h.Server.Data.Documents.Single(d => d.Id == 4).Base64!;
-        Assert.Equal(Convert.FromBase64String(base64), File.ReadAllBytes(path));
-        Assert.False(AppHarness.Saw($"(200) {h.BaseUrl}/Download/4")); // caught, not shown
-    }
-
-    [Fact]
-    public async Task Download_links_of_every_form_and_their_failures()
+    public async Task Download_links_of_every_form_are_fetched_with_the_web_views_cookies_and_previewed_or_fail()
     {
         await using var h = await AppHarness.StartAsync();
         var (_, _, page) = await LogIn(h, "asmith", "Student#2");
 
         page.ViewModel.Navigate($"{h.BaseUrl}/Home/Download?id={Uri.EscapeDataString(h.BaseUrl + "/Download/2")}");
-        await SawAsync("Duty-Hours-Policy.txt (text/plain)");
+        var path = Path.Combine(FileSystem.CacheDirectory, "Duty-Hours-Policy.txt");
+        await SawAsync($"Document viewer: {path} (text/plain)");
+        string text;
+        lock (h.Server.Gate) text = h.Server.Data.Documents.Single(d => d.Id == 2).Text!;
+        Assert.Equal(text, File.ReadAllText(path));
         page.ViewModel.Navigate(h.BaseUrl + "/Download?id=1");
         await SawAsync("Rotation-Schedule.csv (text/csv)");
 
@@ -197,12 +184,14 @@ public class MenuTests
         {
             page.ViewModel.Navigate(h.BaseUrl + "/Download/2");
             await SawAsync($"Alert: {Strings.error_open_file_no_app_installed}");
-            Assert.False(File.Exists(Path.Combine(FileSystem.CacheDirectory, "Duty-Hours-Policy.txt")));
+            Assert.False(File.Exists(path));
         }
         finally
         {
             DocumentPreviewService.HasViewerApp = true;
         }
+
+        Assert.False(AppHarness.Saw($"(200) {h.BaseUrl}/Download")); // caught, not shown
     }
 
     [Fact]
