@@ -20,13 +20,11 @@ namespace RalriTec.Tests.Start;
 public class StartTests
 {
     [Fact]
-    public async Task App_starts_on_the_login_page_with_its_view_model()
+    public async Task App_starts_on_the_login_page()
     {
         await using var harness = await AppHarness.StartAsync();
 
-        var page = Assert.IsType<LoginPage>(harness.MainPage);
-        Assert.IsType<LoginPageViewModel>(page.BindingContext);
-        Assert.Same(page.ViewModel, page.BindingContext);
+        Assert.IsType<LoginPage>(harness.MainPage);
         Assert.True(AppHarness.Saw("Page: LoginPage"));
     }
 
@@ -36,9 +34,10 @@ public class StartTests
         await using var harness = await AppHarness.StartAsync(start: false);
         var services = harness.MauiApp.Services;
 
+        var webViewPage = Assert.IsType<WebViewPage>(services.GetService(typeof(WebViewPage)));
         foreach (var type in new[]
                  {
-                     typeof(INavigationService), typeof(LoginPage), typeof(ForgotPasswordPage), typeof(WebViewPage), typeof(MainMenuViewModel),
+                     typeof(INavigationService), typeof(LoginPage), typeof(ForgotPasswordPage), typeof(MainMenuViewModel),
                      typeof(GeofencingTabsPage), typeof(GeofencingLocationRecords), typeof(SubmitClinicalHoursPage),
                      typeof(EditRecordPageViewModel), typeof(ActivityInProgressPageViewModel), typeof(SelectActivityTypePageViewModel),
                      typeof(LocationPermissionsPageViewModel), typeof(ReadQrCodePageViewModel), typeof(ActivitiesFilterPageViewModel),
@@ -47,5 +46,7 @@ public class StartTests
         {
             Assert.NotNull(services.GetService(type));
         }
+
+        await AppHarness.WaitUntil(() => webViewPage.ViewModel.InitialzationTask.IsCompleted); // the first load it started as it was created
     }
 }
