@@ -36,10 +36,7 @@ public static class Web
             lock (store.Gate)
             {
                 if (SignedInUser(store, context) is not { } user) return NotSignedIn();
-                var device = store.DeviceInfo.TryGetValue(user.Username, out var deviceInfo) ? deviceInfo.GetRawText() : "not reported";
-                var registrations = string.Join(", ", store.Registrations.Where(r => r.Username == user.Username).Select(r => $"{r.Platform}: {r.RegisterId}"));
-                return UserPage(store, context.Request, user, "Settings",
-                    Table([["User name", user.Username], ["Name", user.FullName], ["Email", user.Email], ["Device", device], ["Push registrations", registrations]]));
+                return UserPage(store, context.Request, user, "Settings", "");
             }
         });
 
@@ -112,9 +109,6 @@ public static class Web
         links.Add(Link($"{LogOff}?userInitiated=true", "Log out"));
         return "<nav><ul>" + string.Concat(links.Select(link => $"<li>{link}</li>")) + "</ul></nav>";
     }
-
-    static string Table(IEnumerable<string[]> rows) =>
-        "<table>" + string.Concat(rows.Select(row => "<tr>" + string.Concat(row.Select(cell => $"<td>{Encode(cell)}</td>")) + "</tr>")) + "</table>";
 
     static string Link(string href, string text) => $"<a href=\"{Encode(href)}\">{Encode(text)}</a>";
     static string Encode(string? text) => WebUtility.HtmlEncode(text ?? "");
