@@ -3,15 +3,13 @@ using StandIn;
 
 namespace Acr.UserDialogs;
 
-public enum MaskType { Black, Gradient, Clear, None }
-
 public interface IUserDialogs
 {
-    void ShowLoading(string title = null, MaskType? maskType = null);
+    void ShowLoading();
     void HideLoading();
-    void Toast(string message, TimeSpan? dismissTimer = null);
-    void Alert(string message, string title = null, string okText = null);
-    Task<bool> ConfirmAsync(string message, string title = null, string okText = null, string cancelText = null, CancellationToken? cancelToken = null);
+    void Toast(string message);
+    void Alert(string message);
+    Task<bool> ConfirmAsync(string message, string title, string okText, string cancelText);
 }
 
 public static class UserDialogs
@@ -20,20 +18,16 @@ public static class UserDialogs
 
     sealed class PhoneDialogs : IUserDialogs
     {
-        public void ShowLoading(string title = null, MaskType? maskType = null) => Phone.Show(title == null ? "Loading" : $"Loading: {title}");
+        public void ShowLoading() => Phone.Show("Loading");
         public void HideLoading() => Phone.Show("Loading hidden");
-        public void Toast(string message, TimeSpan? dismissTimer = null) => Phone.Show($"Toast: {message}");
-        public void Alert(string message, string title = null, string okText = null) => Phone.Show($"Alert: {Titled(title, message)} [{okText ?? "OK"}]");
+        public void Toast(string message) => Phone.Show($"Toast: {message}");
+        public void Alert(string message) => Phone.Show($"Alert: {message} [OK]");
 
-        public Task<bool> ConfirmAsync(string message, string title = null, string okText = null, string cancelText = null, CancellationToken? cancelToken = null)
+        public Task<bool> ConfirmAsync(string message, string title, string okText, string cancelText)
         {
             var answer = Phone.ConfirmAnswer;
-            okText ??= "OK";
-            cancelText ??= "Cancel";
-            Phone.Show($"Confirm: {Titled(title, message)} [{okText} | {cancelText}] -> {(answer ? okText : cancelText)}");
+            Phone.Show($"Confirm: {title}: {message} [{okText} | {cancelText}] -> {(answer ? okText : cancelText)}");
             return Task.FromResult(answer);
         }
-
-        static string Titled(string title, string message) => string.IsNullOrEmpty(title) ? message : $"{title}: {message}";
     }
 }

@@ -20,7 +20,6 @@ namespace Microsoft.Maui.Controls
 
         public string PropertyName { get; private init; }
         public Type ReturnType { get; private init; }
-        public Type DeclaringType { get; private init; }
         public object DefaultValue { get; private init; }
         public BindingMode DefaultBindingMode { get; private init; }
         internal Func<BindableObject, object, bool> Validate { get; private init; }
@@ -34,7 +33,7 @@ namespace Microsoft.Maui.Controls
             BindingPropertyChangedDelegate propertyChanged = null, BindingPropertyChangedDelegate propertyChanging = null,
             Func<BindableObject, object, object> coerceValue = null, Func<BindableObject, object> defaultValueCreator = null) => new()
         {
-            PropertyName = propertyName, ReturnType = returnType, DeclaringType = declaringType,
+            PropertyName = propertyName, ReturnType = returnType, 
             DefaultValue = defaultValue ?? (returnType.IsValueType ? Activator.CreateInstance(returnType) : null),
             DefaultBindingMode = defaultBindingMode == BindingMode.Default ? BindingMode.OneWay : defaultBindingMode,
             Validate = validateValue, Changed = propertyChanged, Changing = propertyChanging, Coerce = coerceValue, DefaultCreator = defaultValueCreator,
@@ -106,7 +105,6 @@ namespace Microsoft.Maui.Controls
             var old = GetValue(property);
             if (Equals(old, value)) return;
             property.Changing?.Invoke(this, old, value);
-            OnPropertyChanging(property.PropertyName);
             lock (_values) _values[property] = value;
             Changed(property, old, value, from);
         }
@@ -123,7 +121,6 @@ namespace Microsoft.Maui.Controls
             foreach (var expression in _bindings.Values.Where(e => e.UsesContext).ToArray()) expression.Apply();
             if (this is Element element)
                 foreach (var child in element.LogicalChildren.ToArray()) SetInheritedBindingContext(child, BindingContext);
-            OnBindingContextChanged();
         }
 
         internal static object ConvertTo(object value, Type type)

@@ -94,31 +94,22 @@ namespace Microsoft.Maui.Controls
         public string Url { get; set; }
     }
 
-    public enum WebNavigationEvent { Back, Forward, NewPage, Refresh }
+    public enum WebNavigationEvent { Back, NewPage, Refresh }
 
-    public enum WebNavigationResult { Success, Cancel, Timeout, Failure }
-
-    public class WebNavigationEventArgs(WebNavigationEvent navigationEvent, WebViewSource source, string url) : EventArgs
+    public class WebNavigationEventArgs(string url) : EventArgs
     {
-        public WebNavigationEvent NavigationEvent { get; } = navigationEvent;
-        public WebViewSource Source { get; } = source;
         public string Url { get; } = url;
     }
 
-    public class WebNavigatingEventArgs(WebNavigationEvent navigationEvent, WebViewSource source, string url)
-        : WebNavigationEventArgs(navigationEvent, source, url)
+    public class WebNavigatingEventArgs(string url) : WebNavigationEventArgs(url)
     {
         public bool Cancel { get; set; }
     }
 
-    public class WebNavigatedEventArgs(WebNavigationEvent navigationEvent, WebViewSource source, string url, WebNavigationResult result)
-        : WebNavigationEventArgs(navigationEvent, source, url)
-    {
-        public WebNavigationResult Result { get; } = result;
-    }
+    public class WebNavigatedEventArgs(string url) : WebNavigationEventArgs(url) { }
 
     // Setting Source (or following a link) raises Navigating, which may cancel; otherwise the page is fetched over HTTP with the view's
-    // cookie container (redirects followed), its title shown as one line, and Navigated raised with the outcome and the final URL.
+    // cookie container (redirects followed), its title shown as one line, and Navigated raised with the final URL.
     // No rendering, no scripts.
     public class WebView : View
     {
@@ -160,16 +151,15 @@ namespace Microsoft.Maui.Controls
         private void Load(WebViewSource source, WebNavigationEvent navigationEvent)
         {
             if (source is not UrlWebViewSource { Url: { } url }) return;
-            var navigating = new WebNavigatingEventArgs(navigationEvent, source, url);
+            var navigating = new WebNavigatingEventArgs(url);
             Navigating?.Invoke(this, navigating);
             if (navigating.Cancel) return;
             if (navigationEvent == WebNavigationEvent.NewPage) _history.Add(source);
-            _ = FetchAsync(source, url, navigationEvent);
+            _ = FetchAsync(url);
         }
 
-        private async Task FetchAsync(WebViewSource source, string url, WebNavigationEvent navigationEvent)
+        private async Task FetchAsync(string url)
         {
-            WebNavigationResult result;
             try
             {
                 using var client = new HttpClient(new HttpClientHandler { CookieContainer = Cookies ?? new CookieContainer() });
@@ -177,14 +167,12 @@ namespace Microsoft.Maui.Controls
                 url = response.RequestMessage?.RequestUri?.ToString() ?? url;
                 var title = System.Text.RegularExpressions.Regex.Match(await response.Content.ReadAsStringAsync(), "<title>(.*?)</title>").Groups[1].Value;
                 StandIn.Phone.Show($"Web page: {WebUtility.HtmlDecode(title)} ({(int)response.StatusCode}) {url}");
-                result = WebNavigationResult.Success;
             }
             catch (Exception e)
             {
                 StandIn.Phone.Show($"Web page not loaded: {url} ({e.Message})");
-                result = e is TaskCanceledException ? WebNavigationResult.Timeout : WebNavigationResult.Failure;
             }
-            Navigated?.Invoke(this, new WebNavigatedEventArgs(navigationEvent, source, url, result));
+            Navigated?.Invoke(this, new WebNavigatedEventArgs(url));
         }
     }
 

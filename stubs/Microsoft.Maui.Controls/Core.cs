@@ -7,7 +7,6 @@ using Microsoft.Maui.Graphics;
 namespace Microsoft.Maui
 {
     public partial interface IView { }
-    public partial interface IElement { }
 }
 
 namespace Microsoft.Maui.Controls
@@ -17,19 +16,12 @@ namespace Microsoft.Maui.Controls
     public partial class BindableObject : INotifyPropertyChanged
     {
         public event PropertyChangedEventHandler PropertyChanged;
-        public event PropertyChangingEventHandler PropertyChanging;
-        public event EventHandler BindingContextChanged;
 
         protected virtual void OnPropertyChanged([CallerMemberName] string propertyName = null) =>
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
-
-        protected virtual void OnPropertyChanging([CallerMemberName] string propertyName = null) =>
-            PropertyChanging?.Invoke(this, new PropertyChangingEventArgs(propertyName));
-
-        protected virtual void OnBindingContextChanged() => BindingContextChanged?.Invoke(this, EventArgs.Empty);
     }
 
-    public partial class Element : BindableObject, IElement
+    public partial class Element : BindableObject
     {
         private Element _parent;
         internal readonly List<Element> LogicalChildren = new();
@@ -60,17 +52,13 @@ namespace Microsoft.Maui.Controls
 
     public partial class View : VisualElement { }
 
-    public partial class TemplatedView : View { }
-
-    public partial class ContentView : TemplatedView { }
+    public partial class ContentView : View { }
 
     public abstract partial class Layout : View { }
 
     public partial class Page : VisualElement { }
 
-    public partial class TemplatedPage : Page { }
-
-    public partial class ContentPage : TemplatedPage { }
+    public partial class ContentPage : Page { }
 
     public partial class Application : Element { }
 }

@@ -9,8 +9,6 @@ namespace Microsoft.Maui.Dispatching
     public interface IDispatcherTimer
     {
         TimeSpan Interval { get; set; }
-        bool IsRepeating { get; set; }
-        bool IsRunning { get; }
         event EventHandler Tick;
         void Start();
         void Stop();
@@ -32,7 +30,6 @@ namespace Microsoft.Maui.Dispatching
             private System.Threading.Timer _timer;
 
             public TimeSpan Interval { get; set; }
-            public bool IsRepeating { get; set; } = true;
             public bool IsRunning { get; private set; }
             public event EventHandler Tick;
 
@@ -56,7 +53,7 @@ namespace Microsoft.Maui.Dispatching
             {
                 if (!IsRunning) return;
                 Tick?.Invoke(this, EventArgs.Empty);
-                if (IsRunning && IsRepeating) _timer?.Change(Interval, Timeout.InfiniteTimeSpan);
+                if (IsRunning) _timer?.Change(Interval, Timeout.InfiniteTimeSpan);
                 else Stop();
             }
         }

@@ -115,8 +115,6 @@ namespace Microsoft.Maui.Controls
     {
         public string Title { get; set; }
 
-        public event EventHandler Appearing;
-        public event EventHandler Disappearing;
 
         protected virtual void OnAppearing() { }
 
@@ -128,17 +126,9 @@ namespace Microsoft.Maui.Controls
 
         public bool SendBackButtonPressed() => OnBackButtonPressed();
 
-        public void SendAppearing()
-        {
-            OnAppearing();
-            Appearing?.Invoke(this, EventArgs.Empty);
-        }
+        public void SendAppearing() => OnAppearing();
 
-        public void SendDisappearing()
-        {
-            OnDisappearing();
-            Disappearing?.Invoke(this, EventArgs.Empty);
-        }
+        public void SendDisappearing() => OnDisappearing();
 
         internal void SendNavigatingFrom() => OnNavigatingFrom(new NavigatingFromEventArgs());
 

@@ -6,10 +6,10 @@ using Microsoft.Maui.Graphics;
 
 namespace Microsoft.Maui
 {
-    public enum TextAlignment { Start, Center, End, Justify }
-    public enum LineBreakMode { NoWrap, WordWrap, CharacterWrap, HeadTruncation, TailTruncation, MiddleTruncation }
+    public enum TextAlignment { Start, Center, End }
+    public enum LineBreakMode { TailTruncation }
     public enum ScrollBarVisibility { Default, Always, Never }
-    public enum ScrollOrientation { Vertical, Horizontal, Both, Neither }
+    public enum ScrollOrientation { Vertical, Horizontal, Both }
     public enum GridUnitType { Absolute, Star, Auto }
 
     public struct Thickness
@@ -45,12 +45,10 @@ namespace Microsoft.Maui
         public static implicit operator GridLength(double absoluteValue) => new(absoluteValue);
     }
 
-    public class Easing(Func<double, double> easingFunc)
+    public class Easing
     {
-        public static readonly Easing Linear = new(x => x);
-        public static readonly Easing CubicInOut = new(x => x < 0.5 ? 4 * x * x * x : 1 - Math.Pow(2 - 2 * x, 3) / 2);
-
-        public double Ease(double v) => easingFunc(v);
+        public static readonly Easing Linear = new();
+        public static readonly Easing CubicInOut = new();
     }
 }
 
@@ -58,17 +56,16 @@ namespace Microsoft.Maui.Controls
 {
     public enum LayoutAlignment { Start, Center, End, Fill }
     public enum StackOrientation { Vertical, Horizontal }
-    public enum ScrollToPosition { MakeVisible, Start, Center, End }
-    [Flags] public enum FontAttributes { None = 0, Bold = 1, Italic = 2 }
+    public enum ScrollToPosition { Start, Center, End }
+    [Flags] public enum FontAttributes { None = 0, Bold = 1 }
 
-    public readonly struct LayoutOptions(LayoutAlignment alignment, bool expands)
+    public readonly struct LayoutOptions(LayoutAlignment alignment)
     {
         public LayoutAlignment Alignment { get; } = alignment;
-        public bool Expands { get; } = expands;
-        public static readonly LayoutOptions Start = new(LayoutAlignment.Start, false);
-        public static readonly LayoutOptions Center = new(LayoutAlignment.Center, false);
-        public static readonly LayoutOptions End = new(LayoutAlignment.End, false);
-        public static readonly LayoutOptions Fill = new(LayoutAlignment.Fill, false);
+        public static readonly LayoutOptions Start = new(LayoutAlignment.Start);
+        public static readonly LayoutOptions Center = new(LayoutAlignment.Center);
+        public static readonly LayoutOptions End = new(LayoutAlignment.End);
+        public static readonly LayoutOptions Fill = new(LayoutAlignment.Fill);
     }
 
     public class Command : ICommand
@@ -126,12 +123,10 @@ namespace Microsoft.Maui.Controls
     public sealed class Style(Type targetType)
     {
         public Type TargetType { get; } = targetType;
-        public Style BasedOn { get; set; }
         public IList<Setter> Setters { get; } = new List<Setter>();
 
         internal void Apply(BindableObject target)
         {
-            BasedOn?.Apply(target);
             foreach (var setter in Setters) target.SetValue(setter.Property, setter.Value);
         }
     }
@@ -140,7 +135,6 @@ namespace Microsoft.Maui.Controls
     {
         public BindableProperty Property { get; set; }
         public object Value { get; set; }
-        public string TargetName { get; set; }
     }
 
     public abstract class Brush

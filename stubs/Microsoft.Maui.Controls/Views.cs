@@ -71,15 +71,12 @@ namespace Microsoft.Maui.Controls
 
         // Touch: one step of a pan on the view this recognizer is on (totalX / totalY as the platform reports them).
         public void SendPan(GestureStatus status, double totalX = 0, double totalY = 0) =>
-            PanUpdated?.Invoke(Parent, new PanUpdatedEventArgs(status, 1, totalX, totalY));
+            PanUpdated?.Invoke(Parent, new PanUpdatedEventArgs(status, totalX, totalY));
     }
 
-    public class PanUpdatedEventArgs(GestureStatus type, int gestureId, double totalx, double totaly) : EventArgs
+    public class PanUpdatedEventArgs(GestureStatus type, double totalx, double totaly) : EventArgs
     {
-        public PanUpdatedEventArgs(GestureStatus type, int gestureId) : this(type, gestureId, 0, 0) { }
-
         public GestureStatus StatusType { get; } = type;
-        public int GestureId { get; } = gestureId;
         public double TotalX { get; } = totalx;
         public double TotalY { get; } = totaly;
     }

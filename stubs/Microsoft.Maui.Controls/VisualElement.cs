@@ -42,7 +42,6 @@ namespace Microsoft.Maui.Controls
         public static readonly BindableProperty TranslationYProperty = Prop<double>(nameof(TranslationY));
         public static readonly BindableProperty ScaleProperty = Prop<double>(nameof(Scale), 1d);
         public static readonly BindableProperty RotationProperty = Prop<double>(nameof(Rotation));
-        public static readonly BindableProperty ZIndexProperty = Prop<int>(nameof(ZIndex));
         public static readonly BindableProperty BackgroundColorProperty = Prop<Color>(nameof(BackgroundColor));
 
         public double X { get => (double)GetValue(XProperty); private set => SetValue(XProperty, value); }
@@ -61,7 +60,6 @@ namespace Microsoft.Maui.Controls
         public double TranslationY { get => (double)GetValue(TranslationYProperty); set => SetValue(TranslationYProperty, value); }
         public double Scale { get => (double)GetValue(ScaleProperty); set => SetValue(ScaleProperty, value); }
         public double Rotation { get => (double)GetValue(RotationProperty); set => SetValue(RotationProperty, value); }
-        public int ZIndex { get => (int)GetValue(ZIndexProperty); set => SetValue(ZIndexProperty, value); }
         public Color BackgroundColor { get => (Color)GetValue(BackgroundColorProperty); set => SetValue(BackgroundColorProperty, value); }
         public ResourceDictionary Resources { get => _resources ??= new(); set => _resources = value; }
         public IList<Behavior> Behaviors => _behaviors ??= new ChildList<Behavior>(this);

@@ -1,8 +1,7 @@
 // Stand-in for Microsoft.Maui.Controls.Xaml's attributes that code-behind files carry (no XAML is compiled at run time).
 namespace Microsoft.Maui.Controls.Xaml
 {
-    [Flags]
-    public enum XamlCompilationOptions { Skip = 1, Compile = 2 }
+    public enum XamlCompilationOptions { Compile }
 
     [AttributeUsage(AttributeTargets.Assembly | AttributeTargets.Module | AttributeTargets.Class)]
     public sealed class XamlCompilationAttribute(XamlCompilationOptions xamlCompilationOptions) : Attribute

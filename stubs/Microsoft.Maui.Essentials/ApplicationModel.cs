@@ -26,7 +26,7 @@ public static class Browser
     }
 }
 
-public enum PermissionStatus { Unknown, Denied, Disabled, Granted, Restricted, Limited }
+public enum PermissionStatus { Denied, Granted }
 
 public static partial class Permissions
 {

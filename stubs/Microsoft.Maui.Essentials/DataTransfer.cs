@@ -19,12 +19,6 @@ public class ShareFile
     public string FullPath { get; }
 }
 
-public class ShareFileRequest
-{
-    public string Title { get; set; }
-    public ShareFile File { get; set; }
-}
-
 public class ShareMultipleFilesRequest
 {
     public string Title { get; set; }
@@ -33,7 +27,6 @@ public class ShareMultipleFilesRequest
 
 public static class Share
 {
-    public static Task RequestAsync(ShareFileRequest request) => Open(request.Title, new[] { request.File });
     public static Task RequestAsync(ShareMultipleFilesRequest request) => Open(request.Title, request.Files);
 
     static Task Open(string title, IEnumerable<ShareFile> files)

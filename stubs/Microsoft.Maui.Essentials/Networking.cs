@@ -3,7 +3,7 @@ using StandIn;
 
 namespace Microsoft.Maui.Networking;
 
-public enum NetworkAccess { Unknown, None, Local, ConstrainedInternet, Internet }
+public enum NetworkAccess { None, Internet }
 
 public interface IConnectivity
 {

@@ -37,7 +37,6 @@ public static class Phone
 
     public static void Shake() => Accelerometer.Shake();
 
-    public static PermissionStatus PermissionAnswer { get; set; } = PermissionStatus.Granted;
     public static ConcurrentDictionary<string, PermissionStatus> PermissionAnswers { get; } = new();
     public static ConcurrentDictionary<string, PermissionStatus> PermissionStatuses { get; } = new();
 
@@ -47,7 +46,7 @@ public static class Phone
     public static PermissionStatus RequestPermission(string permission)
     {
         if (CheckPermission(permission) == PermissionStatus.Granted) return PermissionStatus.Granted;
-        var answer = PermissionAnswers.TryGetValue(permission, out var a) ? a : PermissionAnswer;
+        var answer = PermissionAnswers.TryGetValue(permission, out var a) ? a : PermissionStatus.Granted;
         Show($"Permission request: {permission} -> {answer}");
         return PermissionStatuses[permission] = answer;
     }

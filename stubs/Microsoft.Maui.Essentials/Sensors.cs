@@ -15,8 +15,8 @@ public class Location
     public static bool operator !=(Location left, Location right) => !(left == right);
 }
 
-public enum GeolocationAccuracy { Default, Lowest, Low, Medium, High, Best }
-public enum GeolocationError { PositionUnavailable, Unauthorized }
+public enum GeolocationAccuracy { }
+public enum GeolocationError { }
 public class GeolocationRequest { }
 
 public static class Geolocation
@@ -25,7 +25,7 @@ public static class Geolocation
         Task.FromResult(Phone.LocationServicesEnabled ? Phone.Location : null);
 }
 
-public enum SensorSpeed { Default, UI, Game, Fastest }
+public enum SensorSpeed { Default }
 
 public static class Accelerometer
 {

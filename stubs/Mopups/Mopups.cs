@@ -31,9 +31,9 @@ namespace Mopups.Interfaces
     public interface IPopupNavigation
     {
         IReadOnlyList<PopupPage> PopupStack { get; }
-        Task PushAsync(PopupPage page, bool animate = true);
-        Task PopAsync(bool animate = true);
-        Task RemovePageAsync(PopupPage page, bool animate = true);
+        Task PushAsync(PopupPage page);
+        Task PopAsync();
+        Task RemovePageAsync(PopupPage page);
     }
 }
 
@@ -50,7 +50,7 @@ namespace Mopups.Services
             get { lock (_stack) return _stack.ToList(); }
         }
 
-        public Task PushAsync(PopupPage page, bool animate = true)
+        public Task PushAsync(PopupPage page)
         {
             lock (_stack) _stack.Add(page);
             page.Parent = Application.Current;
@@ -61,9 +61,9 @@ namespace Mopups.Services
             return Task.CompletedTask;
         }
 
-        public Task PopAsync(bool animate = true) => RemovePageAsync(PopupStack.LastOrDefault(), animate);
+        public Task PopAsync() => RemovePageAsync(PopupStack.LastOrDefault());
 
-        public Task RemovePageAsync(PopupPage page, bool animate = true)
+        public Task RemovePageAsync(PopupPage page)
         {
             bool removed;
             lock (_stack) removed = page != null && _stack.Remove(page);

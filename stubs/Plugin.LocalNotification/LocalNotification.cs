@@ -35,7 +35,7 @@ namespace Plugin.LocalNotification
         public static INotificationService Current => Service;
         public static List<NotificationRequest> Shown { get; } = new();
 
-        public static bool Tap(int notificationId, int actionId = 0)
+        public static bool Tap(int notificationId)
         {
             NotificationRequest request;
             lock (Shown)
@@ -44,7 +44,7 @@ namespace Plugin.LocalNotification
                 if (request == null) return false;
                 Shown.Remove(request);
             }
-            Service.Tapped(new NotificationActionEventArgs { Request = request, ActionId = actionId });
+            Service.Tapped(new NotificationActionEventArgs { Request = request });
             return true;
         }
 
@@ -88,6 +88,5 @@ namespace Plugin.LocalNotification.EventArgs
     public class NotificationActionEventArgs : System.EventArgs
     {
         public NotificationRequest Request { get; set; }
-        public int ActionId { get; set; }
     }
 }

@@ -3,7 +3,7 @@ using Microsoft.Maui.Controls;
 
 namespace Syncfusion.Maui.Calendar
 {
-    public enum CalendarIcon { Dot, Heart, Diamond, Star, Bullseye, Down, Up }
+    public enum CalendarIcon { Dot }
 
     public class CalendarIconDetails
     {
