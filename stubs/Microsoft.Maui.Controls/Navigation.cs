@@ -115,7 +115,6 @@ namespace Microsoft.Maui.Controls
     {
         public string Title { get; set; }
 
-
         protected virtual void OnAppearing() { }
 
         protected virtual void OnDisappearing() { }

@@ -52,7 +52,6 @@ public class GeofencingService : IGeofencingService
 
     private void OnLocationChanged(Location location)
     {
-        var point = new LocationPoint(location.Longitude, location.Latitude);
         var events = new List<GeofenceEventEntity>();
         lock (_lock)
         {
@@ -61,7 +60,7 @@ public class GeofencingService : IGeofencingService
                 var inside = IsInside(region, location);
                 if (inside ? _inside.Add(region.Id) : _inside.Remove(region.Id))
                 {
-                    events.Add(new GeofenceEventEntity(region.Username, region.Id, point.Longitude, point.Latitude,
+                    events.Add(new GeofenceEventEntity(region.Username, region.Id, location.Longitude, location.Latitude,
                         inside ? GeofenceTransition.Enter : GeofenceTransition.Exit, DateTime.Now));
                 }
             }
