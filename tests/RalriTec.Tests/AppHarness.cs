@@ -12,6 +12,7 @@ using RalriTec.Data.Login.Manager;
 using RalriTec.Platforms.StandIn;
 using RalriTec.UI.Geofencing.Tabs;
 using RalriTec.UI.Login;
+using RalriTec.UI.Menu;
 using RalriTec.UI.WebView;
 using StandIn;
 using TordaVexServer;
@@ -74,6 +75,11 @@ public sealed class AppHarness : IAsyncDisposable
     public T Get<T>() => MauiApp.Services.GetRequiredService<T>();
 
     public Page MainPage => App.MainPage;
+
+    public MainMenuViewModel Menu => ((AppShellViewModel)MainPage.BindingContext).MenuViewModel;
+
+    // The person taps the menu item with that id.
+    public void OpenMenuItem(int menuId) => Menu.ItemClickedCommand.Execute(Menu.MenuItemModels.Single(item => item.MenuId == menuId));
 
     // The modal page of that type on top, once shown.
     public async Task<TPage> ModalAsync<TPage>() where TPage : Page

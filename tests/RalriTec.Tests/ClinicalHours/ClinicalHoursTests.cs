@@ -20,16 +20,10 @@ public class ClinicalHoursTests
     {
         var harness = await AppHarness.StartAsync();
         await harness.LogInAsync();
-        OpenMenuItem(harness, 666);
+        harness.OpenMenuItem(666);
         SubmitClinicalHoursPage? page = null;
         await AppHarness.WaitUntil(() => (page = Shell.Current?.CurrentPage as SubmitClinicalHoursPage) is { ViewModel: { IsLoading: false, UserTimesheetsModels: not null } });
         return (harness, page!.ViewModel);
-    }
-
-    private static void OpenMenuItem(AppHarness harness, int menuId)
-    {
-        var menu = ((AppShellViewModel)harness.MainPage.BindingContext).MenuViewModel;
-        menu.ItemClickedCommand.Execute(menu.MenuItemModels.Single(item => item.MenuId == menuId));
     }
 
     // The popup or modal page of that type now on screen.
@@ -82,9 +76,9 @@ public class ClinicalHoursTests
             harness.Server.Data.Timesheets.Add(new Timesheet
                 { UserTimesheetId = 2001, Username = "jdoe", ActivityId = 1, RotationId = 1, StartDateTime = DateTime.Today.AddHours(6), EndDateTime = DateTime.Today.AddHours(9) });
 
-        OpenMenuItem(harness, 19);
+        harness.OpenMenuItem(19);
         await AppHarness.WaitUntil(() => Shell.Current.CurrentPage is WebViewPage);
-        OpenMenuItem(harness, 666);
+        harness.OpenMenuItem(666);
 
         await AppHarness.WaitUntil(() => Ids(vm).Contains(2001));
         Assert.Same(vm, ((SubmitClinicalHoursPage)Shell.Current.CurrentPage).ViewModel);

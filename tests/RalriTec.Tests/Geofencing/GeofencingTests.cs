@@ -355,8 +355,7 @@ public class GeofencingTests
 
     private static async Task<GeofencingTabsPageViewModel> OpenLogFromMenuAsync(AppHarness h)
     {
-        var menu = ((AppShellViewModel)h.MainPage.BindingContext).MenuViewModel;
-        menu.ItemClickedCommand.Execute(menu.MenuItemModels.Single(item => item.MenuId == 62));
+        h.OpenMenuItem(62);
         await WaitUntil(() => Shell.Current?.CurrentPage is GeofencingTabsPage { ViewModel.Records: not null });
         return ((GeofencingTabsPage)Shell.Current!.CurrentPage).ViewModel;
     }

@@ -23,7 +23,7 @@ public class MenuTests
     {
         await h.LogInAsync(user, password);
         var shell = (AppShell)Application.Current.MainPage;
-        return (shell, ((AppShellViewModel)shell.BindingContext).MenuViewModel, (WebViewPage)shell.CurrentPage);
+        return (shell, h.Menu, (WebViewPage)shell.CurrentPage);
     }
 
     private static Task SawAsync(string text, int times = 1) => AppHarness.WaitUntil(() => AppHarness.Count(text) >= times);
@@ -79,15 +79,13 @@ public class MenuTests
         menu.ItemClickedCommand.Execute(item);
         await SawAsync("Web page: Evaluations to Sign (200)", 2);
 
-        MainMenuItem(62);
+        h.OpenMenuItem(62);
         await AppHarness.WaitUntil(() => shell.CurrentPage is GeofencingTabsPage);
-        MainMenuItem(666);
+        h.OpenMenuItem(666);
         await AppHarness.WaitUntil(() => shell.CurrentPage is SubmitClinicalHoursPage);
-        MainMenuItem(1036);
+        h.OpenMenuItem(1036);
         await AppHarness.WaitUntil(() => h.MainPage.Navigation.ModalStack.LastOrDefault() is ReadQrCodePage);
         Assert.Equal(666, h.Get<IPreferences>().Get(MainMenuViewModel.SelectedMenuItemKey, 0, null));
-
-        void MainMenuItem(int id) => menu.ItemClickedCommand.Execute(menu.MenuItemModels.Single(m => m.MenuId == id));
     }
 
     [Fact]

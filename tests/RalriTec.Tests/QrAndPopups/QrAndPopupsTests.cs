@@ -20,7 +20,7 @@ public class QrAndPopupsTests
     {
         var harness = await AppHarness.StartAsync();
         await harness.LogInAsync();
-        return (harness, ((AppShellViewModel)harness.MainPage.BindingContext).MenuViewModel);
+        return (harness, harness.Menu);
     }
 
     // Waits for the QR page and holds a code in front of the camera until it reads it.
