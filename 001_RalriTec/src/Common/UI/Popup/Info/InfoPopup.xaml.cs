@@ -5,6 +5,8 @@ namespace RalriTec.Common.UI.Popup.Info;
 
 public partial class InfoPopup : BasePopupPage, IGenericViewModel<InfoPopupViewModel>
 {
+    private static InfoPopupViewModel _current;
+
     public InfoPopup()
     {
         InitializeComponent();
@@ -16,10 +18,14 @@ public partial class InfoPopup : BasePopupPage, IGenericViewModel<InfoPopupViewM
         popupService.PopAsync<InfoPopup>();
 
         var newViewModel = new InfoPopupViewModel(popupService, message, details);
+        _current = newViewModel;
         popupService.PushAsync<InfoPopupViewModel, InfoPopup, bool>(newViewModel);
 
         await Task.Delay(autoCloseDelayMs);
-        Hide();
+        if (ReferenceEquals(_current, newViewModel))
+        {
+            Hide();
+        }
     }
 
     public static void Hide()

@@ -5,6 +5,8 @@ namespace RalriTec.Common.UI.Popup.Success;
 
 public partial class SuccessPopup : BasePopupPage, IGenericViewModel<SuccessPopupViewModel>
 {
+    private static SuccessPopupViewModel _current;
+
     public SuccessPopup()
     {
         InitializeComponent();
@@ -16,10 +18,14 @@ public partial class SuccessPopup : BasePopupPage, IGenericViewModel<SuccessPopu
         popupService.PopAsync<SuccessPopup>();
 
         var newViewModel = new SuccessPopupViewModel(popupService, message);
+        _current = newViewModel;
         popupService.PushAsync<SuccessPopupViewModel, SuccessPopup, bool>(newViewModel);
 
         await Task.Delay(autoCloseDelayMs);
-        popupService.PopAsync<SuccessPopup>();
+        if (ReferenceEquals(_current, newViewModel))
+        {
+            popupService.PopAsync<SuccessPopup>();
+        }
     }
 
     #region IGenericViewModel implementation
