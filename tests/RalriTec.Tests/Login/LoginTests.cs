@@ -74,6 +74,15 @@ public class LoginTests
         Assert.True(AppHarness.Saw("Popup: ErrorPopup: Server error. Please, try again."));
         Assert.Equal(["nomenu"], harness.Server.Tokens.Values);
         Assert.IsType<LoginPage>(Shown);
+
+        // Remembered, and still without a menu when the app opens again: a later Login tries again and opens the menu once it has one.
+        LoginViewModel.AutoLogin = true;
+        await AppHarness.WaitUntil(() => AppHarness.Count("Server error. Please, try again.") == 2);
+        harness.Reopen();
+        await AppHarness.WaitUntil(() => AppHarness.Count("Server error. Please, try again.") == 3);
+        lock (harness.Server.Gate) harness.Server.FindUser("nomenu")!.Menu.Add(19);
+        await LoginViewModel.LoginCommand.ExecuteAsync(null);
+        await UntilShown<AppShell>();
     }
 
     [Fact]

@@ -16,6 +16,7 @@ using RalriTec.Data.Login.Manager;
 using RalriTec.Data.Login.PlatformService;
 using RalriTec.Data.Menu.Manager;
 using RalriTec.Data.Menu.Manager.Entity;
+using RalriTec.Resources.Languages;
 using RalriTec.UI.Menu;
 
 namespace RalriTec.UI.Login;
@@ -170,7 +171,7 @@ public class LoginPageViewModel : BaseViewModel
                 $"{Tag} {nameof(AutoLoginAsync)}. {nameof(_autoLoginResult)} = {_autoLoginResult}");
             if (_autoLoginResult)
             {
-                await NavigateToMainPageAsync();
+                _autoLoginResult = await NavigateToMainPageAsync();
             }
         }
         finally
@@ -200,7 +201,7 @@ public class LoginPageViewModel : BaseViewModel
         NavigationService.NavigateToForgotPasswordPage();
     }
 
-    private async Task NavigateToMainPageAsync()
+    private async Task<bool> NavigateToMainPageAsync()
     {
         try
         {
@@ -210,7 +211,7 @@ public class LoginPageViewModel : BaseViewModel
                 // Should never be here
                 LogService.LogError("LoginPageViewModel NavigateToMainPageAsync NO MENU ITEMS");
                 NavigationService.ShowError("Server error. Please, try again.", null);
-                return;
+                return false;
             }
 
             SetSelectedMenu(menuItems);
@@ -218,11 +219,14 @@ public class LoginPageViewModel : BaseViewModel
             LogMenuItems(menuItems);
 
             NavigationService.NavigateToMainPage(new MainMenuNavigationArgs(menuItems));
+            return true;
         }
         catch (Exception ex)
         {
             LogService.LogError($"LoginPageViewModel NavigateToMainPageAsync");
             ex.Log();
+            NavigationService.ShowError(Strings.error_general);
+            return false;
         }
     }
 
