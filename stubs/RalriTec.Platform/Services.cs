@@ -65,5 +65,14 @@ public class IpAddressProvider : IIpAddressProvider
 
 public class HttpMessageHandlerProvider : IHttpMessageHandlerProvider
 {
-    public HttpMessageHandler CreateHttpMessageHandler() => new HttpClientHandler();
+    public HttpMessageHandler CreateHttpMessageHandler() => new PhoneNetworkHandler { InnerHandler = new HttpClientHandler() };
+
+    // With the phone's network off, a request fails as it would on the phone.
+    private class PhoneNetworkHandler : DelegatingHandler
+    {
+        protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken) =>
+            Phone.NetworkAccess == Microsoft.Maui.Networking.NetworkAccess.Internet
+                ? base.SendAsync(request, cancellationToken)
+                : throw new HttpRequestException("The phone has no network");
+    }
 }

@@ -51,6 +51,7 @@ public sealed class AppHarness : IAsyncDisposable
         Phone.PermissionStatuses.Clear();
         Phone.PermissionAnswers.Clear();
         Phone.LocationServicesEnabled = true;
+        Phone.NetworkAccess = Microsoft.Maui.Networking.NetworkAccess.Internet;
         Phone.ConfirmAnswer = true;
         BiometricAuthenticationService.Answer = true;
         LocalNotificationCenter.Shown.Clear();

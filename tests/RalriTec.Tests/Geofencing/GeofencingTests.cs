@@ -195,6 +195,11 @@ public class GeofencingTests
         var popup = ((ChangeGeofencingActivityPopup)MopupService.Instance.PopupStack.Last()).GetViewModel();
         popup.SelectActivityCommand.Execute(popup.Activities.Single(a => a.Name == "On Call"));
         await change;
+        Phone.NetworkAccess = Microsoft.Maui.Networking.NetworkAccess.None; // the save fails: said, and the page stays
+        await edit.SaveChangesCommand.ExecuteAsync(null);
+        Assert.True(ErrorShown("An error has occurred. Please try again later"));
+        Assert.IsType<EditRecordPage>(h.MainPage.Navigation.ModalStack.Last());
+        Phone.NetworkAccess = Microsoft.Maui.Networking.NetworkAccess.Internet;
         await edit.SaveChangesCommand.ExecuteAsync(null);
 
         await WaitUntil(() => h.MainPage.Navigation.ModalStack.Count == 0 && tabs.Records[0].ExitTime == Y.AddHours(14));

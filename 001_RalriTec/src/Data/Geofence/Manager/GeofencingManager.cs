@@ -252,6 +252,7 @@ public class GeofencingManager : IGeofencingManager
 				}
 
 				var skipAskForActivityType = false;
+				var suppressNotification = suppressNotifications;
 
 				GeofenceRecordEntity? recordEntity = null;
 				if (geofenceEvent.Transition == GeofenceTransition.Enter)
@@ -288,12 +289,12 @@ public class GeofencingManager : IGeofencingManager
 					else
 					{
 						//No enter record, user opened app for first time inside geofencing location and received exit event
-						suppressNotifications = true;
+						suppressNotification = true;
 						_logService.LogError($"{nameof(GeofencingManager)} {nameof(HandleEventsAsync)} {nameof(FindEnterRecordAsync)} return null");
 					}
 				}
 
-				if (suppressNotifications)
+				if (suppressNotification)
 				{
 					_logService.LogInfo($"{nameof(GeofencingManager)} {nameof(HandleEventsAsync)} {nameof(suppressNotifications)} true");
 					continue;
@@ -390,6 +391,7 @@ public class GeofencingManager : IGeofencingManager
 		ApiResponse<string?> response = await _tordaVexApi.UpdateGeofencingEventAsync(_authenticatorManager.Username, recordEntity.RemoteId, request);
 		_logService.LogInfo($"{nameof(GeofencingManager)} {nameof(UpdateRecordAsync)} {nameof(_tordaVexApi.UpdateGeofencingEventAsync)} {nameof(response.StatusCode)} {response.StatusCode}");
 		_logService.LogInfo($"{nameof(GeofencingManager)} {nameof(UpdateRecordAsync)} {nameof(_tordaVexApi.UpdateGeofencingEventAsync)} {nameof(response.Content)} {response.Content}");
+		await response.EnsureSuccessStatusCodeAsync();
 	}
 
 	public async Task SetActivityTypeIdAsync(string recordId, int activityTypeId)

@@ -6,6 +6,7 @@ using RalriTec.Common.UI.Abstract;
 using RalriTec.Data;
 using RalriTec.Data.Geofence.Manager;
 using RalriTec.Data.Geofence.Manager.Entity;
+using RalriTec.Resources.Languages;
 using RalriTec.UI.ClinicalHours.Edit;
 using RalriTec.UI.Geofencing.EditRecord.ChangeActivity;
 
@@ -232,15 +233,16 @@ public class EditRecordPageViewModel : BaseViewModelWithResult<EditRecordNavigat
                 Record.Entity.AdjustedExitTime = Record.ExitTime.Value;
 
             await _geofencingManager.UpdateRecordAsync(Record.Entity);
+            SetResult(true);
         }
         catch (Exception e)
         {
             LogService.Log(e);
+            NavigationService.ShowError(Strings.error_general);
         }
         finally
         {
             NavigationService.HideLoading();
-            SetResult(true);
         }
     }
 

@@ -4,6 +4,7 @@ using CommunityToolkit.Mvvm.Input;
 using RalriTec.Common.UI.Abstract;
 using RalriTec.Data.Geofence.Manager;
 using RalriTec.Data.Geofence.Manager.Entity;
+using RalriTec.Resources.Languages;
 using RalriTec.UI.Geofencing.EditRecord;
 using Timer = System.Timers.Timer;
 
@@ -104,19 +105,21 @@ namespace RalriTec.UI.Geofencing.ActivityInProgress
 
                 await _geofencingManager.UpdateRecordAsync(Record.Entity);
 
+                SetResult(true);
+
                 return;
             }
             catch (Exception e)
             {
                 LogService.Log(e);
 
+                NavigationService.ShowError(Strings.error_general);
+
                 return;
             }
             finally
             {
                 NavigationService.HideLoading();
-
-                SetResult(true);
             }
         }
 
@@ -132,19 +135,21 @@ namespace RalriTec.UI.Geofencing.ActivityInProgress
 
                 await _geofencingManager.UpdateRecordAsync(Record.Entity);
 
+                SetResult(true);
+
                 return;
             }
             catch (Exception e)
             {
                 LogService.Log(e);
 
+                NavigationService.ShowError(Strings.error_general);
+
                 return;
             }
             finally
             {
                 NavigationService.HideLoading();
-
-                SetResult(true);
             }
         }
 
