@@ -53,7 +53,7 @@ public partial class TordaVexTimePicker : VerticalStackLayout
 
     private void UpdateAmPmButtonsState()
     {
-        if (Time > _twelveHours)
+        if (Time >= _twelveHours)
         {
             VisualStateManager.GoToState(pmButton, "Selected");
             VisualStateManager.GoToState(amButton, "Normal");
@@ -67,7 +67,8 @@ public partial class TordaVexTimePicker : VerticalStackLayout
 
     private TimeSpan GetDisplayTimeSpan(TimeSpan timeSpan)
     {
-        return timeSpan > _twelveHours ? timeSpan - _twelveHours : timeSpan;
+        var displayTimeSpan = timeSpan >= _twelveHours ? timeSpan - _twelveHours : timeSpan;
+        return displayTimeSpan.Hours == 0 ? displayTimeSpan + _twelveHours : displayTimeSpan;
     }
 
     private void PlusClicked(object sender, EventArgs e)
@@ -94,7 +95,7 @@ public partial class TordaVexTimePicker : VerticalStackLayout
         }
         else if (Time < TimeSpan.FromMinutes(IntervalMinutes))
         {
-            Time = _twentyFourHours;
+            Time = _twentyFourHours.Subtract(TimeSpan.FromMinutes(IntervalMinutes));
         }
         else
         {
@@ -104,7 +105,7 @@ public partial class TordaVexTimePicker : VerticalStackLayout
 
     private void AmClicked(object sender, EventArgs e)
     {
-        if (Time > _twelveHours)
+        if (Time >= _twelveHours)
         {
             Time -= _twelveHours;
         }
