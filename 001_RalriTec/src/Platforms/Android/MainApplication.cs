@@ -31,7 +31,7 @@ public class MainApplication : MauiApplication
             }
 
             handler.PlatformView.SetPadding(16, 0, 0, 0);
-            handler.PlatformView.SetBackgroundColor(realEntry.BackgroundColor.ToPlatform());
+            handler.PlatformView.SetBackgroundColor((realEntry.BackgroundColor ?? Colors.Transparent).ToPlatform());
         });
         //Entries
         EntryHandler.Mapper.AppendToMapping("LeftPadding", (handler, entry) =>

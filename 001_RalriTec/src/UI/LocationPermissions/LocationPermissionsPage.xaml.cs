@@ -34,6 +34,13 @@ public partial class LocationPermissionsPage : BasePageWithResult<LocationPermis
         }
     }
 
+    protected override void OnDisappearing()
+    {
+        base.OnDisappearing();
+
+        _timer.Stop();
+    }
+
     void TimerOnElapsed(object sender, ElapsedEventArgs e) =>
         MainThread.InvokeOnMainThreadAsync(new Action(() => Carousel.Position = Carousel.Position == 0 ? 1 : 0));
 

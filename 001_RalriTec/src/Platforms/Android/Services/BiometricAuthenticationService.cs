@@ -40,7 +40,7 @@ public class BiometricAuthenticationService : IBiometricAuthenticationService
     {
         if (CanAuthenticate != BiometricManager.BiometricSuccess)
         {
-            return Task.FromResult(true);
+            return Task.FromResult(false);
         }
 
         var taskCompletionSource = new TaskCompletionSource<bool>();

@@ -56,7 +56,7 @@ public class FirebaseMessagingManager : IFirebaseMessagingManager
                 ? await _tordaVexApi.SetAndroidUserRegisterIdAsync(request)
                 : await _tordaVexApi.SetFirebaseUserRegisterIdAsync(request);
 
-            if (response.IsSuccessStatusCode && response.Content != null)
+            if (response.IsSuccessStatusCode && response.Content?.IsSuccessful == true)
             {
                 // Save user token information 
                 await SetRegistrationTokenAsync(

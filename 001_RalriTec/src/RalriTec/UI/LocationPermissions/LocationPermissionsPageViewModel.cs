@@ -56,6 +56,7 @@ public class LocationPermissionsPageViewModel : BaseViewModelWithResult<Permissi
         {
             _permissionStatus = value;
             OnPropertyChanged(nameof(Title));
+            OnPropertyChanged(nameof(Description));
             OnPropertyChanged(nameof(ActionTitle));
         }
     }
@@ -121,6 +122,7 @@ public class LocationPermissionsPageViewModel : BaseViewModelWithResult<Permissi
         {
             UpdateDeviceInfo(permissionStatus);
             SetResult(false);
+            return;
         }
 
         if (DeviceInfo.Platform == DevicePlatform.iOS)

@@ -175,12 +175,20 @@ public class SubmitClinicalHoursPageViewModel : BaseViewModel
         }
     }
 
-    // Shown again (from the menu, or after a page on top closed): the list shows the server's current rows.
-    public override void OnViewAppearing()
+    // Shown again (from the menu, or after a page on top closed): the list shows the server's current rows, or is kept when
+    // they can't be fetched.
+    public override async void OnViewAppearing()
     {
         if (_allUserTimesheetsModels != null)
         {
-            LoadUserTimesheetsAsync();
+            try
+            {
+                await LoadUserTimesheetsAsync();
+            }
+            catch (Exception ex)
+            {
+                LogService.LogError($"{nameof(SubmitClinicalHoursPageViewModel)} failed to {nameof(LoadUserTimesheetsAsync)} ex: {ex}");
+            }
         }
     }
 
@@ -190,7 +198,7 @@ public class SubmitClinicalHoursPageViewModel : BaseViewModel
         {
             foreach (var date in dates)
             {
-                if (date.Day != DateTime.Now.Day)
+                if (date.Date != DateTime.Today)
                 {
                     Events.Add(new BasicEventModel
                     {

@@ -89,6 +89,6 @@ public class ChangeActivityPopupPageViewModel : BasePopupViewModel<ActivityEntit
     
     private ActivityEntity GetActivity(int activityId)
     {
-        return Activities.FirstOrDefault(r=>r.ActivityId == activityId);
+        return Activities?.FirstOrDefault(r=>r.ActivityId == activityId);
     }
 }
