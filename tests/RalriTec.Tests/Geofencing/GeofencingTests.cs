@@ -129,7 +129,8 @@ public class GeofencingTests
         await m.HandleEventsAsync(false, Event(12, Enter, Now), Event(12, Enter, Now));
         Assert.Equal(2, (await Records(h)).Count); // an old open stay doesn't swallow a new Enter; a repeat within 15 s is the same
 
-        await m.HandleEventsAsync(false, Event(10, Enter, Now.AddMinutes(-90)), Event(11, Enter, Now.AddMinutes(-60)),
+        var start = Now.AddMinutes(-90); // two stays from the same moment overlap
+        await m.HandleEventsAsync(false, Event(10, Enter, start), Event(11, Enter, start),
             Event(10, Exit, Now.AddMinutes(-30)), Event(11, Exit, Now.AddMinutes(-15)));
         Assert.True(Saw("Some records not sent to the server - Please adjust time for overlapping records"));
         Assert.Empty(Events(h));

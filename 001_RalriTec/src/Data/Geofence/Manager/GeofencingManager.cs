@@ -638,7 +638,7 @@ public class GeofencingManager : IGeofencingManager
 		var localRecords = await _geofenceRecordsRepository.GetAsync(otherRecord => record.DatabaseId != otherRecord.DatabaseId
 			&& otherRecord.Username == CurrentUsername
 			&& (record.AdjustedEnterTime > otherRecord.AdjustedEnterTime && record.AdjustedExitTime < otherRecord.AdjustedExitTime
-			|| record.AdjustedEnterTime < otherRecord.AdjustedEnterTime && record.AdjustedExitTime > otherRecord.AdjustedExitTime
+			|| record.AdjustedEnterTime <= otherRecord.AdjustedEnterTime && record.AdjustedExitTime >= otherRecord.AdjustedExitTime
 			|| record.AdjustedEnterTime > otherRecord.AdjustedEnterTime && record.AdjustedEnterTime < otherRecord.AdjustedExitTime
 			|| record.AdjustedExitTime > otherRecord.AdjustedEnterTime && record.AdjustedExitTime < otherRecord.AdjustedExitTime));
 

@@ -36,7 +36,7 @@ public static class GeofenceExtensions
 
         return records.Where(otherRecord => record.DatabaseId != otherRecord.DatabaseId
             && (record.AdjustedEnterTime > otherRecord.AdjustedEnterTime && record.AdjustedExitTime < otherRecord.AdjustedExitTime
-            || record.AdjustedEnterTime < otherRecord.AdjustedEnterTime && record.AdjustedExitTime > otherRecord.AdjustedExitTime
+            || record.AdjustedEnterTime <= otherRecord.AdjustedEnterTime && record.AdjustedExitTime >= otherRecord.AdjustedExitTime
             || record.AdjustedEnterTime > otherRecord.AdjustedEnterTime && record.AdjustedEnterTime < otherRecord.AdjustedExitTime
             || record.AdjustedExitTime > otherRecord.AdjustedEnterTime && record.AdjustedExitTime < otherRecord.AdjustedExitTime)
             && !otherRecord.LessThanFiveMinutes());
