@@ -64,5 +64,9 @@ public class LibraryPartsTests
             toggle.SendTapped();
             Assert.Equal((false, 1, size.Width < size.Height), (subHeaders[2].IsExpanded, info.MaxLines, subHeaders[2].IsVisible));
         }
+
+        var unbound = new CalendarControl(); // no Events bound yet
+        unbound.Layout(new Rect(0, 0, 400, 800));
+        Assert.Equal(7, unbound.ContentScroll.Children.OfType<CalendarDayView>().Count(d => d.Events.Count == 0));
     }
 }

@@ -244,7 +244,7 @@ public class CalendarControl : Grid
                     dayView.SetTimeLine(TimeLine);
                 }
 
-                var list = Events.Where(x => x.StartDate.Date == dayView.Date.Date).ToList();
+                var list = Events?.Where(x => x.StartDate.Date == dayView.Date.Date).ToList() ?? new();
                 dayView.SetEvents(list);
             }
         }
