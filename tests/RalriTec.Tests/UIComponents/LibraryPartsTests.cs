@@ -34,6 +34,9 @@ public class LibraryPartsTests
         Assert.Equal(new[] { boxes[1] }, layout.GetVisibleItems(450, 300));
         boxes[2].TranslationY = -300;
         Assert.Equal(new[] { boxes[1], boxes[2] }, layout.GetVisibleItems(450, 300));
+        AbsoluteLayout.SetLayoutBounds(boxes[0], new Rect(0, 300, 100, AbsoluteLayout.AutoSize));
+        boxes[0].HeightRequest = 200; // laid out from 300 to 500, partly in view
+        Assert.Equal(boxes, layout.GetVisibleItems(450, 300));
     }
 
     [Fact]

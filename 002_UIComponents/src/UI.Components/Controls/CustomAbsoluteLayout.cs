@@ -16,7 +16,7 @@ namespace UI.Components.Controls
             {
                 var item = child as View;
                 // Get the boundary of each item
-                Rect itemBounds = AbsoluteLayout.GetLayoutBounds(item);
+                Rect itemBounds = item.Bounds;
 
 
                 // Check if the item's Y position is within the viewport
