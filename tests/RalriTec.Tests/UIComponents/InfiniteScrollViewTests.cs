@@ -99,6 +99,10 @@ public class InfiniteScrollViewTests
             await ScrolledUp(calendar); // every day moves down and takes its events along
             var day = Day(calendar, tomorrow);
             Assert.Equal(new[] { day.Y + 480, day.Y + 720 }, Views(calendar).Select(Top));
+            events.Remove(second);
+            Assert.Equal(new[] { first }, Views(calendar).Select(v => v.EventModel));
+            events.Clear();
+            Assert.Empty(Views(calendar));
 
             var replaced = new ObservableCollection<BaseDragNDropModel> { new BasicEventModel { StartDate = DateTime.Today.AddHours(10) } };
             calendar.Events = replaced;

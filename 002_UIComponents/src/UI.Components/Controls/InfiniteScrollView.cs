@@ -226,6 +226,14 @@ namespace UI.Components.Controls
 
         private void Events_CollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
         {
+            if (e.OldItems != null || e.Action == System.Collections.Specialized.NotifyCollectionChangedAction.Reset)
+            {
+                foreach (var view in _dragNDropContent.Children.OfType<DragNDropView>().Where(x => e.OldItems == null || e.OldItems.Contains(x.EventModel)).ToList())
+                {
+                    view.RemoveTempDnDView();
+                    _dragNDropContent.Children.Remove(view);
+                }
+            }
             if (e.NewItems != null)
             {
                 AssignEvents(e.NewItems);
