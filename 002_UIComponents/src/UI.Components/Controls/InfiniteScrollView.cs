@@ -210,18 +210,21 @@ namespace UI.Components.Controls
 
         private void OnMinuteChanged(object sender, System.Timers.ElapsedEventArgs e)
         {
-            if (_clalibrateTimer)
+            MainThread.BeginInvokeOnMainThread(() =>
             {
-                _timer.Stop();
-                _timer.Elapsed -= OnMinuteChanged;
-                _timer = null; 
-                _timer = new System.Timers.Timer(60 * 1000);
-                _timer.Elapsed += OnMinuteChanged;
-                _timer.Start();
-                _clalibrateTimer = false;
-            }
-            TimeLine.UpdateDate(DateTime.Now);
-            (_daysStackLayout.FirstOrDefault(x => x is DayView dv && dv.CheckDay(TimeLine.Date)) as DayView).SetTimeLine(TimeLine);
+                if (_clalibrateTimer)
+                {
+                    _timer.Stop();
+                    _timer.Elapsed -= OnMinuteChanged;
+                    _timer = null; 
+                    _timer = new System.Timers.Timer(60 * 1000);
+                    _timer.Elapsed += OnMinuteChanged;
+                    _timer.Start();
+                    _clalibrateTimer = false;
+                }
+                TimeLine.UpdateDate(DateTime.Now);
+                (_daysStackLayout.FirstOrDefault(x => x is DayView dv && dv.CheckDay(TimeLine.Date)) as DayView).SetTimeLine(TimeLine);
+            });
         }
 
         private void Events_CollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
