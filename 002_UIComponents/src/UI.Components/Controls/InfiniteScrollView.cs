@@ -212,6 +212,8 @@ namespace UI.Components.Controls
         {
             MainThread.BeginInvokeOnMainThread(() =>
             {
+                if (_timer == null)
+                    return;
                 if (_clalibrateTimer)
                 {
                     _timer.Stop();
