@@ -64,6 +64,7 @@ public class CalendarControl : Grid
             });
 
             ContentScroll.Children.Clear();
+            Children.Remove(ContentScroll);
             ContentScroll = null;
 
             Children.Remove(HeaderContent);
