@@ -34,6 +34,9 @@ public class LibraryPartsTests
         Assert.Equal(new[] { boxes[1] }, layout.GetVisibleItems(450, 300));
         boxes[2].TranslationY = -300;
         Assert.Equal(new[] { boxes[1], boxes[2] }, layout.GetVisibleItems(450, 300));
+        AbsoluteLayout.SetLayoutBounds(boxes[0], new Rect(0, 300, 100, AbsoluteLayout.AutoSize));
+        boxes[0].HeightRequest = 200; // laid out from 300 to 500, partly in view
+        Assert.Equal(boxes, layout.GetVisibleItems(450, 300));
     }
 
     [Fact]
@@ -64,5 +67,9 @@ public class LibraryPartsTests
             toggle.SendTapped();
             Assert.Equal((false, 1, size.Width < size.Height), (subHeaders[2].IsExpanded, info.MaxLines, subHeaders[2].IsVisible));
         }
+
+        var unbound = new CalendarControl(); // no Events bound yet
+        unbound.Layout(new Rect(0, 0, 400, 800));
+        Assert.Equal(7, unbound.ContentScroll.Children.OfType<CalendarDayView>().Count(d => d.Events.Count == 0));
     }
 }

@@ -64,6 +64,7 @@ public class CalendarControl : Grid
             });
 
             ContentScroll.Children.Clear();
+            Children.Remove(ContentScroll);
             ContentScroll = null;
 
             Children.Remove(HeaderContent);
@@ -244,7 +245,7 @@ public class CalendarControl : Grid
                     dayView.SetTimeLine(TimeLine);
                 }
 
-                var list = Events.Where(x => x.StartDate.Date == dayView.Date.Date).ToList();
+                var list = Events?.Where(x => x.StartDate.Date == dayView.Date.Date).ToList() ?? new();
                 dayView.SetEvents(list);
             }
         }

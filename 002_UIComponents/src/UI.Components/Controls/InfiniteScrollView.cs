@@ -210,22 +210,35 @@ namespace UI.Components.Controls
 
         private void OnMinuteChanged(object sender, System.Timers.ElapsedEventArgs e)
         {
-            if (_clalibrateTimer)
+            MainThread.BeginInvokeOnMainThread(() =>
             {
-                _timer.Stop();
-                _timer.Elapsed -= OnMinuteChanged;
-                _timer = null; 
-                _timer = new System.Timers.Timer(60 * 1000);
-                _timer.Elapsed += OnMinuteChanged;
-                _timer.Start();
-                _clalibrateTimer = false;
-            }
-            TimeLine.UpdateDate(DateTime.Now);
-            (_daysStackLayout.FirstOrDefault(x => x is DayView dv && dv.CheckDay(TimeLine.Date)) as DayView).SetTimeLine(TimeLine);
+                if (_timer == null)
+                    return;
+                if (_clalibrateTimer)
+                {
+                    _timer.Stop();
+                    _timer.Elapsed -= OnMinuteChanged;
+                    _timer = null; 
+                    _timer = new System.Timers.Timer(60 * 1000);
+                    _timer.Elapsed += OnMinuteChanged;
+                    _timer.Start();
+                    _clalibrateTimer = false;
+                }
+                TimeLine.UpdateDate(DateTime.Now);
+                (_daysStackLayout.FirstOrDefault(x => x is DayView dv && dv.CheckDay(TimeLine.Date)) as DayView).SetTimeLine(TimeLine);
+            });
         }
 
         private void Events_CollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
         {
+            if (e.OldItems != null || e.Action == System.Collections.Specialized.NotifyCollectionChangedAction.Reset)
+            {
+                foreach (var view in _dragNDropContent.Children.OfType<DragNDropView>().Where(x => e.OldItems == null || e.OldItems.Contains(x.EventModel)).ToList())
+                {
+                    view.RemoveTempDnDView();
+                    _dragNDropContent.Children.Remove(view);
+                }
+            }
             if (e.NewItems != null)
             {
                 AssignEvents(e.NewItems);
