@@ -219,7 +219,7 @@ public class LoginTests
 
         session.LastUserActivityDateTime -= TimeSpan.FromMinutes(59);
         await UntilShown<LoginPage>();
-        Assert.False(session.IsRunning);
+        await AppHarness.WaitUntil(() => !session.IsRunning); // the timer ends the session just after it shows the login page
         Assert.False(harness.Get<IAuthenticatorManager>().IsAuthenticated);
         Assert.Equal("jdoe", LoginViewModel.Username);
     }
