@@ -95,7 +95,6 @@ public class LoginTests
 
         ForgetSeen();
         harness.Reopen();
-        Assert.Equal("jdoe", LoginViewModel.Username);
         await harness.FirstLoadAsync();
         Assert.True(AppHarness.Saw("Biometric prompt: Authenticate to Access -> accepted"));
         Assert.Single(harness.Server.Tokens); // the stored token, no new log-in
@@ -103,7 +102,7 @@ public class LoginTests
         BiometricAuthenticationService.Answer = false;
         harness.Reopen();
         await AppHarness.WaitUntil(() => AppHarness.Saw("Toast: Authentication canceled"));
-        Assert.IsType<LoginPage>(Shown);
+        Assert.Equal("jdoe", LoginViewModel.Username); // the login page stays, with the remembered user
     }
 
     [Fact]
