@@ -163,23 +163,23 @@ namespace UI.Components.Controls
             return (int)(height / 1);
         }
 
-        public void AddEvent(DragNDropView nDropView)
+        public void AddEvent(DragNDropView dragNDropView)
         {
             if (Events == null)
             {
                 Events = new List<DragNDropView>();
             }
-            if (!Events.Contains(nDropView))
+            if (!Events.Contains(dragNDropView))
             {
-                Events.Add(nDropView);
+                Events.Add(dragNDropView);
             }
         }
 
-        public void RemoveEvent(DragNDropView nDropView)
+        public void RemoveEvent(DragNDropView dragNDropView)
         {
-            if (Events != null && Events.Any() && Events.Contains(nDropView))
+            if (Events != null && Events.Any() && Events.Contains(dragNDropView))
             {
-                Events.Remove(nDropView);
+                Events.Remove(dragNDropView);
             }
         }
 

@@ -202,8 +202,8 @@ public class DragNDropView : Frame
                 }
 
 
-                int treshold = 30;
-                if (TemporaryDnDView.TranslationY + TemporaryDnDView.Y < treshold)
+                int threshold = 30;
+                if (TemporaryDnDView.TranslationY + TemporaryDnDView.Y < threshold)
                 {
                     if (InfiniteView.ScrollY > 0)
                     {
@@ -216,7 +216,7 @@ public class DragNDropView : Frame
                         }
                     }
                 }
-                else if (TemporaryDnDView.TranslationY + TemporaryDnDView.Y + TemporaryDnDView.Height > RootContainer.Height - treshold)
+                else if (TemporaryDnDView.TranslationY + TemporaryDnDView.Y + TemporaryDnDView.Height > RootContainer.Height - threshold)
                 {
                     await InfiniteView.ScrollToAsync(0, InfiniteView.ScrollY + _scrollStep, false);
                 }
@@ -250,13 +250,13 @@ public class DragNDropView : Frame
 
     private void OnTopResize(object sender, PanUpdatedEventArgs e)
     {
-        void HaightChanged(Object dh, PropertyChangedEventArgs y)
+        void HeightChanged(object s, PropertyChangedEventArgs args)
         {
-            if (y.PropertyName == HeightProperty.PropertyName)
+            if (args.PropertyName == HeightProperty.PropertyName)
             {
                 InfiniteView.UpdateNewDate(this);
                 CreateTempDnDView();
-                this.PropertyChanged -= HaightChanged;
+                this.PropertyChanged -= HeightChanged;
             }
         }
 
@@ -314,7 +314,7 @@ public class DragNDropView : Frame
 
                     nY = Math.Round(nY) + ((int)Math.Round(nY)).MinutesToNearestStep();
                     nH = Math.Round(nH) + ((int)Math.Round(nH)).MinutesToNearestStep();
-                    PropertyChanged += HaightChanged;
+                    PropertyChanged += HeightChanged;
                     AbsoluteLayout.SetLayoutBounds(this, new Rect(0, nY, 1, nH));
                 }
                 else
@@ -327,13 +327,13 @@ public class DragNDropView : Frame
     }
     private void OnBottomResize(object sender, PanUpdatedEventArgs e)
     {
-        void HaightChanged(Object dh, PropertyChangedEventArgs y)
+        void HeightChanged(object s, PropertyChangedEventArgs args)
         {
-            if (y.PropertyName == HeightProperty.PropertyName)
+            if (args.PropertyName == HeightProperty.PropertyName)
             {
                 InfiniteView.UpdateNewDate(this);
                 CreateTempDnDView();
-                this.PropertyChanged -= HaightChanged;
+                this.PropertyChanged -= HeightChanged;
             }
         }
         switch (e.StatusType)
@@ -374,7 +374,7 @@ public class DragNDropView : Frame
 
                     nY = Math.Round(nY) + ((int)Math.Round(nY)).MinutesToNearestStep();
                     nH = Math.Round(nH) + ((int)Math.Round(nH)).MinutesToNearestStep();
-                    PropertyChanged += HaightChanged;
+                    PropertyChanged += HeightChanged;
                     AbsoluteLayout.SetLayoutBounds(this, new Rect(0, nY, 1, nH));
                 }
                 else

@@ -50,9 +50,9 @@ namespace UI.Components.Controls
 
         private StackLayout _daysStackLayout;
         private CustomAbsoluteLayout _dragNDropContent = null;
-        private ScrollTypeEnum _scrollDetails = ScrollTypeEnum.User;
+        private ScrollTypeEnum _scrollType = ScrollTypeEnum.User;
         private System.Timers.Timer _timer;
-        private bool _clalibrateTimer;
+        private bool _calibrateTimer;
 
         public InfiniteScrollView(AbsoluteLayout rootContainer)
         {
@@ -60,8 +60,8 @@ namespace UI.Components.Controls
 
             RootContainer = rootContainer;
 
-            _clalibrateTimer = true;
-            TimeLine = new TimeNowLine(60);
+            _calibrateTimer = true;
+            TimeLine = new TimeNowLine(DragNDropView.DEFAULT_LEFT_MARGIN_CONST);
 
   
 
@@ -116,9 +116,9 @@ namespace UI.Components.Controls
 
             var newDate = dayView.Date.AddDays(days);
             var parent = _daysStackLayout.Children.FirstOrDefault(x => x is DayView dv && dv.CheckDay(newDate)) as DayView;
-            var _y = (int)Math.Round(dragNDropView.TemporaryDnDView.Y + dragNDropView.TemporaryDnDView.TranslationY + dragNDropView.InfiniteView.ScrollY - parent.Y);
+            var y = (int)Math.Round(dragNDropView.TemporaryDnDView.Y + dragNDropView.TemporaryDnDView.TranslationY + dragNDropView.InfiniteView.ScrollY - parent.Y);
             var finalHeight = (int)Math.Round(newHeight);
-            dragNDropView.TemporaryEventModel.StartDate = (_y + _y.MinutesToNearestStep()).PositionToDate(parent.Date);
+            dragNDropView.TemporaryEventModel.StartDate = (y + y.MinutesToNearestStep()).PositionToDate(parent.Date);
             dragNDropView.TemporaryEventModel.DurationMinutes = parent.GetDurationBasedOnHeight(finalHeight + finalHeight.MinutesToNearestStep());
         }
 
@@ -144,26 +144,26 @@ namespace UI.Components.Controls
         {
             Loaded -= ControlLoaded;
 
-            Task.Run(new Action(() =>
+            Task.Run(() =>
             {
                 MainThread.BeginInvokeOnMainThread(async () =>
                 {
                     await ScrollToAsync(TimeLine, ScrollToPosition.Center, false);
                     Scrolled += OnScrollViewScrolled;
                 });
-            }));
+            });
         }
 
         public async Task ScrollToAsync(double x, double y, bool animate)
         {
-            _scrollDetails = ScrollTypeEnum.Programmatically;
+            _scrollType = ScrollTypeEnum.Programmatically;
             await base.ScrollToAsync(x, y, animate);
-            _scrollDetails = ScrollTypeEnum.User;
+            _scrollType = ScrollTypeEnum.User;
         }
 
         private async void OnScrollViewScrolled(object sender, ScrolledEventArgs e)
         {
-            if (_scrollDetails == ScrollTypeEnum.User)
+            if (_scrollType == ScrollTypeEnum.User)
             {
                 RemoveDragNDropEffect();
             }
@@ -214,15 +214,14 @@ namespace UI.Components.Controls
             {
                 if (_timer == null)
                     return;
-                if (_clalibrateTimer)
+                if (_calibrateTimer)
                 {
                     _timer.Stop();
                     _timer.Elapsed -= OnMinuteChanged;
-                    _timer = null; 
                     _timer = new System.Timers.Timer(60 * 1000);
                     _timer.Elapsed += OnMinuteChanged;
                     _timer.Start();
-                    _clalibrateTimer = false;
+                    _calibrateTimer = false;
                 }
                 TimeLine.UpdateDate(DateTime.Now);
                 (_daysStackLayout.FirstOrDefault(x => x is DayView dv && dv.CheckDay(TimeLine.Date)) as DayView).SetTimeLine(TimeLine);

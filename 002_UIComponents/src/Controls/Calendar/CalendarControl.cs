@@ -84,7 +84,7 @@ public class CalendarControl : Grid
         HeaderContent.SetBinding(HeightRequestProperty, new Binding
         {
             Source = Header,
-            Path = $"{nameof(Header.HeaderHeight)}",
+            Path = nameof(Header.HeaderHeight),
         });
         SetRow(HeaderContent, 0);
         Children.Add(HeaderContent);
@@ -129,7 +129,7 @@ public class CalendarControl : Grid
         HeaderContent.SetBinding(HeightRequestProperty, new Binding
         {
             Source = Header,
-            Path = $"{nameof(Header.HeaderHeight)}",
+            Path = nameof(Header.HeaderHeight),
         });
         SetRow(HeaderContent, 0);
         Children.Add(HeaderContent);

@@ -57,7 +57,7 @@ public class CalendarDayView : AbsoluteLayout
         BackgroundContent.Children.Clear();
         if (landscape)
         {
-            BackgroundContent.RowDefinitions = GetHorisontalRowDefinition();
+            BackgroundContent.RowDefinitions = GetHorizontalRowDefinition();
         }
         else
         {
@@ -205,7 +205,7 @@ public class CalendarDayView : AbsoluteLayout
         };
     }
 
-    protected virtual RowDefinitionCollection GetHorisontalRowDefinition()
+    protected virtual RowDefinitionCollection GetHorizontalRowDefinition()
     {
         return new RowDefinitionCollection()
         {
