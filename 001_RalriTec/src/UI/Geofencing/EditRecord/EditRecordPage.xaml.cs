@@ -1,19 +1,20 @@
-using RalriTec.Data.Geofence.Manager.Entity;
+using RalriTec.Common.UI.Abstract;
+
+
 
 namespace RalriTec.UI.Geofencing.EditRecord;
+/// <summary>
+/// Страница для редактирования записей геозоны
+/// </summary>
+public partial class EditRecordPage : BasePageWithResult<EditRecordPageViewModel, EditRecordNavigationArgs, bool>
 
-public class EditRecordNavigationArgs
 {
-    public EditRecordNavigationArgs(GeofenceRecord currentRecord,  GeofenceRecordEntity previousRecord, GeofenceRecordEntity nextRecord,  Action<GeofenceRecord> deleteRecordAction)
-    {
-        CurrentRecord      = currentRecord;
-        PreviousRecord     = previousRecord;
-        NextRecord         = nextRecord;
-        DeleteRecordAction = deleteRecordAction;
-    }
-
-    public GeofenceRecord        CurrentRecord      { get; }
-    public GeofenceRecordEntity? PreviousRecord     { get; }
-    public GeofenceRecordEntity? NextRecord         { get; }
-    public Action<GeofenceRecord> DeleteRecordAction { get; }
+    /// <summary>
+    /// Создаёт новый экземпляр <see cref="EditRecordPage"/> с результирующим значением <see langword="bool"/>
+    /// </summary>
+    /// <param name="navigationArgs">Аргументы навигации</param>
+    public EditRecordPage(EditRecordNavigationArgs navigationArgs) : base(navigationArgs)
+	{
+		InitializeComponent();
+	}
 }
