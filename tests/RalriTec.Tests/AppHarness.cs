@@ -127,7 +127,7 @@ public sealed class AppHarness : IAsyncDisposable
     // them off, rather than opening the location permission page).
     public async Task FirstLoadAsync(string username = "jdoe", int asked = 1)
     {
-        await WaitUntil(() => Application.Current.MainPage is AppShell { CurrentPage: WebViewPage page } && page.ViewModel.InitialzationTask.IsCompleted);
+        await WaitUntil(() => Application.Current.MainPage is AppShell { CurrentPage: WebViewPage page } && page.ViewModel.InitializationTask.IsCompleted);
         bool located;
         lock (Server.Gate) located = Server.FindUser(username)!.Regions is { Count: > 0 };
         if (located) await WaitUntil(() => Count("Confirm: Enable Location Services") >= asked);

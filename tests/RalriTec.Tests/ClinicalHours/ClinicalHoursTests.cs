@@ -92,8 +92,8 @@ public class ClinicalHoursTests
 
         var choosing = vm.DateFilterTappedCommand.ExecuteAsync(null);
         var range = (await Shown<ChangeDateRangePopupPage>(harness)).GetViewModel();
-        Assert.Equal(DateRageType.LastFourWeeks, range.SelectedType);
-        range.SelectedType = DateRageType.Custom;
+        Assert.Equal(DateRangeType.LastFourWeeks, range.SelectedType);
+        range.SelectedType = DateRangeType.Custom;
         (range.CustomFromDate, range.CustomToDate) = (DateTime.Today.AddDays(-5), DateTime.Today);
         range.ApplyCommand.Execute(null);
         await choosing;

@@ -47,6 +47,6 @@ public class StartTests
             Assert.NotNull(services.GetService(type));
         }
 
-        await AppHarness.WaitUntil(() => webViewPage.ViewModel.InitialzationTask.IsCompleted); // the first load it started as it was created
+        await AppHarness.WaitUntil(() => webViewPage.ViewModel.InitializationTask.IsCompleted); // the first load it started as it was created
     }
 }

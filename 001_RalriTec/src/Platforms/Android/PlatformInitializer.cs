@@ -19,7 +19,7 @@ public class PlatformInitializer : RalriTec.Common.Data.Helpers.IoCContainerFact
         serviceCollection.AddTransient<IDocumentPreviewService, DocumentPreviewService>();
 
         //Geofence
-        serviceCollection.AddSingleton<IGeofencingService, GeofencingService>(); //Needs to stay as singlelton due to listeners of location change
+        serviceCollection.AddSingleton<IGeofencingService, GeofencingService>(); //Needs to stay as singleton due to listeners of location change
 
         //UserTimesheets
         serviceCollection.AddSingleton<ILocalNotificationsService, RalriTec.Common.Data.Services.LocalNotificationsService>();

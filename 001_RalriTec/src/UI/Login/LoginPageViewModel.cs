@@ -18,6 +18,7 @@ using RalriTec.Data.Menu.Manager;
 using RalriTec.Data.Menu.Manager.Entity;
 using RalriTec.Resources.Languages;
 using RalriTec.UI.Menu;
+using RalriTec.UI.WebView;
 
 namespace RalriTec.UI.Login;
 
@@ -46,7 +47,7 @@ public class LoginPageViewModel : BaseViewModel
         ISessionManager sessionManager,
         ILocalNotificationsService localNotificationsService,
         IBiometricAuthenticationService biometricAuthenticationService,
-        IMainMenuManager mainmenuManager,
+        IMainMenuManager mainMenuManager,
         IPreferences preferences)
     {
         _firebaseMessagingManager = firebaseMessagingManager;
@@ -54,7 +55,7 @@ public class LoginPageViewModel : BaseViewModel
         _sessionManager = sessionManager;
         _localNotificationsService = localNotificationsService;
         _biometricAuthenticationService = biometricAuthenticationService;
-        _mainMenuManager = mainmenuManager;
+        _mainMenuManager = mainMenuManager;
         _preferences = preferences;
 
         _autoLogin = _authenticatorManager.IsAuthenticated;
@@ -232,7 +233,7 @@ public class LoginPageViewModel : BaseViewModel
 
     private void SetSelectedMenu(IList<MainMenuItemEntity> menuItems)
     {
-        int selectedMenuId = Preferences.Get(MainMenuViewModel.SelectedMenuItemKey, 123);
+        int selectedMenuId = Preferences.Get(MainMenuViewModel.SelectedMenuItemKey, WebViewPageViewModel.DefaultMenuItem);
         MainMenuItemEntity selectedMenu = menuItems.FirstOrDefault(menuItem => menuItem.MenuId == selectedMenuId);
         if (selectedMenu is not null)
         {

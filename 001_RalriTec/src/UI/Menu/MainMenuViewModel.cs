@@ -140,7 +140,7 @@ public class MainMenuViewModel : BaseViewModel<MainMenuNavigationArgs>
             await Task.Delay(100);
         }
         LogService.LogInfo("MainMenuViewModel WebViewInitTask WebViewPageViewModel is not null");
-        await WebViewPageViewModel.InitialzationTask;
+        await WebViewPageViewModel.InitializationTask;
         LogService.LogInfo("MainMenuViewModel WebViewInitTask EXIT");
     }
 
@@ -230,7 +230,7 @@ public class MainMenuViewModel : BaseViewModel<MainMenuNavigationArgs>
                 {
                     menuItemModel.CounterValue = 0;
                 }
-                if (menuItemModel.MenuId == 62) // Update Geo counter
+                if (menuItemModel.MenuIdType == MainMenuIdType.ReviewMyQuickPassLog) // Update Geo counter
                 {
                     menuItemModel.CounterValue = await _geofencingManager.GetMenuCountAsync();
                 }

@@ -79,9 +79,7 @@ public class ReadQrCodePageViewModel : BaseViewModelWithResult<QrCodeResponse>
             {
                 NavigationService.ShowLoading();
 
-                var qrCodeResponse = await _qrCodeManager.GetQrCodeResponseAsync(scannedValue);
-                
-                SetResult(qrCodeResponse);
+                SetResult(await _qrCodeManager.GetQrCodeResponseAsync(scannedValue));
             }
             finally
             {

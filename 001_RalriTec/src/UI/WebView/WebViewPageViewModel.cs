@@ -24,7 +24,7 @@ namespace RalriTec.UI.WebView;
 public class WebViewPageViewModel : BaseViewModel
 {
     private const string Tag = nameof(WebViewPageViewModel);
-    private const int DefaultMenuItem = 123;
+    internal const int DefaultMenuItem = 123;
     private const int HomeMenuItem = 19;
 
     private readonly ISessionManager _sessionManager;
@@ -60,7 +60,7 @@ public class WebViewPageViewModel : BaseViewModel
         _sessionManager.StartSession();
     }
 
-    public Task InitialzationTask => _initializationTaskCompletionSource.Task;
+    public Task InitializationTask => _initializationTaskCompletionSource.Task;
 
     public CookieContainer Cookies { get; set; } = new CookieContainer();
 

@@ -151,7 +151,7 @@ public class RequestBuilder<TCache, TRequestResult, TOut>(Func<string, Semaphore
         Func<Task<TRequestResult?>> requestFunc,
         Func<TRequestResult, TOut> dtoToEntityMapper, 
         [CallerMemberName] string memberName = "",
-        bool ignoreCashe = false)
+        bool ignoreCache = false)
     {
         var semaphore = _semaphoreProvider.Invoke(memberName);
 
@@ -159,7 +159,7 @@ public class RequestBuilder<TCache, TRequestResult, TOut>(Func<string, Semaphore
         {
             await semaphore!.WaitAsync();
 
-            if (_cacheRequestFunc != null && !ignoreCashe)
+            if (_cacheRequestFunc != null && !ignoreCache)
             {
                 var cachedData = await GetMappedCachedData();
 
@@ -233,8 +233,6 @@ public class RequestBuilder<TCache, TRequestResult, TOut>(Func<string, Semaphore
             return null;
         }
 
-        var result = await _fallbackFunc.Invoke() ?? null;
-
-        return result;
+        return await _fallbackFunc.Invoke();
     }
 }

@@ -88,11 +88,11 @@ public class NavigationService : INavigationService
 
     public void NavigateToMainPage(MainMenuNavigationArgs mainMenuNavigationArgs)
     {
-        var mainMenuPage = ServiceHelper.GetService<MainMenuViewModel>();
-        mainMenuPage.Prepare(mainMenuNavigationArgs);
+        var mainMenuViewModel = ServiceHelper.GetService<MainMenuViewModel>();
+        mainMenuViewModel.Prepare(mainMenuNavigationArgs);
         
         // Configure the main window
-        var appShell = new AppShell(new AppShellViewModel(mainMenuPage));
+        var appShell = new AppShell(new AppShellViewModel(mainMenuViewModel));
         SetMainPage(appShell);
     }
 
@@ -126,8 +126,8 @@ public class NavigationService : INavigationService
     public Task<int> NavigateToSelectActivityTypePageAsync(GeofenceRecordEntity record, GeofenceRegionEntity geofenceRegion)
     {
         var navArgs = new SelectActivityTypeNavigationArgs(record, geofenceRegion);
-        var editRecordPage = new SelectActivityTypePage(navArgs);
-        return NavigateModalWithResultAsync<SelectActivityTypePageViewModel, int>(editRecordPage);
+        var selectActivityTypePage = new SelectActivityTypePage(navArgs);
+        return NavigateModalWithResultAsync<SelectActivityTypePageViewModel, int>(selectActivityTypePage);
     }
 
     public Task<bool> NavigateToLocationPermissionsPageAsync(PermissionStatus permissionStatus)
@@ -254,8 +254,6 @@ public class NavigationService : INavigationService
     private static Page WrapInNavigationPage(Page page)
     {
         NavigationPage.SetBackButtonTitle(page, string.Empty);
-        Page navPage = new NavigationPage(page);
-
-        return navPage;
+        return new NavigationPage(page);
     }
 }

@@ -44,10 +44,10 @@ public partial class TordaVexTimePicker : VerticalStackLayout
 
     private static void TimePropertyChanged(BindableObject bindable, object oldValue, object newValue)
     {
-        if (newValue is TimeSpan duration && bindable is TordaVexTimePicker timePicker)
+        if (newValue is TimeSpan time && bindable is TordaVexTimePicker timePicker)
         {
             timePicker.UpdateAmPmButtonsState();
-            timePicker.TimeLabel.Text = timePicker.GetDisplayTimeSpan(duration).ToString(@"h\:mm");
+            timePicker.TimeLabel.Text = timePicker.GetDisplayTimeSpan(time).ToString(@"h\:mm");
         }
     }
 

@@ -48,7 +48,7 @@ public class DocumentPreviewService : IDocumentPreviewService
         var context = Platform.AppContext;
 
         //The shared directory is not url accessible. Therefore we need to use the provider in the manifest
-        var packageName = context.PackageName + ProviderSuffix;
-        return AndroidX.Core.Content.FileProvider.GetUriForFile(context, packageName, new Java.IO.File(filePath));
+        var authority = context.PackageName + ProviderSuffix;
+        return AndroidX.Core.Content.FileProvider.GetUriForFile(context, authority, new Java.IO.File(filePath));
     }
 }

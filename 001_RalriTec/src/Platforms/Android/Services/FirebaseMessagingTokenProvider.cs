@@ -7,7 +7,6 @@ public class FirebaseMessagingTokenProvider : IFirebaseMessagingTokenProvider
 {
     public async Task<string> GetTokenAsync()
     {
-        var task = FirebaseMessaging.Instance.GetToken().AsAsync<Java.Lang.String>();
-        return (await task).ToString();
+        return (await FirebaseMessaging.Instance.GetToken().AsAsync<Java.Lang.String>()).ToString();
     }
 }

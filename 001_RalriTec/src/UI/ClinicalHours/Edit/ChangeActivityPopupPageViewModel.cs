@@ -69,8 +69,7 @@ public class ChangeActivityPopupPageViewModel : BasePopupViewModel<ActivityEntit
 
     private void DoClose()
     {
-        var entity = GetActivity(_activityId);        
-        SafeCloseModal<ChangeActivityPopupPage>(entity);
+        SafeCloseModal<ChangeActivityPopupPage>(GetActivity(_activityId));
     }
 
     private void OnActivitySelected(ActivityEntity entity)

@@ -7,7 +7,7 @@ namespace RalriTec.UI.ClinicalHours.FilterPages
 {
     public class ActivitiesFilterPageViewModel : BaseViewModelWithResult<ActivityFilterModel, ActivityFilterModel>
     {
-        private readonly ILocationManager _locationmanager;
+        private readonly ILocationManager _locationManager;
         private readonly IActivityManager _activityManager;
         private bool _isMyQuickPassOn;
         private bool _showHint;
@@ -17,7 +17,7 @@ namespace RalriTec.UI.ClinicalHours.FilterPages
         private ActivityFilterModel _prevActivityFilterModel; // Keeps the previous ActivityFilterModel for the result
         private ActivityFilterModel _currentActivityFilterModel; // Keeps the current ActivityFilterModel for the result
 
-        public ActivitiesFilterPageViewModel(ILocationManager locationmanager,
+        public ActivitiesFilterPageViewModel(ILocationManager locationManager,
             IActivityManager activityManager)
         {
             //Commands
@@ -28,7 +28,7 @@ namespace RalriTec.UI.ClinicalHours.FilterPages
             ApplyCommand = new RelayCommand(DoApply);
             ResetCommand = new RelayCommand(DoReset);
 
-            _locationmanager = locationmanager;
+            _locationManager = locationManager;
             _activityManager = activityManager;
 
             _currentActivityFilterModel = new ActivityFilterModel();
@@ -125,9 +125,9 @@ namespace RalriTec.UI.ClinicalHours.FilterPages
 
         private async Task LoadData()
         {
-            IList<LocationEntity> locations = await _locationmanager.GetLocationsEntitiesAsync();
+            IList<LocationEntity> locations = await _locationManager.GetLocationsEntitiesAsync();
             
-            LocationsEntities = new List<LocationEntity> { new LocationEntity(0, ActivityFilterModel.AllLocationName) }; // Add "All" location to the beginning of the list
+            LocationsEntities = new List<LocationEntity> { new LocationEntity(ActivityFilterModel.AllLocationId, ActivityFilterModel.AllLocationName) }; // Add "All" location to the beginning of the list
             LocationsEntities.AddRange(locations);
 
             Locations = new List<string>() { ActivityFilterModel.AllLocationName };
@@ -179,8 +179,7 @@ namespace RalriTec.UI.ClinicalHours.FilterPages
         {
             var locationId = GetLocationId(SelectedLocation);
             var checkedActivitiesIds = Activities?.Where(a => a.IsChecked).Select(a => a.ActivityId).ToList() ?? new List<int>();
-            var activityFilterModel = new ActivityFilterModel(IsMyQuickPassOn, locationId, checkedActivitiesIds);
-            SetResult(activityFilterModel);
+            SetResult(new ActivityFilterModel(IsMyQuickPassOn, locationId, checkedActivitiesIds));
         }
 
         private void DoClose()
@@ -191,8 +190,7 @@ namespace RalriTec.UI.ClinicalHours.FilterPages
 
         private void DoReset()
         {
-            var activityFilterModel = new ActivityFilterModel();
-            SetResult(activityFilterModel);
+            SetResult(new ActivityFilterModel());
         }
 
         private int GetLocationId(string locationName)

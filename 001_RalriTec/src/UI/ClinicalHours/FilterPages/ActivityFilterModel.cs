@@ -19,11 +19,11 @@ namespace RalriTec.UI.ClinicalHours.FilterPages
             CheckedActivitiesIds = new List<int>();
         }
 
-        public ActivityFilterModel(bool isMyQuickPass, int locationId, List<int> checkedactivitiesIds)
+        public ActivityFilterModel(bool isMyQuickPass, int locationId, List<int> checkedActivitiesIds)
         {
             IsMyQuickPass = isMyQuickPass;
             LocationId = locationId;
-            CheckedActivitiesIds = checkedactivitiesIds;
+            CheckedActivitiesIds = checkedActivitiesIds;
         }
 
         /// <summary>

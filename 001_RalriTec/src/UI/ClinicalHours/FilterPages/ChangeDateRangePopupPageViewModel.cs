@@ -7,29 +7,29 @@ namespace RalriTec.UI.ClinicalHours.FilterPages;
 public class ChangeDateRangePopupPageViewModel : BasePopupViewModel<DateRangeModel>
 {
     private DateRangeModel _prevSelectedValue;
-    private DateRageType _selectedType;
+    private DateRangeType _selectedType;
     private DateTime _customFromDate;
     private DateTime _customToDate;
 
-    public ChangeDateRangePopupPageViewModel(IPreBakedMopupService popupService, DateRangeModel selectedDateRageModel) :
-        this(popupService, selectedDateRageModel, 0, 0)
+    public ChangeDateRangePopupPageViewModel(IPreBakedMopupService popupService, DateRangeModel selectedDateRangeModel) :
+        this(popupService, selectedDateRangeModel, 0, 0)
     {
     }
 
-    public ChangeDateRangePopupPageViewModel(IPreBakedMopupService popupService, DateRangeModel selectedDateRageModel, int heightRequest, int widthRequest) :
+    public ChangeDateRangePopupPageViewModel(IPreBakedMopupService popupService, DateRangeModel selectedDateRangeModel, int heightRequest, int widthRequest) :
         base(popupService, heightRequest, widthRequest)
     {
         CloseCommand = new RelayCommand(DoClose);
         ApplyCommand = new RelayCommand(DoApply);
-        SelectedType = selectedDateRageModel.DateRangeType;
-        _prevSelectedValue = selectedDateRageModel;
+        SelectedType = selectedDateRangeModel.DateRangeType;
+        _prevSelectedValue = selectedDateRangeModel;
         CustomFromDate = _prevSelectedValue.FromDate;
         CustomToDate = _prevSelectedValue.ToDate;
     }
 
     public DateTime CustomFromDate { get => _customFromDate; set => SetProperty(ref _customFromDate, value, nameof(CustomFromDate)); }
     public DateTime CustomToDate { get => _customToDate; set => SetProperty(ref _customToDate, value, nameof(CustomToDate)); }
-    public DateRageType SelectedType { get => _selectedType; set => SetProperty(ref _selectedType, value, nameof(SelectedType)); }
+    public DateRangeType SelectedType { get => _selectedType; set => SetProperty(ref _selectedType, value, nameof(SelectedType)); }
 
     public IRelayCommand ApplyCommand { get; }
     public IRelayCommand CloseCommand { get; }
@@ -43,14 +43,13 @@ public class ChangeDateRangePopupPageViewModel : BasePopupViewModel<DateRangeMod
 
     private void DoApply()
     {
-        if (SelectedType == DateRageType.Custom)
+        if (SelectedType == DateRangeType.Custom)
         {
             SafeCloseModal<ChangeDateRangePopupPage>(new DateRangeModel(SelectedType, CustomFromDate, CustomToDate));
         }
         else
         {
-            DateRangeModel result = new(SelectedType);
-            SafeCloseModal<ChangeDateRangePopupPage>(result);
+            SafeCloseModal<ChangeDateRangePopupPage>(new DateRangeModel(SelectedType));
         }
     }
 }

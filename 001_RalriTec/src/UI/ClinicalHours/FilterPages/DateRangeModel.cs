@@ -2,25 +2,25 @@ namespace RalriTec.UI.ClinicalHours.FilterPages;
 
 public class DateRangeModel
 {
-    private Dictionary<DateRageType, string> GetDiplyName => new()
+    private Dictionary<DateRangeType, string> GetDisplayName => new()
     {
-        { DateRageType.LastSevenDays,    "Last 7 Days"    },
-        { DateRageType.LastFourWeeks,    "Last 4 Weeks"   },
-        { DateRageType.LastTwelveWeeks,  "Last 12 Weeks"  },
-        { DateRageType.CurrentMonth,     "Current Month"  },
-        { DateRageType.PreviousMonth,    "Previous Month" },
-        { DateRageType.Custom,           "Custom"         }
+        { DateRangeType.LastSevenDays,    "Last 7 Days"    },
+        { DateRangeType.LastFourWeeks,    "Last 4 Weeks"   },
+        { DateRangeType.LastTwelveWeeks,  "Last 12 Weeks"  },
+        { DateRangeType.CurrentMonth,     "Current Month"  },
+        { DateRangeType.PreviousMonth,    "Previous Month" },
+        { DateRangeType.Custom,           "Custom"         }
     };
 
-    private Dictionary<DateRageType, (DateTime fromDate, DateTime toDate)> GetDateVaules
+    private Dictionary<DateRangeType, (DateTime fromDate, DateTime toDate)> GetDateValues
     {
         get
         {
-            Dictionary<DateRageType, (DateTime fromDate, DateTime toDate)> planMapping = new()
+            Dictionary<DateRangeType, (DateTime fromDate, DateTime toDate)> dateRanges = new()
             {
-                { DateRageType.LastSevenDays,    (DateTime.Now.Subtract(TimeSpan.FromDays(7)), DateTime.Now) },
-                { DateRageType.LastFourWeeks,    (DateTime.Now.Subtract(TimeSpan.FromDays(28)), DateTime.Now) },
-                { DateRageType.LastTwelveWeeks,  (DateTime.Now.Subtract(TimeSpan.FromDays(84)), DateTime.Now) }
+                { DateRangeType.LastSevenDays,    (DateTime.Now.Subtract(TimeSpan.FromDays(7)), DateTime.Now) },
+                { DateRangeType.LastFourWeeks,    (DateTime.Now.Subtract(TimeSpan.FromDays(28)), DateTime.Now) },
+                { DateRangeType.LastTwelveWeeks,  (DateTime.Now.Subtract(TimeSpan.FromDays(84)), DateTime.Now) }
             };
 
             // Get the first day of the current month
@@ -30,7 +30,7 @@ public class DateRangeModel
             DateTime lastDayCurrentMonth = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.DaysInMonth(DateTime.Now.Year, DateTime.Now.Month));
 
 
-            planMapping.Add(DateRageType.CurrentMonth, (firstDayCurrentMonth, lastDayCurrentMonth));
+            dateRanges.Add(DateRangeType.CurrentMonth, (firstDayCurrentMonth, lastDayCurrentMonth));
 
 
             // Get the first day of the previous month
@@ -40,31 +40,31 @@ public class DateRangeModel
             DateTime lastDayLastMonth = firstDayCurrentMonth.AddDays(-1);
 
 
-            planMapping.Add(DateRageType.PreviousMonth, (firstDayLastMonth, lastDayLastMonth));
+            dateRanges.Add(DateRangeType.PreviousMonth, (firstDayLastMonth, lastDayLastMonth));
 
-            return planMapping;
+            return dateRanges;
 
         }
     }
 
-    public DateRangeModel(DateRageType dateRangeType, DateTime fromDate = default, DateTime toDate = default)
+    public DateRangeModel(DateRangeType dateRangeType, DateTime fromDate = default, DateTime toDate = default)
     {
-        if (dateRangeType == DateRageType.Custom)
+        if (dateRangeType == DateRangeType.Custom)
         {
             FromDate = fromDate;
             ToDate = toDate;
         }
         else
         {
-            FromDate = GetDateVaules[dateRangeType].fromDate;
-            ToDate = GetDateVaules[dateRangeType].toDate;
+            FromDate = GetDateValues[dateRangeType].fromDate;
+            ToDate = GetDateValues[dateRangeType].toDate;
         }
         DateRangeType = dateRangeType;
     }
 
-    public DateRageType DateRangeType { get; set; }
+    public DateRangeType DateRangeType { get; set; }
     public DateTime FromDate { get; set; }
     public DateTime ToDate { get; set; }
-    public string DisplayName => GetDiplyName[DateRangeType];
+    public string DisplayName => GetDisplayName[DateRangeType];
 
 }

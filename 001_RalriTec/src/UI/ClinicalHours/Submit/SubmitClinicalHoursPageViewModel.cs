@@ -22,7 +22,7 @@ namespace RalriTec.UI.ClinicalHours.Submit;
 
 public class SubmitClinicalHoursPageViewModel : BaseViewModel
 {
-    private const DateRageType DefaultDateRangeValue = DateRageType.LastFourWeeks;
+    private const DateRangeType DefaultDateRangeValue = DateRangeType.LastFourWeeks;
 
     private readonly IUserTimesheetManager _userTimesheetManager;
     private readonly IAuthenticatorManager _authenticatorManager;
@@ -240,7 +240,7 @@ public class SubmitClinicalHoursPageViewModel : BaseViewModel
         
         if (ActivityFilterValue.IsMyQuickPass)
         {
-            if (ActivityFilterValue.LocationId != 0)
+            if (ActivityFilterValue.LocationId != ActivityFilterModel.AllLocationId)
             {
                 data = data.Where(ut => ut.LocationId == ActivityFilterValue.LocationId);
             }

@@ -51,7 +51,7 @@ namespace RalriTec.UI.ClinicalHours.Violations
 
                 var editButton = new Button
                 {
-                    Style = this.GetResource<Style>("ButtonSmalTransparentPrimary"),
+                    Style = this.GetResource<Style>("ButtonSmallTransparentPrimary"),
                     FontSize = 12,
                     HeightRequest = 16,
                     Text = "Edit"

@@ -11,7 +11,7 @@ public partial class ActivityInProgressPage : BasePageWithResult<ActivityInProgr
         InitializeComponent();
     }
 
-    void CollectionViewOnAppearing(object sender, EventArgs e)
+    void CollectionViewOnLoaded(object sender, EventArgs e)
     {
         CollectionView.SelectedItem = ViewModel.Record.SelectedActivity;
     }

@@ -1,6 +1,6 @@
 namespace RalriTec.UI.ClinicalHours.FilterPages;
 
-public enum DateRageType
+public enum DateRangeType
 {
     LastSevenDays = 0,
     LastFourWeeks = 1,
