@@ -17,14 +17,14 @@ using Refit;
 namespace Refit.Implementation{
 [global::System.Diagnostics.CodeAnalysis.ExcludeFromCodeCoverage]
 [global::System.Diagnostics.DebuggerNonUserCode]
-[FendeVo.Preserve]
+[RefitInternalGenerated.Preserve]
 [global::System.Reflection.Obfuscation(Exclude=true)]
 [global::System.ComponentModel.EditorBrowsable(global::System.ComponentModel.EditorBrowsableState.Never)]
 internal static class Generated
 {
     [global::System.Diagnostics.CodeAnalysis.ExcludeFromCodeCoverage]
     [global::System.Diagnostics.DebuggerNonUserCode]
-    [FendeVo.Preserve]
+    [RefitInternalGenerated.Preserve]
     [global::System.Reflection.Obfuscation(Exclude=true)]
     [global::System.ComponentModel.EditorBrowsable(global::System.ComponentModel.EditorBrowsableState.Never)]
     class RalriTecCommonDataApiServicesITordaVexApi: global::RalriTec.Common.Data.Api.Services.ITordaVexApi
@@ -421,7 +421,7 @@ internal static class Generated
     }
 }
 }
-namespace FendeVo
+namespace RefitInternalGenerated
 {
     [global::System.Diagnostics.CodeAnalysis.ExcludeFromCodeCoverage]
     [global::System.ComponentModel.EditorBrowsable(global::System.ComponentModel.EditorBrowsableState.Never)]

@@ -33,10 +33,10 @@ public interface INavigationService
 
     Task<bool> NavigateToEditRecordPageWithResult(EditRecordNavigationArgs navigationArgs);
 
-    /// <param name="geofenceEvent">Current geofence event</param>
+    /// <param name="record">Current geofence event</param>
     /// <param name="geofenceRegion">Current geofence region</param>
     /// <returns>Selected Activity Type Id</returns>
-    Task<int> NavigateToSelectActivityTypePageAsync(GeofenceRecordEntity geofenceEvent, GeofenceRegionEntity geofenceRegion);
+    Task<int> NavigateToSelectActivityTypePageAsync(GeofenceRecordEntity record, GeofenceRegionEntity geofenceRegion);
 
     Task<bool> NavigateToLocationPermissionsPageAsync(PermissionStatus permissionStatus);
 

@@ -29,7 +29,7 @@ namespace RalriTec.Data.ClinicalHours.Manager
             _authenticatorManager = authenticatorManager;
         }
 
-        protected override int CacheDuration => 1;
+        protected override int CacheDuration => CacheConstants.ActivityDuration;
 
         public async Task<IList<ActivityEntity>> GetActivityEntitiesAsync()
         {
@@ -61,8 +61,7 @@ namespace RalriTec.Data.ClinicalHours.Manager
         {
             await CacheService.ClearAllAsync();
 
-            IList<Activity> activityCacheItems = activities.ToCache();
-            await AddRangeToCacheAsync(activityCacheItems);
+            await AddRangeToCacheAsync(activities.ToCache());
         }
     }
 }

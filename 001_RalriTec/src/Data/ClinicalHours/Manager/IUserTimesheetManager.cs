@@ -5,6 +5,6 @@ namespace RalriTec.Data.ClinicalHours.Manager;
 public interface IUserTimesheetManager
 {
     Task<IList<UserTimesheetEntity>> GetUserTimesheetsAsync(string username, DateTime fromDate, DateTime toDate);
-    Task<UserTimesheetEntity> UpdateUserTimesheetsAsync(UserTimesheetEntity userTimesheetEntity);
+    Task<UserTimesheetEntity> UpdateUserTimesheetAsync(UserTimesheetEntity userTimesheetEntity);
     Task<bool> DeleteUserTimesheetsAsync(params int[] userTimesheetIds);
 }

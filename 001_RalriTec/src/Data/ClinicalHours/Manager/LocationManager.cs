@@ -62,8 +62,7 @@ namespace RalriTec.Data.ClinicalHours.Manager
         {
             await CacheService.ClearAllAsync();
 
-            IList<Location> locationCacheItems = locations.ToCache();
-            await AddRangeToCacheAsync(locationCacheItems);
+            await AddRangeToCacheAsync(locations.ToCache());
         }
     }
 }

@@ -61,8 +61,7 @@ namespace RalriTec.Data.ClinicalHours.Manager
         {
             await CacheService.ClearAllAsync();
 
-            IList<PredefinedExplanation> predExpCacheItems = predefinedExplanations.ToCache();
-            await AddRangeToCacheAsync(predExpCacheItems);
+            await AddRangeToCacheAsync(predefinedExplanations.ToCache());
         }
     }
 }

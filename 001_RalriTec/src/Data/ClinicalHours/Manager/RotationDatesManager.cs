@@ -41,7 +41,7 @@ namespace RalriTec.Data.ClinicalHours.Manager
                 .WithFallback(
                     async () => (await GetCachedRotationDatesAsync(true, fromDate, toDate))?.ToEntities())
                 .OnCompleted(
-                    SaveRotationsAsync)
+                    SaveRotationDatesAsync)
                 .ExecuteAsync(
                     () => GetRotationDatesDtos(_authenticatorManager.Username, fromDate, toDate),
                     RotationDatesMapper.Map,
@@ -64,12 +64,11 @@ namespace RalriTec.Data.ClinicalHours.Manager
                 ignoreCacheValidation: ignoreCacheValidation))?.ToList();
         }
 
-        private async Task SaveRotationsAsync(IList<RotationDatesDto> rotationDates)
+        private async Task SaveRotationDatesAsync(IList<RotationDatesDto> rotationDates)
         {
             await CacheService.ClearAllAsync();
 
-            IList<RotationDates> rotationDateCacheItems = rotationDates.ToCache();
-            await AddRangeToCacheAsync(rotationDateCacheItems);
+            await AddRangeToCacheAsync(rotationDates.ToCache());
         }
     }
 }

@@ -29,7 +29,7 @@ namespace RalriTec.Data.ClinicalHours.Manager
             _authenticatorManager = authenticatorManager;
         }
 
-        protected override int CacheDuration => 1;
+        protected override int CacheDuration => CacheConstants.RotationDuration;
 
         public async Task<IList<RotationEntity>> GetRotationsEntitiesAsync()
         {
@@ -61,8 +61,7 @@ namespace RalriTec.Data.ClinicalHours.Manager
         {
             await CacheService.ClearAllAsync();
 
-            IList<Rotation> rotationCacheItems = rotations.ToCache();
-            await AddRangeToCacheAsync(rotationCacheItems);
+            await AddRangeToCacheAsync(rotations.ToCache());
         }
     }
 }

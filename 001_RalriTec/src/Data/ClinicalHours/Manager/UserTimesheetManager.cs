@@ -56,7 +56,7 @@ public class UserTimesheetManager : BaseManager<UserTimesheet>, IUserTimesheetMa
         return userTimesheets;
     }
 
-    public async Task<UserTimesheetEntity> UpdateUserTimesheetsAsync(UserTimesheetEntity userTimesheetEntity)
+    public async Task<UserTimesheetEntity> UpdateUserTimesheetAsync(UserTimesheetEntity userTimesheetEntity)
     {
         return await CreateRequest<UserTimesheet, UserTimesheetDto, UserTimesheetEntity>().OnCompleted(SaveUserTimesheetAsync)
             .ExecuteAsync(async () =>
@@ -64,7 +64,7 @@ public class UserTimesheetManager : BaseManager<UserTimesheet>, IUserTimesheetMa
                 var userTimesheetDto = UserTimesheetMapper.Map(userTimesheetEntity);
 
                 return await _userTimesheetService.UpdateUserTimesheetAsync(userTimesheetDto);
-            }, UserTimesheetMapper.Map, nameof(UpdateUserTimesheetsAsync), false);
+            }, UserTimesheetMapper.Map, nameof(UpdateUserTimesheetAsync), false);
     }
 
     public async Task<bool> DeleteUserTimesheetsAsync(params int[] userTimesheetIds)
@@ -108,17 +108,13 @@ public class UserTimesheetManager : BaseManager<UserTimesheet>, IUserTimesheetMa
 
         if (existingCache == null)
         {
-            var addedCache = UserTimesheetMapper.ToCache(userTimesheetDto);
-
-            await AddToCacheAsync(addedCache);
+            await AddToCacheAsync(UserTimesheetMapper.ToCache(userTimesheetDto));
             return;
         }
 
         await CacheService.UpdateAsync(() =>
         {
-            existingCache = UserTimesheetMapper.ToCache(userTimesheetDto);
-
-            return existingCache;
+            return UserTimesheetMapper.ToCache(userTimesheetDto);
         });
     }
 

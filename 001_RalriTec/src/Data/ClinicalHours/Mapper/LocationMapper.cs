@@ -28,10 +28,10 @@ public static class LocationMapper
             LocationName = location.LocationName
         };
     
-    public static ClinicalHoursCache.Location ToCache(this LocationDto rotationDto ) =>
+    public static ClinicalHoursCache.Location ToCache(this LocationDto locationDto ) =>
         new()
         {
-           LocationId = rotationDto.LocationId,
-           LocationName = rotationDto.LocationName
+           LocationId = locationDto.LocationId,
+           LocationName = locationDto.LocationName
         };
 }

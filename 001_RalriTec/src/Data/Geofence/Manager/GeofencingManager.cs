@@ -13,11 +13,10 @@ using RalriTec.Data.Geofence.Mapper;
 using RalriTec.Data.Geofence.PlatformService;
 using RalriTec.Data.Login.Manager;
 using RalriTec.UI.Geofencing.Tabs;
+using RalriTec.UI.SelectActivityType;
 using ApplicationModel = Microsoft.Maui.ApplicationModel;
 using Geolocation = Microsoft.Maui.Devices.Sensors.Geolocation;
 using GeolocationError = Microsoft.Maui.Devices.Sensors.GeolocationError;
-using LocationAccuracy = Microsoft.Maui.Devices.Sensors.GeolocationAccuracy;
-using LocationRequest = Microsoft.Maui.Devices.Sensors.GeolocationRequest;
 using Permissions = Microsoft.Maui.ApplicationModel.Permissions;
 using Timer = System.Timers.Timer;
 
@@ -126,8 +125,8 @@ public class GeofencingManager : IGeofencingManager
 			}
 
 			_logService.LogInfo($"{nameof(GeofencingManager)} {nameof(FetchRecordsFromServer)} {nameof(localRecords)} is empty");
-			DateTime dateFormServer = DateTime.Today - TimeSpan.FromDays(7);
-			ApiResponse<GeofenceEventDto[]?> remoteRecordsResponse = await _tordaVexApi.GetGeofencingEventsAsync(CurrentUsername, dateFormServer);
+			DateTime fromDate = DateTime.Today - TimeSpan.FromDays(7);
+			ApiResponse<GeofenceEventDto[]?> remoteRecordsResponse = await _tordaVexApi.GetGeofencingEventsAsync(CurrentUsername, fromDate);
 			if (remoteRecordsResponse.Content is { Length: > 0 })
 			{
 				GeofenceRecordEntity[] records = GeofenceRecordMapper.Map(remoteRecordsResponse.Content, CurrentUsername);
@@ -247,8 +246,8 @@ public class GeofencingManager : IGeofencingManager
 
 				if (region.Activities.Length <= 1)
 				{
-					geofenceEvent.ActivityType = region.DefaultActivityId;
-					_logService.LogInfo($"{nameof(GeofencingManager)} {nameof(HandleEventsAsync)} set {geofenceEvent.ActivityType} to {nameof(region.DefaultActivityId)}");
+					geofenceEvent.ActivityTypeId = region.DefaultActivityId;
+					_logService.LogInfo($"{nameof(GeofencingManager)} {nameof(HandleEventsAsync)} set {geofenceEvent.ActivityTypeId} to {nameof(region.DefaultActivityId)}");
 				}
 
 				var skipAskForActivityType = false;
@@ -262,7 +261,7 @@ public class GeofencingManager : IGeofencingManager
 						_logService.LogWarn($"{nameof(GeofencingManager)} {nameof(HandleEventsAsync)} {nameof(IsAlreadyRecorded)}");
 						continue;
 					}
-					var enterRecord = new GeofenceRecordEntity(_authenticatorManager.Username, region.Id, geofenceEvent.ActivityType, geofenceEvent.Time);
+					var enterRecord = new GeofenceRecordEntity(_authenticatorManager.Username, region.Id, geofenceEvent.ActivityTypeId, geofenceEvent.Time);
 					await _geofenceRecordsRepository.CreateAsync(enterRecord);
 					recordEntity = enterRecord;
 					_logService.LogInfo($"{nameof(GeofencingManager)} {nameof(HandleEventsAsync)} {nameof(_geofenceRecordsRepository.CreateAsync)} done");
@@ -280,7 +279,7 @@ public class GeofencingManager : IGeofencingManager
 							enterRecord.ActivityTypeId = region.DefaultActivityId;
 						}
 						await _geofenceRecordsRepository.UpdateAsync(enterRecord);
-						geofenceEvent.ActivityType = enterRecord.ActivityTypeId;
+						geofenceEvent.ActivityTypeId = enterRecord.ActivityTypeId;
 						skipAskForActivityType = enterRecord.LessThanFiveMinutes();
 						recordEntity = enterRecord;
 						_logService.LogInfo($"{nameof(GeofencingManager)} {nameof(HandleEventsAsync)} {nameof(_geofenceRecordsRepository.UpdateAsync)} done");
@@ -300,15 +299,15 @@ public class GeofencingManager : IGeofencingManager
 					continue;
 				}
 
-				var activityType = region.Activities.FirstOrDefault(activity => activity.Id == geofenceEvent.ActivityType)?.Name;
-				bool ignoreRecord = activityType == null && skipAskForActivityType;
+				var activityTypeName = region.Activities.FirstOrDefault(activity => activity.Id == geofenceEvent.ActivityTypeId)?.Name;
+				bool ignoreRecord = activityTypeName == null && skipAskForActivityType;
 				if (ignoreRecord)
 				{
-					activityType = "Ignoring record, less than 5 minutes";
+					activityTypeName = "Ignoring record, less than 5 minutes";
 				}
 				string id = recordEntity.DatabaseId;
 				string title = (geofenceEvent.Transition) + " " + region.Name;
-				string content = activityType ?? "Tap to select Activity Type";
+				string content = activityTypeName ?? "Tap to select Activity Type";
 				if (ignoreRecord || recordEntity.ActivityTypeId != 0)
 				{
 					await NotifyGeofenceEventAsync(id, title, content);
@@ -478,7 +477,7 @@ public class GeofencingManager : IGeofencingManager
 						continue;
 					}
 
-					if (currentRecord.ActivityTypeId == -1)
+					if (currentRecord.ActivityTypeId == SelectActivityTypePageViewModel.DeleteAction)
 					{
 						_logService.LogInfo($"{nameof(GeofencingManager)} {nameof(PromptActivityTypeSelectionAsync)} {nameof(_navigationService.NavigateToSelectActivityTypePageAsync)} DeleteAction");
 						await _geofenceRecordsRepository.RemoveAsync(currentRecord);
@@ -539,9 +538,9 @@ public class GeofencingManager : IGeofencingManager
 
 			await _geofenceRecordsRepository.UpdateAsync(record);
 
-			var activityType = region.Activities.FirstOrDefault(activity => activity.Id == record.ActivityTypeId)?.Name;
+			var activityTypeName = region.Activities.FirstOrDefault(activity => activity.Id == record.ActivityTypeId)?.Name;
 			var content = "Automatically Exit " + region.Name + " because 28 hour exceeded";
-			await NotifyGeofenceEventAsync(record.DatabaseId, content, activityType);
+			await NotifyGeofenceEventAsync(record.DatabaseId, content, activityTypeName);
 		}
 
 		_logService.LogInfo($"{nameof(GeofencingManager)} {nameof(Apply28HoursRule)} finish method");

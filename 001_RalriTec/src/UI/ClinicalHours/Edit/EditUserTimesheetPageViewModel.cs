@@ -238,7 +238,7 @@ public partial class EditUserTimesheetPageViewModel : BaseViewModelWithResult<Us
         UserTimesheet.StartDateTime = StartDateTime;
         UserTimesheet.EndDateTime = EndDateTime;
 
-        if (await _userTimesheetManager.UpdateUserTimesheetsAsync(UserTimesheet) != null)
+        if (await _userTimesheetManager.UpdateUserTimesheetAsync(UserTimesheet) != null)
         {
             SetResult(true);
         }

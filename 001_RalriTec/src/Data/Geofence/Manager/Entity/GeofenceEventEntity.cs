@@ -41,5 +41,5 @@ public class GeofenceEventEntity : IEntity
 
     public bool IsSynced { get; set; }
 
-    public int ActivityType { get; set; }
+    public int ActivityTypeId { get; set; }
 }

@@ -68,8 +68,7 @@ public class GeofenceRecord : ObservableObject
             if (EnterTime is not null)
             {
                 var timeSpan = value - EnterTime.Value.TimeOfDay;
-                var now = (EnterTime = EnterTime + timeSpan);
-                EnterTime = now;
+                EnterTime = EnterTime + timeSpan;
                 OnPropertyChanged(nameof(Total));
             }
         }
@@ -83,18 +82,13 @@ public class GeofenceRecord : ObservableObject
 
     public TimeSpan? EndTimeOfDay
     {
-        get
-        {
-            var exitTime = ExitTime;
-            return exitTime?.TimeOfDay;
-        }
+        get => ExitTime?.TimeOfDay;
         set
         {
             if (ExitTime is not null)
             {
                 var timeSpan = value - ExitTime.Value.TimeOfDay;
-                var now = (ExitTime = ExitTime + timeSpan);
-                ExitTime = now;
+                ExitTime = ExitTime + timeSpan;
                 OnPropertyChanged(nameof(Total));
             }
         }
@@ -204,8 +198,7 @@ public class GeofenceRecord : ObservableObject
 
     public GeofenceRecord Copy()
     {
-        var record = new GeofenceRecord(_region, Entity, _overlappingRecords, null, null);
-        return record;
+        return new GeofenceRecord(_region, Entity, _overlappingRecords, null, null);
     }
 
     private string GetTotal()
@@ -215,13 +208,13 @@ public class GeofenceRecord : ObservableObject
             return Strings.unable_to_determine;
         }
 
-        var noteReportWarning = ExitTime.HasValue ? "(<5m, not reported)" : string.Empty;
+        var notReportedWarning = ExitTime.HasValue ? "(<5m, not reported)" : string.Empty;
         var exitTime = ExitTime ?? DateTime.Now;
-        var timeSpan = (TimeSpan?)(exitTime - EnterTime);
+        var timeSpan = exitTime - EnterTime;
         if (timeSpan != null)
         {
-            return timeSpan.Value.TotalMinutes < 1 ? $"{timeSpan:ss} sec. {noteReportWarning}" :
-                timeSpan.Value.TotalMinutes <= 5 ? $"{timeSpan:mm} min. {noteReportWarning}" :
+            return timeSpan.Value.TotalMinutes < 1 ? $"{timeSpan:ss} sec. {notReportedWarning}" :
+                timeSpan.Value.TotalMinutes <= 5 ? $"{timeSpan:mm} min. {notReportedWarning}" :
                 timeSpan.Value.TotalHours < 1 ? $"{timeSpan:mm} min." :
                 timeSpan.Value.TotalHours >= 1 ? $"{(int)timeSpan.Value.TotalHours} hrs. {timeSpan:mm} min." : Strings.unable_to_determine;
         }
