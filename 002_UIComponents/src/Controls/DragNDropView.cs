@@ -207,8 +207,8 @@ public class DragNDropView : Frame
                 {
                     if (InfiniteView.ScrollY > 0)
                     {
-                        double ts = InfiniteView.ScrollY - _scrollStep;
-                        await InfiniteView.ScrollToAsync(0, ts >= 0 ? ts : 0, false);
+                        double newScrollY = InfiniteView.ScrollY - _scrollStep;
+                        await InfiniteView.ScrollToAsync(0, newScrollY >= 0 ? newScrollY : 0, false);
 
                         if (InfiniteView.ScrollX < 0)
                         {
@@ -227,14 +227,14 @@ public class DragNDropView : Frame
             case GestureStatus.Canceled:
                 if (!((TemporaryDnDView.Content as EventView).IsErrorState))
                 {
-                    var dh = _dragNDropScrollY - InfiniteView.ScrollY;
-                    if (dh > 0)
+                    var scrollDelta = _dragNDropScrollY - InfiniteView.ScrollY;
+                    if (scrollDelta > 0)
                     {
-                        this.TranslationY = this.TranslationY + (TemporaryDnDView.TranslationY - Math.Abs(dh));
+                        this.TranslationY = this.TranslationY + (TemporaryDnDView.TranslationY - Math.Abs(scrollDelta));
                     }
                     else
                     {
-                        this.TranslationY = this.TranslationY + (TemporaryDnDView.TranslationY + Math.Abs(dh));
+                        this.TranslationY = this.TranslationY + (TemporaryDnDView.TranslationY + Math.Abs(scrollDelta));
                     }
 
 

@@ -22,11 +22,11 @@ namespace UI.Components.Controls
                         old.CollectionChanged -= control.Events_CollectionChanged;
                         control._dragNDropContent.Children.Clear();
                     }
-                    var v = newValue as ObservableCollection<BaseDragNDropModel>;
-                    if (v != null)
+                    var newEvents = newValue as ObservableCollection<BaseDragNDropModel>;
+                    if (newEvents != null)
                     {
-                        v.CollectionChanged += control.Events_CollectionChanged;
-                        control.AssignEvents(v);
+                        newEvents.CollectionChanged += control.Events_CollectionChanged;
+                        control.AssignEvents(newEvents);
                     }
                 }
             });
@@ -39,11 +39,11 @@ namespace UI.Components.Controls
                 var control = bindable as InfiniteScrollView;
                 if (control != null)
                 {
-                    var v = newValue as ICommand;
-                    if (v != null)
+                    var command = newValue as ICommand;
+                    if (command != null)
                     {
                         var loadedItemDates = control._daysStackLayout.Children.Select(x => ((DayView)x).Date).ToArray();
-                        v.Execute(loadedItemDates);
+                        command.Execute(loadedItemDates);
                     }
                 }
             });
