@@ -6,7 +6,7 @@ namespace RalriTec.Common.Data.Manager;
 public class SessionManager(ILogService logService, INavigationService navigationService, IAuthenticatorManager authenticatorManager)
     : ISessionManager
 {
-    private const string Tag = $"{nameof(SessionManager)}";
+    private const string Tag = nameof(SessionManager);
     private readonly TimeSpan _sessionDuration = TimeSpan.FromMinutes(SessionThresholdMinutes);
     private DateTime _lastUserActivityDateTime;
 
